@@ -1,0 +1,83 @@
+using UnityEngine;
+using Zenject;
+
+[CreateAssetMenu(menuName = "Collections/Audio")]
+[Bind(from: Bind.From.PrefabInstance, copyFromParent: true, resourcesPath: "audio/AudioCollection",
+    contractProvider: Bind.Programmer)]
+public class AudioCollection : ScriptableObject
+{
+    [Header(text: "Ambient sounds")]
+    public SimpleAudioCollection WaterAmbiance;
+
+    public SimpleAudioCollection Thunder;
+
+    [Space(height: 10f)]
+    [Header(text: "Task related sounds")]
+    public SimpleAudioCollection Construct;
+
+    public SimpleAudioCollection Deconstruct;
+
+    public SimpleAudioCollection Till;
+
+    public SimpleAudioCollection Plant;
+
+    public SimpleAudioCollection Harvest;
+
+    public SimpleAudioCollection Drop;
+
+    public SimpleAudioCollection Load;
+
+    public SimpleAudioCollection Unload;
+
+    public SimpleAudioCollection MineStone;
+
+    public SimpleAudioCollection MineWood;
+
+    [Space(height: 10f)]
+    [Header(text: "Combat sounds")]
+    public SimpleAudioCollection MeleeCombat;
+
+    [Space(height: 10f)]
+    [Header(text: "Need sounds")]
+    public SimpleAudioCollection Drink;
+
+    [Space(height: 10f)]
+    [Header(text: "Animal sounds")]
+    public SimpleAudioCollection Cow;
+
+    public SimpleAudioCollection Pig;
+
+    public SimpleAudioCollection Sheep;
+
+    public SimpleAudioCollection SeaGull;
+
+    public SimpleAudioCollection Bird;
+
+    public SimpleAudioCollection Crickets;
+
+    public SimpleAudioCollection Owl;
+
+    [Space(height: 10f)]
+    [Header(text: "UI jingles")]
+    public SimpleAudioCollection JingleObjectiveComplete;
+
+    public SimpleAudioCollection JingleMessage;
+
+    public SimpleAudioCollection JingleExpand;
+
+    public SimpleAudioCollection JingleMapComplete;
+
+    public SimpleAudioCollection JinglePositiveMessage;
+
+    public SimpleAudioCollection JingleNegativeMessage;
+
+    [Space(height: 10f)]
+    [Header(text: "UI other")]
+    public SimpleAudioCollection Click;
+
+    public SimpleAudioCollection PlaceBuilding;
+
+    public SimpleAudioCollection PlaceZone;
+
+    public SimpleAudioCollection ClickConfirm;
+}

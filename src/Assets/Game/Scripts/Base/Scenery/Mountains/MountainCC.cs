@@ -1,0 +1,9 @@
+using System;
+
+[Serializable]
+public class MountainCC : WorldObjectController<MountainInfo>
+{
+    public override void InjectFrom(InjectionFastPath injectionFastPath)
+    {
+    }
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// The performance of a robot's work operation.
+/// </summary>
+public enum ERobotMode
+{
+    OFF,
+    ECO,
+    NORMAL,
+    OVERCLOCKED,
+}

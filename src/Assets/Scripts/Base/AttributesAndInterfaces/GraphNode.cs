@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public interface GraphNode<T>
+{
+    IEnumerable<GraphNode<T>> GetConnectedNodes();
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+internal interface ICloneableBuilding
+{
+    void CloneBuildingFrom(GameObject from);
+}

@@ -1,0 +1,7 @@
+using JetBrains.Annotations;
+
+public interface INameOwner
+{
+    [NotNull] string GetName();
+    void UpdateName([NotNull] string newName);
+}

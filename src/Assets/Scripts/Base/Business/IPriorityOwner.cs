@@ -1,0 +1,6 @@
+public interface IPriorityOwner
+{
+    void SetPriority(int val);
+
+    int GetPriority();
+}

@@ -1,0 +1,4 @@
+public interface ITileNodeContainer
+{
+    Tile GetTile();
+}

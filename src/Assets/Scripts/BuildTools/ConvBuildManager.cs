@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using JetBrains.Annotations;
+using UI.BuildingEvaluators;
+using Zenject;
+
+namespace BuildTools
+{
+	[Bind(Bind.From.New, Bind.As.Single)]
+	public class ConvBuildManager : DijkstraSolver<ConvNode>, IPathFinder<ConvNode>
+	{
+		[Inject]
+		[NotNull]
+		private TileEnumerator enumerator;
+
+		[Inject]
+		[NotNull]
+		private BuildabilityChecker buildabilityChecker;
+
+		private List<Tile> tiles;
+		private Dictionary<Tile, ConvNode> nodes;
+
+		private void Init([NotNull] Tile startTile)
+		{
+			tiles = enumerator.TilesAroundSquare(startTile, 30).Where(buildabilityChecker.CanBuildConv).ToList();
+			if (tiles == null)
+				throw new NullReferenceException("tiles");
+			nodes = tiles.Where(t => t != null).ToDictionary(t => t, t => new ConvNode(t));
+			foreach (var n in nodes.Values)
+				n.connectedNodes.AddRange(nodes.Values.Where(n.Connected));
+		}
+
+		public override List<ConvNode> GetNodes()
+		{
+			return ExtGameObjectComponents.NN(nodes, "nodes").Values.ToList();
+		}
+
+		public List<ConvNode> FindWay(Tile start, Tile targetTile,
+			IEnumerable<Tile> except)
+		{
+			if (start == null)
+				throw new ArgumentNullException(nameof(start));
+			if (targetTile == null)
+				throw new ArgumentNullException(nameof(targetTile));
+			Init(start);
+			if (nodes == null)
+				throw new NullReferenceException("nodes");
+
+			ConvNode nodeStart, nodeTarget;
+
+			if (nodes.ContainsKey(start) == false)
+				return null;
+			if (nodes.ContainsKey(targetTile) == false)
+				return null;
+			nodeStart = ExtGameObjectComponents.NN(nodes[start], "start node");
+			nodeTarget = ExtGameObjectComponents.NN(nodes[targetTile], "to node");
+
+			return FindWay(nodeStart, nodeTarget);
+		}
+	}
+}

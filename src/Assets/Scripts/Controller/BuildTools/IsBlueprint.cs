@@ -1,0 +1,4 @@
+// ReSharper disable once CheckNamespace
+using UnityEngine;
+
+public class IsBlueprint : MonoBehaviour {}

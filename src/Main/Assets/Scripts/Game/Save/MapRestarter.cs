@@ -1,0 +1,17 @@
+using JetBrains.Annotations;
+using UnityEngine;
+using UnityEngine.CrashReportHandler;
+using Zenject;
+
+[Bind(Bind.From.New, Bind.As.Single, Priority = 1)]
+public class MapRestarter
+{
+	[Inject][NotNull] private GlobalInfo globalInfo;
+
+	public void Process()
+	{
+		CrashReportHandler.SetUserMetadata("RestartedMap", "yes");
+		if (globalInfo.MoneyOnMapStart != -1)
+			globalInfo.Money = globalInfo.MoneyOnMapStart;
+	}
+}

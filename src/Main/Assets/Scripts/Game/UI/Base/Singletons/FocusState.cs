@@ -1,0 +1,4 @@
+public static class FocusState
+{
+	public static bool Active = true;
+}

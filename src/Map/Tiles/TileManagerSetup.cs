@@ -1,0 +1,14 @@
+using JetBrains.Annotations;
+using UnityEngine;
+using Zenject;
+
+[Bind(Bind.From.New, Bind.As.Single, false)]
+public class TileManagerSetup
+{
+    [Inject]
+    private void Init([NotNull] MapSizeInfo mapSize)
+    {
+        TileManager.mapSize = mapSize ?? throw new System.ArgumentNullException(nameof(mapSize));
+        TileManager.tiles = new Tile[mapSize, mapSize]; // this can only be created after the map size is known.
+    }
+}

@@ -1,0 +1,250 @@
+using System;
+using Cinemachine;
+using EntroPi;
+using JetBrains.Annotations;
+using Recommendations;
+using UnityEngine;
+using UnityEngine.Rendering.PostProcessing;
+using UnityEngine.UI;
+using VolumetricFogAndMist;
+using Zenject;
+
+[Bind(Bind.From.New, Bind.As.Single, false, null, null, (short)15, false)]
+public class PlayerSettingsWatchdog
+{
+	[Inject]
+	[NotNull]
+	private PlayerSettings s;
+
+	[Inject]
+	[NotNull]
+	private LocalizationRepo localization;
+
+	[Inject]
+	[NotNull]
+	private GameObjectManager gameObjectManager;
+
+	[Inject]
+	[NotNull]
+	private DiContainer diContainer;
+
+	[InjectOptional]
+	private Canvas canvas;
+
+	[InjectOptional]
+	private FPSDisplay fpsDisplay;
+
+	[InjectOptional]
+	private MusicPlayer musicPlayer;
+
+	[InjectOptional]
+	private AmbienceInitialiser ambienceInitialiser;
+
+	[InjectOptional]
+	private DayNight dayNight;
+
+	[InjectOptional]
+	private CameraController cameraController;
+
+	[InjectOptional]
+	private RecommendationSystemDisplay recommendationSystemDisplay;
+
+	[InjectOptional]
+	private MapInfo mapInfo;
+
+	[Inject]
+	private void Init([NotNull] Signal.GameSettingsChanged gameSettingsChanged, [NotNull] NextFrameManager5 nextFrameManager5)
+	{
+		gameSettingsChanged.Listen(ApplyAll);
+		nextFrameManager5.Register(ApplyAll);
+	}
+
+	public void ApplyAll()
+	{
+		ApplyPostProcessing();
+		if (musicPlayer != null)
+		{
+			musicPlayer.SetVolume(s.Music.value);
+		}
+		if (ambienceInitialiser != null)
+		{
+			ambienceInitialiser.UpdateVolume();
+		}
+		if (ColonistAmbienceWatcher.instance != null)
+		{
+			ColonistAmbienceWatcher.instance.Update();
+		}
+		ApplyFog();
+		ApplyLight();
+		ApplyCameraRotation();
+		if (fpsDisplay != null)
+		{
+			((Component)fpsDisplay).gameObject.SetActive(s.FPS);
+		}
+		ApplyUIScale();
+		ApplyShadows();
+		ApplyRecommendationSystem();
+		diContainer.TryResolve<UserModRepo>();
+		localization.ApplyLanguage(s);
+	}
+
+	private void ApplyRecommendationSystem()
+	{
+		if (recommendationSystemDisplay != null && recommendationSystemDisplay.Container != null)
+		{
+			bool active = mapInfo == null || !mapInfo.HasCI<DisableRecommendationsInfo>(out DisableRecommendationsInfo _);
+			recommendationSystemDisplay.Container.SetActive(active);
+		}
+	}
+
+	private void ApplyCameraRotation()
+	{
+		CinemachineVirtualCamera[] array = UnityEngine.Object.FindObjectsOfType<CinemachineVirtualCamera>().NN("?");
+		foreach (CinemachineVirtualCamera obj in array)
+		{
+			CinemachineOrbitalTransposer cinemachineComponent = obj.GetCinemachineComponent<CinemachineOrbitalTransposer>();
+			if (cinemachineComponent != null)
+			{
+				cinemachineComponent.m_XAxis.m_MaxSpeed = 180f * Mathf.Pow((float)s.RotateSpeed.value / 15f, 2f);
+			}
+		}
+	}
+
+	private void ApplyFog()
+	{
+		VolumetricFog original = UnityEngine.Object.FindObjectOfType<VolumetricFog>();
+		original?.SetEnabled(s.Fog);
+	}
+
+	private void ApplyUIScale()
+	{
+		if (canvas != null)
+		{
+			CanvasScaler component = ((Component)canvas).GetComponent<CanvasScaler>();
+			if (component == null)
+			{
+				throw new ArgumentNullException("canvasScaler");
+			}
+			Vector2 referenceResolution = component.referenceResolution;
+			referenceResolution.x = 10f / (float)s.UIScale.value * 1920f;
+			component.referenceResolution = referenceResolution;
+		}
+	}
+
+	private void ApplyLight()
+	{
+		CloudShadows cloudShadows = ((Component)dayNight.Real())?.gameObject.GetComponent<CloudShadows>();
+		if (cloudShadows != null)
+		{
+			cloudShadows.SetEnabled(s.Clouds);
+		}
+	}
+
+	private void ApplyPostProcessing()
+	{
+		if (cameraController == null)
+		{
+			return;
+		}
+		PostProcessLayer component = ((Component)cameraController).GetComponent<PostProcessLayer>();
+		PostProcessProfile profile = ((Component)cameraController).GetComponent<PostProcessVolume>()?.profile;
+		if (profile != null && component != null)
+		{
+			ApplyAntiAliasing(component);
+			ApplyAO(profile);
+			ApplyBrightness(profile);
+			Bloom setting = profile.GetSetting<Bloom>();
+			if (setting != null && setting.enabled != null)
+			{
+				setting.enabled.value = s.Bloom;
+			}
+			if (cameraController != null)
+			{
+				cameraController.depthOfFieldEnabled = s.DepthOfField;
+			}
+		}
+		BevelShaderMB original = UnityEngine.Object.FindObjectOfType<BevelShaderMB>();
+		original?.SetEnabled(s.Bevel);
+	}
+
+	private void ApplyBrightness([NotNull] PostProcessProfile ppb)
+	{
+		ColorGrading setting = ppb.GetSetting<ColorGrading>();
+		if (setting != null && setting.postExposure != null)
+		{
+			setting.postExposure.value = 0.1f * (float)s.Brightness.value + 0.5f;
+		}
+	}
+
+	private void ApplyAO([NotNull] PostProcessProfile ppb)
+	{
+		AmbientOcclusion setting = ppb.GetSetting<AmbientOcclusion>();
+		if (!(setting != null))
+		{
+			return;
+		}
+		switch (s.AO.value)
+		{
+		case 0:
+			if (setting.enabled != null)
+			{
+				setting.enabled.value = false;
+			}
+			break;
+		case 1:
+			if (setting.enabled != null)
+			{
+				setting.enabled.value = true;
+			}
+			if (setting.quality != null)
+			{
+				setting.quality.value = AmbientOcclusionQuality.Medium;
+			}
+			break;
+		case 2:
+			if (setting.enabled != null)
+			{
+				setting.enabled.value = true;
+			}
+			if (setting.quality != null)
+			{
+				setting.quality.value = AmbientOcclusionQuality.High;
+			}
+			break;
+		}
+	}
+
+	private void ApplyAntiAliasing([NotNull] PostProcessLayer layer)
+	{
+		switch (s.Antialiasing.value)
+		{
+		case 0:
+			layer.antialiasingMode = PostProcessLayer.Antialiasing.None;
+			break;
+		case 1:
+			layer.antialiasingMode = PostProcessLayer.Antialiasing.FastApproximateAntialiasing;
+			break;
+		case 2:
+			layer.antialiasingMode = PostProcessLayer.Antialiasing.TemporalAntialiasing;
+			break;
+		}
+	}
+
+	private void ApplyShadows()
+	{
+		try
+		{
+			foreach (Light item in ((Component)gameObjectManager).GetComponentsInChildren<Light>() ?? throw new ArgumentNullException("componentsInChildren"))
+			{
+				if (!(item == null))
+				{
+					item.shadows = ((s.Shadows.value == 2) ? LightShadows.Soft : ((s.Shadows.value == 1) ? LightShadows.Hard : LightShadows.None));
+				}
+			}
+		}
+		catch (Exception ex)
+		{
+			Debug.LogError(string.Format("Error applying shadows: {0}", ex));
+		}
+	}
+}

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+using JetBrains.Annotations;
+using Zenject;
+
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, true)]
+public class EnemyCampRepo : List<EnemyCampInfo>
+{
+}

@@ -1,0 +1,6 @@
+using System;
+
+[AttributeUsage(AttributeTargets.Class)]
+internal sealed class NotAffectedByConstructionJob : Attribute
+{
+}

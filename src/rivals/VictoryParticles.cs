@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AnotherEditor;
+using JetBrains.Annotations;
+using Signal;
+using UnityEngine;
+using Zenject;
+
+[global::Bind.Bind(global::Bind.Bind.From.New, global::Bind.Bind.As.Single)]
+public class VictoryParticles
+{
+    [NotNull] [Inject] private BorderController borderController;
+
+    [NotNull] [ItemNotNull] [Inject] private List<PlayerClaimCC> playerClaims;
+
+    [NotNull] [Inject] private TileEnumerator tileEnumerator;
+
+    [Inject]
+    private void Init([NotNull] MapWon victoryEvent) => victoryEvent.Listen(SpawnWinParticles);
+
+    private void SpawnWinParticles()
+    {
+        if (this == null)
+        {
+            return;
+        }
+
+        var playerClaimCCs = playerClaims.Where(c =>
+            c != null && c.transform != null &&
+            ExtGameObject.IsVisible(c.transform));
+
+        foreach (var pc in playerClaimCCs)
+        {
+            var pos = tileEnumerator.TilesAround(pc.gameObject, 10);
+
+            borderController.CreateExpansionParticles(pc, pos);
+        }
+    }
+}

@@ -1,0 +1,247 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Actions;
+using JetBrains.Annotations;
+using UnityEngine;
+using Zenject;
+
+[Bind(Bind.From.New, Bind.As.Single)]
+public class BehavioursProduction
+{
+    [Inject][UsedImplicitly][NotNull]
+    private RecipieUtil recipieUtil;
+
+    [Inject][UsedImplicitly][NotNull] [ItemNotNull]
+    private List<ManualWorkshopCC> manualWorkshops;
+
+    [Inject][UsedImplicitly][NotNull] [ItemNotNull]
+    private List<MiningJobCC> miningJobs;
+
+    [Inject][UsedImplicitly][NotNull] [ItemNotNull]
+    private List<UpgradeWorkshopCC> upgradeWorkshops;
+
+    [Inject][UsedImplicitly][NotNull] [ItemNotNull]
+    private List<RecyclingWorkshopCC> recyclingWorkshops;
+
+    [Inject][UsedImplicitly][NotNull] [ItemNotNull]
+    private List<PowerGeneratorCC> powerGenerators;
+
+    [Inject][UsedImplicitly][NotNull]
+    private TaskFactory taskFactory;
+
+    /// <summary>
+    /// returns a valid task or null
+    /// </summary>
+    [CanBeNull]
+    public Task Mine([NotNull] ActorCC actor)
+    {
+        if (actor.faction != Faction.Colony) return null;
+
+        foreach (var mj in miningJobs
+                    .AvailableElements()
+                    .Where(CanReachMiningJob)
+                    .Where(actor.CanAccess)
+                    .OrderByDistanceTo(actor))
+        {
+            if (mj == null) throw new NullReferenceException(nameof(mj));
+
+            var pos      = mj.SafePosition();
+            var metaInfo = mj.gameObject.GetMeta();
+            if (metaInfo == null)
+            {
+                Debug.LogError($"No meta for {mj}");
+                continue;
+            }
+
+            var targetType = mj.GetObjectType();
+            var offset = 0.125f;
+
+            var bc = mj.GetComponent<BoxCollider>();
+            if (bc != null) offset += (bc.bounds.size.x + bc.bounds.size.z) / 3f;
+
+            pos += (actor.SafePosition() - pos).normalized * offset;
+
+            var res = taskFactory.Task().Init(
+                            taskFactory.Goto().Init(pos, distance: 0.9f),
+                            taskFactory.Mine().Init(mj)
+                           );
+
+            res.SetTexts(targetType.localizedName);
+            res.SetExperienceFactorTier(mj.GetObjectType().baseInfo.Tier);
+            return res;
+        }
+
+        return null;
+    }
+
+    [Pure]
+    [ContractAnnotation("null => false")]
+    public static bool CanReachMiningJob([CanBeNull] Component arg)
+    {
+        return arg                  != null &&
+               CanReachMiningJob(arg.gameObject);
+    }
+
+    [Pure]
+    [ContractAnnotation("null => false")]
+    public static bool CanReachMiningJob([CanBeNull] GameObject arg)
+    {
+        if (arg == null) return false;
+
+        return
+            CanReach(arg, -1, 0) ||
+            CanReach(arg, 1,  0) ||
+            CanReach(arg, 0, -1) ||
+            CanReach(arg, 0,  1);
+    }
+
+    private static bool CanReach([NotNull] GameObject arg, int dx, int dy)
+    {
+        var tile = TileManager.Get(arg, dx, dy);
+        if (tile?.IsWalkable() != true) return false;
+        if (tile.stuffOnTile.Any(s => s.GetObjectType().baseInfo.AddCollider)) return false;
+        return true;
+    }
+
+    private static int WorkshopJobOrder([CanBeNull] ManualWorkshopCC workshop, [CanBeNull] Recipe job)
+    {
+        if ((workshop == null) || job == null)          return default;
+        if (job.outputs.Length                   == 0)  return default;
+        var type = job.outputs[0];
+        if (type == null)                               return default;
+
+        var stockpiles = workshop
+                         .outputStockpiles
+                         .Where(s => s != null && s.CanTakeMoreOf(type));
+        if (!stockpiles.Any())                          return default;
+
+        return stockpiles.Max(s => s.GetPriority());
+    }
+
+    [CanBeNull]
+    private Task CreateProductionTask([NotNull]                                     ManualWorkshopCC              workshop,
+                                      [NotNull]                                     Recipe                        job,
+                                      [NotNull]                                     List<Tile>                    outputplaces,
+                                      [NotNull] [ItemNotNull] List<GameObject> ingredients)
+    {
+        var res         = taskFactory.Task().Init();
+        var inputSpotIndex = 0;
+        var inputSpots  = workshop.InputSpots();
+        foreach (var placeInfo in ingredients)
+        {
+            res.actions.Add(taskFactory.Goto().Init(placeInfo));
+            res.actions.Add(taskFactory.Pickup().Init(placeInfo));
+
+            var buildingInputpos = inputSpots[inputSpotIndex % inputSpots.Length];
+            res.actions.Add(taskFactory.Goto().Init(buildingInputpos, distance: 0.9f));
+            res.actions.Add(taskFactory.Drop().Init(TileManager.GetNotNull(buildingInputpos), placeInfo, buildingInputpos));
+            inputSpotIndex++;
+        }
+
+        // go to crafting located at the crafting spot
+        res.actions.Add(
+                        taskFactory.Goto().Init(workshop.GetInteractionSpotGlobal(0),
+                                                workshop.GetInteractionRotationGlobal(0),
+                                                true,
+                                                0.9f
+                                               )
+                       );
+        
+        // do crafting   
+        res.actions.Add(taskFactory.Produce().Init(workshop, job, ingredients, outputplaces));
+
+        return res;
+    }
+
+    [CanBeNull]
+    public Task Power([NotNull] ActorCC actor)
+    {
+        var stations = powerGenerators
+                      .AvailableElements()
+                      .AvailableElements()
+                      .Where(w => w.enabled && actor.CanAccess(w))
+                      ;
+
+        foreach (var station in stations)
+            return taskFactory.Task().Init(
+                                           taskFactory.Goto().Init(station.GetInteractionSpotGlobal(index: 0),
+                                                                   station.GetInteractionRotationGlobal(index: 0),
+                                                                   true,
+                                                                   0.9f
+                                                                  ),
+                                           taskFactory.Power().Init(station)
+                                          );
+
+        return null;
+    }
+
+    [CanBeNull]
+    public Task Recycle([NotNull] ActorCC actor)
+    {
+        if (actor.faction != Faction.Colony) return null;
+
+        var workshops = recyclingWorkshops
+                       .AvailableElements()
+                       .Where(w => w.enabled  && actor.CanAccess(w)  && actor.workSystem.preference.GetWorkshopPriority(w.type.name))
+                       .OrderByDistanceTo(actor)
+                       ;
+
+        foreach (var workshop in workshops)
+        {
+            if (workshop==null) continue;
+            if (workshop.gameObject==null) continue;
+
+            var recipieToRecycle = workshop.GetItemToRecycle();
+            if (recipieToRecycle.Item1 == null) continue;
+
+            var its = recipieToRecycle.Item2.inputs.ToArray();
+            var spots =  workshop.outputStockpiles.FreeTiles(its);
+            if (spots==null) continue;
+            
+            return taskFactory.Task().Init(
+                             taskFactory.Goto().Init(recipieToRecycle.Item1),
+                             taskFactory.Pickup().Init(recipieToRecycle.Item1),
+                             taskFactory.Goto().Init(workshop.gameObject),
+                             taskFactory.Drop().Init(TileManager.GetNotNull(workshop), recipieToRecycle.Item1),
+                             taskFactory.Recycle().Init(workshop, recipieToRecycle.Item1, spots)
+                                                 )
+                       
+                       .SetExperienceFactorTier(recipieToRecycle.Item1.GetObjectType().baseInfo.Tier)
+                       ;
+        }
+
+        return null;
+    }
+    
+
+    private GameObject GetFromEquipmentStockpileInfo(ObjectType typea, int quality, GameObject itema, GameObject itemb)
+    {
+        var goodStations = upgradeWorkshops
+                          .Concat<ManualWorkshopCC>(manualWorkshops)
+                          .Where(m=>m != null)
+                          .SelectMany(w => w.inputStockpiles)
+                          .Where(s => s != null && s.GetTypeFilter()
+                                                    .AcceptsType(typea, quality)
+                                             && s.GetTiles().Contains(itema.GetTile())
+                                )
+                          .SelectMany(s => s.Inventory)
+                          .FirstOrDefault();
+
+        if (goodStations)
+            return goodStations;
+
+        var AvaiableStations = upgradeWorkshops
+                              .Concat<ManualWorkshopCC>(manualWorkshops)
+                              .Where(m=>m != null)
+                              .SelectMany(w => w.inputStockpiles)
+                              .Where(s => s != null &&s.GetTypeFilter()
+                                                       .AcceptsType(typea, quality)
+                                                && s.GetTiles().Contains(itemb.GetTile())
+                                )
+                              .SelectMany(s => s.Inventory)
+                              .FirstOrDefault();
+
+        return AvaiableStations;
+    }
+}
