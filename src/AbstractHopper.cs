@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Embark.Game;
 using JetBrains.Annotations;
 using UnityEngine;
 

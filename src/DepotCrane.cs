@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Embark.Game;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
@@ -242,9 +241,9 @@ public class DepotCrane
 
     public void Destroy()
     {
-        objectDestroyer.Destroy(frameObject, suppressEffectsAndSounds: true);
-        objectDestroyer.Destroy(craneObject, suppressEffectsAndSounds: true);
-        objectDestroyer.Destroy(hookObject, suppressEffectsAndSounds: true);
+        objectDestroyer.Destroy(frameObject, true);
+        objectDestroyer.Destroy(craneObject, true);
+        objectDestroyer.Destroy(hookObject, true);
         if (goodBeingTransported != null && goodBeingTransported.activeSelf)
         {
             goodBeingTransported.GetTile()?.ProcessDrop(in goodBeingTransported);

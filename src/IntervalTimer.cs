@@ -3,7 +3,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, _order: 63)]
+[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, false)]
 public class IntervalTimer : MonoBehaviour
 {
     [Inject][NotNull] private Signal.EverySecond everySecond;

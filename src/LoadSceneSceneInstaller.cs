@@ -1,15 +1,11 @@
 using Zenject;
 
 [Bind(Bind.From.ComponentInHierarchy)]
-public class LoadSceneSceneInstaller : MonoInstaller<MainMenuSceneInstaller>
+public class LoadSceneSceneInstaller : MonoInstaller<LoadSceneSceneInstaller>
 {
 	public override void InstallBindings()
 	{
-		GeneralDependencies.GeneralBindings(Container,
-		    eventSystem:false,
-		    audio:false,
-		    loadingQueue:true,
-		    camera:false);
+		GeneralDependencies.GeneralBindings(Container, Bind.SceneLoader);
 		
 		ExtInjection.SetActiveContainer(Container);
 	}

@@ -107,8 +107,8 @@ public class MainMenuController : MonoBehaviour
 		clearWorld.Fire();
 		CodeReflectionBinder.BufferSharedBindings();
 		sceneLoader.LoadSceneAsync(SceneNames.GameLoader,
-		    loadSceneMode: LoadSceneMode.Single,
-		    containerAspect: SetupContainer);
+		    loadMode: LoadSceneMode.Single,
+		    extraBindings: SetupContainer);
 	}
 
 	private void SetupContainer([NotNull] DiContainer Container)

@@ -2,7 +2,6 @@ using System;
 using Pathfinding;
 using Pathfinding.RVO;
 using JetBrains.Annotations;
-using Prilatia;
 using UnityEngine;
 using Zenject;
 using Object = UnityEngine.Object;

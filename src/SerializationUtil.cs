@@ -10,11 +10,11 @@ using UnityEngine;
 
 public static class SerializationUtil {
 
-    public static void GameObjectToString ([CanBeNull] GameObject gameObject, ref string rep) {
+    public static void GameObjectToString ([CanBeNull] this GameObject gameObject, ref string rep) {
         rep = !gameObject ? "" : gameObject.name;
     }
     
-    public static void MonoBehaviourToString ([CanBeNull] MonoBehaviour behaviour, ref string rep) {
+    public static void MonoBehaviourToString ([CanBeNull] this MonoBehaviour behaviour, ref string rep) {
         if (!behaviour || !behaviour.gameObject) {
             rep = "";
             return;
@@ -26,14 +26,14 @@ public static class SerializationUtil {
         rep = !zone ? "" : zone.gameObject.name;
     }
     
-    public static void GameObjectListToString ([NotNull] IEnumerable<GameObject> gameObjects, ref List<string> rep) {
+    public static void GameObjectListToString ([NotNull] this IEnumerable<GameObject> gameObjects, ref List<string> rep) {
         rep = gameObjects
             .Where(e => e != null)
             .Select(go => go.name)
             .ToList();
     }
 
-    public static void MonoBehaviourListToString ([NotNull] IEnumerable<MonoBehaviour> behaviours, ref List<string> rep) {
+    public static void MonoBehaviourListToString ([NotNull] this IEnumerable<MonoBehaviour> behaviours, ref List<string> rep) {
         if (behaviours == null) throw new ArgumentNullException(nameof(behaviours));
         GameObjectListToString(
             behaviours
@@ -93,7 +93,7 @@ public static class SerializationUtil {
         }
     }
 
-    public static void StringToMonoBehaviourList<T> ([CanBeNull] List<string> rep, [NotNull] List<T> behaviours) where T : MonoBehaviour {
+    public static void StringToMonoBehaviourList<T> ([CanBeNull] this List<string> rep, [NotNull] List<T> behaviours) where T : MonoBehaviour {
         if (behaviours == null) throw new ArgumentNullException(nameof(behaviours));
         behaviours.Clear();
         if (rep == null) {

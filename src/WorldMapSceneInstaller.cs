@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using VolumetricFogAndMist;
 using Zenject;
 
-public class WorldMapSceneInstaller : MonoInstaller<SceneInstaller>
+public class WorldMapSceneInstaller : MonoInstaller<WorldMapSceneInstaller>
 {
     public override void InstallBindings()
     {

@@ -2,17 +2,16 @@ using UnityEngine;
 using Zenject;
 
 [CreateAssetMenu(menuName = "Collections/Audio")]
-[Bind(from: Bind.From.PrefabInstance, copyFromParent: true, resourcesPath: "audio/AudioCollection",
-    contractProvider: Bind.Programmer)]
+[Bind(Bind.From.PrefabInstance, prefab: "audio/AudioCollection")]
 public class AudioCollection : ScriptableObject
 {
-    [Header(text: "Ambient sounds")]
+    [Header(header: "Ambient sounds")]
     public SimpleAudioCollection WaterAmbiance;
 
     public SimpleAudioCollection Thunder;
 
     [Space(height: 10f)]
-    [Header(text: "Task related sounds")]
+    [Header(header: "Task related sounds")]
     public SimpleAudioCollection Construct;
 
     public SimpleAudioCollection Deconstruct;
@@ -34,15 +33,15 @@ public class AudioCollection : ScriptableObject
     public SimpleAudioCollection MineWood;
 
     [Space(height: 10f)]
-    [Header(text: "Combat sounds")]
+    [Header(header: "Combat sounds")]
     public SimpleAudioCollection MeleeCombat;
 
     [Space(height: 10f)]
-    [Header(text: "Need sounds")]
+    [Header(header: "Need sounds")]
     public SimpleAudioCollection Drink;
 
     [Space(height: 10f)]
-    [Header(text: "Animal sounds")]
+    [Header(header: "Animal sounds")]
     public SimpleAudioCollection Cow;
 
     public SimpleAudioCollection Pig;
@@ -58,7 +57,7 @@ public class AudioCollection : ScriptableObject
     public SimpleAudioCollection Owl;
 
     [Space(height: 10f)]
-    [Header(text: "UI jingles")]
+    [Header(header: "UI jingles")]
     public SimpleAudioCollection JingleObjectiveComplete;
 
     public SimpleAudioCollection JingleMessage;
@@ -72,7 +71,7 @@ public class AudioCollection : ScriptableObject
     public SimpleAudioCollection JingleNegativeMessage;
 
     [Space(height: 10f)]
-    [Header(text: "UI other")]
+    [Header(header: "UI other")]
     public SimpleAudioCollection Click;
 
     public SimpleAudioCollection PlaceBuilding;

@@ -5,7 +5,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(from: Bind.From.New, copyFromParent: true, contractProvider: Bind.Programmer)]
+[Bind(Bind.From.New)]
 internal class AudioUtil
 {
     [InjectOptional]

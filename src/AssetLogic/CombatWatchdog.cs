@@ -4,7 +4,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(from: Bind.From.New, copyFromParent: true, contractProvider: 1)]
+[Bind(Bind.From.New, scene: Bind.SceneMain)]
 public class CombatWatchdog
 {
     public bool IsInCombat;
@@ -36,13 +36,13 @@ public class CombatWatchdog
         {
             this.IsInCombat = true;
 
-            this.eventHappened.Fire(messageInfo: new MessageInfo(
-                msg: this.localization.Get("Message.CombatInProgress", playerActorInCombat.Meta().givenname),
-                opt1: "Fight",
-                targetGameObject: playerActorInCombat.gameObject,
-                cell: TileManager.Get(c: playerActorInCombat),
-                messageType: MessageInfo.EJingle.Neutral,
-                once: true));
+            this.eventHappened.Fire(new MessageInfo(
+                text: this.localization.Get("Message.CombatInProgress", playerActorInCombat.Meta().givenname),
+                icon: "Fight",
+                go: playerActorInCombat.gameObject,
+                place: TileManager.Get(playerActorInCombat),
+                jingle: MessageInfo.EJingle.Neutral,
+                autodestroy: true));
         }
 
         if (playerActorInCombat == null && this.IsInCombat)

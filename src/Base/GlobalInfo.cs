@@ -5,7 +5,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, isNonLazy: true, condition: null)]
+[Bind(Bind.From.New, Bind.As.Single, false, useAcrossScenes: true)]
 public class GlobalInfo
 {
     public enum GameType

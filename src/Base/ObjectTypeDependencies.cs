@@ -1,6 +1,5 @@
 using System;
 using Cinemachine;
-using Context.ExtensionMethods;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,6 @@
 using System;
 
 [Serializable]
-[Documentation(Info = "Info for foundations (make a tile buildable).", Type = Documentation.EInfoType.Building)]
+[Documentation("Info for foundations (make a tile buildable).", DocumentationAttribute.EInfoType.Building)]
 public class FoundationInfo : ComponentInfo {
 }

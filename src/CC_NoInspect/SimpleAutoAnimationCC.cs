@@ -5,18 +5,18 @@ using UnityEngine;
 using Zenject;
 
 [Serializable]
-[Documentation(Info = "Information regarding the voxel model.", 
-               Type = Documentation.EInfoType.General)]
+[Documentation("Information regarding the voxel model.", 
+               DocumentationAttribute.EInfoType.General)]
 public class SimpleAutoAnimationInfo : ComponentInfo {
-  [Documentation(Info="Destroy after animation cycle.", 
+  [Documentation("Destroy after animation cycle.", 
                     Unimplemented=false)]
   public bool DestroyAfterCycle;
   public override Type InstantiationType => typeof(SimpleAutoAnimationCC);
 
-  [Documentation(Info="Number of frames.", 
+  [Documentation("Number of frames.", 
                     Unimplemented=false)]
   public int Frames = 1;
-  [Documentation(Info = "time per Frame.",
+  [Documentation("time per Frame.",
                  Unimplemented = false)]
   public float TimePerFrame = 1;
 }

@@ -1,14 +1,13 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using Base.Core;
 using JetBrains.Annotations;
 using ModestTree;
 using UnityEngine;
 using Zenject;
 using Debug = UnityEngine.Debug;
 
-[Bind(Bind.From.New, Bind.As.Single, allowAlreadyBound: true)]
+[Bind(Bind.From.New, Bind.As.Single)]
 public class CollectionModificationProcessor {
 
     public void Apply([NotNull] InfoCollection changes, [NotNull] InfoCollection original) {

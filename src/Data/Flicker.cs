@@ -1,4 +1,3 @@
-using Base;
 using JetBrains.Annotations;
 using UnityEngine;
 

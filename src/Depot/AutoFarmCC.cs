@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Embark.Game;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
@@ -90,7 +89,7 @@ public class AutoFarmCC : PickerCC<AutoFarmInfo>, IProductionStatus, IWarningFla
                     throw new NullReferenceException("crane");
                 }
 
-                return new Depot.DepotCraneTransportJob(crane, item, exitTile, targetPositionOnTile: null);
+                return new Depot.DepotCraneTransportJob(crane, item, exitTile, targetPosition: null);
             }
         }
 

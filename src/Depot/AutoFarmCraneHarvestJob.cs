@@ -1,5 +1,4 @@
 using System;
-using Embark.Game;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
@@ -16,7 +15,7 @@ public class AutoFarmCraneHarvestJob : Depot.AbstractCraneJob
 
 
     public AutoFarmCraneHarvestJob([NotNull] DepotCrane crane, [NotNull] PlantCC plant, [NotNull] Tile targetTile, [NotNull] MiningExecutor miningExecutor)
-        : base(crane, targetTile, targetPositionOnTile: null, randomRotationAngle: null, startPositionBias: 1f / 12, endPositionBias: 0.25f)
+        : base(crane, targetTile, targetPosition: null, startbias: 1f / 12, endbias: 0.25f)
     {
         if (crane == null)
         {

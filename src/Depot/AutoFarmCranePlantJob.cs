@@ -20,7 +20,7 @@ public class AutoFarmCranePlantJob : Depot.AbstractCraneJob
     private ObjectTypeRepo objectTypeRepo;
 
     public AutoFarmCranePlantJob([NotNull] DepotCrane crane, [NotNull] Tile seedTile, [NotNull] Tile targetTile, [NotNull] ObjectType plantType, [NotNull] ObjectFactory objectFactory, [NotNull] ObjectTypeRepo objectTypeRepo)
-        : base(crane, targetTile, targetPositionOnTile: null, randomRotationAngle: null, startPositionBias: 0.25f, endPositionBias: 1f / 12)
+        : base(crane, targetTile, targetPosition: null, startbias: 0.25f, endbias: 1f / 12)
     {
         if (seedTile == null)
         {

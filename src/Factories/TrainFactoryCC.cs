@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using JetBrains.Annotations;
 using Signal;
-using Stuff;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.Events;

@@ -365,7 +365,7 @@ public class CargoHold : UnityEngine.ISerializationCallbackReceiver {
     }
 
     [JetBrains.Annotations.NotNull]
-    public ItemStorage Get([JetBrains.Annotations.NotNull] ObjectType type, int quality) {
+    public ItemStorage Get([JetBrains.Annotations.NotNull] ObjectType type, int quality = 0) {
         if (type == null) {
             throw new System.ArgumentNullException("type");
         }
@@ -373,7 +373,7 @@ public class CargoHold : UnityEngine.ISerializationCallbackReceiver {
     }
 
     [JetBrains.Annotations.NotNull]
-    public ItemStorage Get([JetBrains.Annotations.NotNull] string type, int quality) {
+    public ItemStorage Get([JetBrains.Annotations.NotNull] string type, int quality = 0) {
         int key = type.GetHashCode() + quality;
         if (!bufferedStorage.ContainsKey(key)) {
             ItemStorage storage = storages.SingleOrDefault(e => e.type == type && e.quality == quality);
@@ -449,7 +449,7 @@ public class CargoHold : UnityEngine.ISerializationCallbackReceiver {
     }
 
     [JetBrains.Annotations.NotNull]
-    public System.Collections.Generic.List<(ObjectType, int, int)> GetLoadedTypes() {
+    public System.Collections.Generic.List<(ObjectType type, int quality, int amount)> GetLoadedTypes() {
         var loadedTypes = new System.Collections.Generic.List<(ObjectType, int, int)>();
         foreach (ItemStorage storage in storages.Where(s => s.content > 0)) {
             if (storage.objectType != null) {

@@ -3,10 +3,10 @@ using UnityEngine;
 using Zenject;
 
 [Bind(
- from: Bind.From.New,
- to: Bind.As.Transient,
- copy: true, id: null,
- concrete: null)]
+ bindFrom: Bind.From.New,
+ bindAs: Bind.As.Transient,
+ lazy: true, prefab: null,
+ arguments: null)]
 public class PerlinNoiseQuantizer
 {
     private float cutoff0 = 0.1f;

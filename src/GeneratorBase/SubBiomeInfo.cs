@@ -39,10 +39,10 @@ public class SubBiomeInfo : ComponentInfo
 }
 
 [Bind(
-    from: Bind.From.New,
-    to: Bind.As.Single,
-    copy: true, id: null,
-    concrete: null)]
+    bindFrom: Bind.From.New,
+    bindAs: Bind.As.Single,
+    lazy: true, prefab: null,
+    arguments: null)]
 public class SubBiomeSpawner
 {
     [NotNull]

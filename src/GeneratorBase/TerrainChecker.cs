@@ -8,10 +8,10 @@ using Zenject;
 /// which cannot be reached from the rest of the walkable terrain.
 /// </summary>
 [Bind(
-    from: Bind.From.New,
-    to: Bind.As.Single,
-    copy: true, id: null,
-    concrete: null)]
+    bindFrom: Bind.From.New,
+    bindAs: Bind.As.Single,
+    lazy: true, prefab: null,
+    arguments: null)]
 public class TerrainChecker
 {
     public bool CheckForNoUnreachables([NotNull] PerlinNoiseGenerator terraingenerator)

@@ -6,10 +6,10 @@ using UnityEngine;
 using Zenject;
 
 [Bind(
-        from: Bind.From.New,
-        to: Bind.As.Single,
-        copy: true, id: null,
-        concrete: null)]
+        bindFrom: Bind.From.New,
+        bindAs: Bind.As.Single,
+        lazy: true, prefab: null,
+        arguments: null)]
 public class TerrainLevelAdjuster
 {
     [Inject, NotNull] private TerrainChecker terrainChecker;

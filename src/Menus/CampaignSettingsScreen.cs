@@ -136,8 +136,8 @@ public class CampaignSettingsScreen : ModalPanel
 
 		CodeReflectionBinder.BufferSharedBindings();
 		sceneLoader.LoadSceneAsync(SceneNames.WorldMap,
-		    loadSceneMode: LoadSceneMode.Single,
-		    containerAspect: SetupContainer,
+		    loadMode: LoadSceneMode.Single,
+		    extraBindings: SetupContainer,
 		    LoadSceneRelationship.None);
 	}
 

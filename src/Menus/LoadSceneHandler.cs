@@ -22,8 +22,8 @@ public class LoadSceneHandler : MonoBehaviour
 
 		CodeReflectionBinder.BufferSharedBindings();
 		sceneLoader.LoadSceneAsync(SceneNames.MainScene,
-		    loadSceneMode: LoadSceneMode.Single,
-		    containerAspect: ExtraBindings);
+		    loadMode: LoadSceneMode.Single,
+		    extraBindings: ExtraBindings);
 	}
 
 	private void ExtraBindings([NotNull] DiContainer c)

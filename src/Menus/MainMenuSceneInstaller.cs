@@ -5,7 +5,7 @@ public class MainMenuSceneInstaller : MonoInstaller<MainMenuSceneInstaller>
 {
 	public override void InstallBindings()
 	{
-		GeneralDependencies.GeneralBindings(Container, uiCanvas: true);
+		GeneralDependencies.GeneralBindings(Container, Bind.SceneMenu);
 		BindMap();
 
 		Container.Bind<ParticleSpawner>()

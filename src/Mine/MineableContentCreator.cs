@@ -2,11 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
-using Schedule;
 using UnityEngine;
 using Zenject;
 
-[Bind(false)]
+[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, false)]
 public class MineableContentCreator : AbstractSystem<MineableInfo>
 {
     [NonSerialized] [NotNull] public List<GameObject> MineableGameObjects = new List<GameObject>();

@@ -1,5 +1,4 @@
 using System;
-using Schedule;
 
 [Serializable]
 [Documentation("Things that can be mined, e.g. trees", DocumentationAttribute.EInfoType.Scenery)]

@@ -7,28 +7,28 @@ using UnityEngine;
 [Documentation("Need type. (e.g. food or drink)", DocumentationAttribute.EInfoType.General)]
 public class AudioClipInfo : ComponentInfo
 {
-    [Documentation(info: "(Internal)")]
+    [Documentation("(Internal)")]
     public List<AudioClip> AudioClips;
 
-    [Documentation(info: "Base level of the volume (1=100%).")]
+    [Documentation("Base level of the volume (1=100%).")]
     public float BaseVolume = 1f;
 
-    [Documentation(info: "Random variance of the volume.")]
+    [Documentation("Random variance of the volume.")]
     public float VolumeVariance = 0.25f;
 
-    [Documentation(info: "Base level of the pitch.")]
+    [Documentation("Base level of the pitch.")]
     public float BasePitch = 1f;
 
-    [Documentation(info: "Random variance of the pitch.")]
+    [Documentation("Random variance of the pitch.")]
     public float PitchVariance = 0.1f;
 
-    [Documentation(info: "Number of variations.")]
+    [Documentation("Number of variations.")]
     public int Variations = 1;
 
-    [Documentation(info: "Priority (lower = more likely to play).")]
+    [Documentation("Priority (lower = more likely to play).")]
     public int Priority = 100;
 
     [NotNull]
-    [Documentation(info: "Link to where this file is from. (Optional, in case of copyright questions)")]
+    [Documentation("Link to where this file is from. (Optional, in case of copyright questions)")]
     public string Source = "?";
 }

@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Zenject;
 
-[Bind(from: Bind.From.NewComponentOnNewGameObject, copyFromParent: true, contractProvider: Bind.Programmer)]
+[Bind(Bind.From.NewComponentOnNewGameObject)]
 public class AudioClipRepo : MonoBehaviour
 {
     [Inject]
@@ -81,8 +81,8 @@ public class AudioClipRepo : MonoBehaviour
 
         using (var www =
             ExtGameObjectComponents.NN(
-                meInstance: UnityWebRequestMultimedia.GetAudioClip(uri: filename, audioType: AudioType.WAV),
-                name: "?"))
+                UnityWebRequestMultimedia.GetAudioClip(uri: filename, audioType: AudioType.WAV),
+                "?"))
         {
             yield return www.Send();
 

@@ -3,7 +3,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(from: Bind.From.New, copyFromParent: false, contractProvider: 1, fromSystem: false)]
+[Bind(Bind.From.New, Bind.As.Single, false, scene: Bind.SceneMain)]
 public class AudioPlayerSystem
 {
     [Inject]
@@ -18,9 +18,9 @@ public class AudioPlayerSystem
     private void Init([NotNull] Signal.SoundEvent soundEvent,
         [NotNull] Signal.AmbienceEvent ambienceEvent)
     {
-        soundEvent.Listen(callback: (x, y) => { this.OnEvent(name: x, go: y, ambience: false); });
+        soundEvent.Listen(listener: (x, y) => { this.OnEvent(name: x, go: y, ambience: false); });
 
-        ambienceEvent.Listen(callback: (x, y) => { this.OnEvent(name: x, go: y, ambience: true); });
+        ambienceEvent.Listen(listener: (x, y) => { this.OnEvent(name: x, go: y, ambience: true); });
     }
 
     private void OnEvent([CanBeNull] string name, [CanBeNull] GameObject go, bool ambience)

@@ -74,7 +74,7 @@ public class BuildingCC<T> : WorldObjectController<T>, IDeconstructable, IBuildi
                                                   Vector3.forward
                                                   + objectType.baseInfo.Size * (0.4f - 0.8f * Random.value) *
                                                   Vector3.right;
-                smokeCloudEvent.Fire(position);
+                smokeCloudEvent.Fire(position, 0f, null);
             }
 
             yield return null;

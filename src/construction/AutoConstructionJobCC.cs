@@ -42,7 +42,7 @@ public class AutoConstructionJobCC : ConstructionJobCC
 
     public bool CanBuild()
     {
-        ingredients = recipieUtil.FetchIngredients(recipieUtil.BuiltFrom(type));
+        ingredients = recipieUtil.FetchIngredients(recipieUtil.BuiltFrom(type), null);
 
         return ingredients != null;
     }

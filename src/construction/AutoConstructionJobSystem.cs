@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Bind;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;

@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AnotherEditor;
 using JetBrains.Annotations;
 using Signal;
 using UnityEngine;
 using Zenject;
 
-[global::Bind.Bind(global::Bind.Bind.From.New, global::Bind.Bind.As.Single)]
+[global::Bind(global::Bind.From.New, global::Bind.As.Single)]
 public class VictoryParticles
 {
     [NotNull] [Inject] private BorderController borderController;

@@ -10,7 +10,7 @@ using JetBrains.Annotations;
 /// and follow this object
 /// </summary>
 [AddComponentMenu("G/CameraTarget")]
-[Bind(Bind.From.ComponentInHierarchy, Bind.As.Single, sceneBind:true, interfaceNotObject:true)]
+[Bind(Bind.From.ComponentInHierarchy, Bind.As.Single)]
 public class CameraTarget : MonoBehaviour
 {
     public Vector3 linearspeed;

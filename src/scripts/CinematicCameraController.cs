@@ -7,7 +7,7 @@ using JetBrains.Annotations;
 /// <summary>
 /// Moves between specified camera positions.
 /// </summary>
-[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, sceneBind:true, interfaceNotObject:true)]
+[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single)]
 public class CinematicCameraController : MonoBehaviour
 {
     [Inject, NotNull]

@@ -6,7 +6,7 @@ using JetBrains.Annotations;
 /// <summary>
 /// Sets up a camera view to slowly rotate around the specified center point.
 /// </summary>
-[Bind(Bind.From.ComponentInHierarchy, Bind.As.Single, sceneBind:true, interfaceNotObject:true, executionOrder:63)]
+[Bind(Bind.From.ComponentInHierarchy, Bind.As.Single)]
 public class DioramaCameraController : MonoBehaviour
 {
     public float RotationSpeed;

@@ -2,7 +2,7 @@ using UnityEngine;
 using Zenject;
 using JetBrains.Annotations;
 
-[Bind(Bind.From.ComponentInHierarchy, Bind.As.Single, sceneBind:true, interfaceNotObject:true)]
+[Bind(Bind.From.ComponentInHierarchy, Bind.As.Single)]
 public class ScreenPositionManager : MonoBehaviour
 {
     public class ScreenState

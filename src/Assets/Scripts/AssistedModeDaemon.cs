@@ -1,10 +1,9 @@
 using System.Linq;
-using Helpers.TypedSignal;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(from: Bind.From.New, to: Bind.As.Single, lazy: false, number: 1, condition: null)]
+[Bind(bindFrom: Bind.From.New, bindAs: Bind.As.Single, lazy: false, scene: 1)]
 public class AssistedModeDaemon
 {
     [Inject]

@@ -3,7 +3,7 @@ using UnityEngine;
 using VolumetricFogAndMist;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, copyIntoAllSubContainers:true)]
+[Bind(Bind.From.New, Bind.As.Single)]
 public class FogUpdater
 {
     bool inited;

@@ -4,7 +4,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(from: Bind.From.New, to: Bind.As.Single, lazy: true, number: 63, condition: null)]
+[Bind(bindFrom: Bind.From.New, bindAs: Bind.As.Single, lazy: true, scene: 63)]
 public class PathLibrary
 {
     [NotNull]

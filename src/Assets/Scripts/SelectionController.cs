@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
 using UnityEngine;
-using VoxelStuff;
 using Zenject;
 
 [Bind(Bind.From.New, Bind.As.Single, true, null, null, 9, false)]

@@ -130,7 +130,7 @@ public class SettlerHeadCreator
             if (variation == null) throw new NullReferenceException(nameof(variation));
             uiRepo.LabelIcon(IconPanel)
                 .UIIcon(variation.Last()?.icon)
-                .UIColorImage()
+                .UIColorImage(Color.white)
                 .UIAction(() => smc.SetSortFunction(
                               a => a == null
                                   ? 0

@@ -99,7 +99,7 @@ namespace Tests
             AssertThat(this.LefAction<Eat>() != null);
             AssertThat(!food.Available());
             AssertThat(Tile55.itemsOnTile.Count() == 1);
-            objectDestroyer.Destroy(food, immediately: true);
+            objectDestroyer.Destroy(food, true);
             AssertThat(Tile55.itemsOnTile.Count() == 0);
             yield return this.WaitForTaskCompletion<Eat>(Lef, 20.0f);
             RunGeneralConsistencyTests();

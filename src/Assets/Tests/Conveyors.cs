@@ -14,7 +14,7 @@ namespace Tests {
 		/// Standard one-in-one-out
 		[UnityTest]
 		public IEnumerator _1OneDirection() {
-			Make("conveyorBeltStraight", x:3, y:5, angle:90);
+			Make("conveyorBeltStraight", x:3, y:5, rot:90);
 			var conveyor1 = Make<ConveyorBeltCC>("conveyorBeltStraight", 4, 5, 90);
 			var dist = Make<ConveyorBeltCC>("conveyorDistributor", 5, 5, 0);
 			Make("conveyorBeltStraight", 6, 5, 90);
@@ -39,11 +39,11 @@ namespace Tests {
 		/// output set to 90 deg (to the sides), input set from the front
 		[UnityTest]
 		public IEnumerator _2Edge() {
-			Make("conveyorBeltStraight", x:3, y:5, angle:90);
+			Make("conveyorBeltStraight", x:3, y:5, rot:90);
 			var conveyor1 = Make<ConveyorBeltCC>("conveyorBeltStraight", 4, 5, 90);
 
 			var dist = Make<ConveyorBeltCC>("conveyorDistributor", 5, 5, 0);
-			var conveyor2 = Make<ConveyorBeltCC>("conveyorBeltStraight", 5, 6, angle: 90);
+			var conveyor2 = Make<ConveyorBeltCC>("conveyorBeltStraight", 5, 6, rot: 90);
 			Make("conveyorBeltStraight", 6, 6, 90);
 			Make("conveyorBeltStraight", 7, 6, 90);
 
@@ -70,12 +70,12 @@ namespace Tests {
 		/// _2Edge with two outputs
 		[UnityTest, Timeout(60*1000)]
 		public IEnumerator _3MultipleOutputs() {
-			Make("conveyorBeltStraight", x:3, y:5, angle:90);
-			Make("conveyorBeltStraight", x:4, y:5, angle:90);
+			Make("conveyorBeltStraight", x:3, y:5, rot:90);
+			Make("conveyorBeltStraight", x:4, y:5, rot:90);
 
 			var dist = Make<ConveyorBeltCC>("conveyorDistributor", 5, 5, 0);
 
-			Make("conveyorBeltStraight", 5, 6, angle: 90);
+			Make("conveyorBeltStraight", 5, 6, rot: 90);
 			Make("conveyorBeltStraight", 6, 6, 90);
 			Make("conveyorBeltStraight", 7, 6, 90);
 
@@ -121,12 +121,12 @@ namespace Tests {
 		[UnityTest]
 		public IEnumerator _4TwoInTwoOut() {
 
-			Make("conveyorBeltStraight", x:3, y:5, angle:90);
-			Make("conveyorBeltStraight", x:4, y:5, angle:90);
+			Make("conveyorBeltStraight", x:3, y:5, rot:90);
+			Make("conveyorBeltStraight", x:4, y:5, rot:90);
 
 			var dist = Make<ConveyorBeltCC>("conveyorDistributor", 5, 5, 0);
 
-			Make("conveyorBeltStraight", 5, 6, angle: 90);
+			Make("conveyorBeltStraight", 5, 6, rot: 90);
 			Make("conveyorBeltStraight", 6, 6, 90);
 			Make("conveyorBeltStraight", 7, 6, 90);
 
@@ -175,10 +175,10 @@ namespace Tests {
         /// _2Edge but with depot and nothing beyond it except a dead end that the items should just continue to
         [UnityTest, Timeout(120*1000)]
         public IEnumerator _5DistAndDepot() {
-			Make("conveyorBeltStraight", x:3, y:5, angle:90);
-			Make("conveyorBeltStraight", x:4, y:5, angle:90);
+			Make("conveyorBeltStraight", x:3, y:5, rot:90);
+			Make("conveyorBeltStraight", x:4, y:5, rot:90);
 
-			Make("conveyorBeltStraight", 5, 6, angle: 90);
+			Make("conveyorBeltStraight", 5, 6, rot: 90);
 			Make("conveyorBeltStraight", 6, 6, 90);
 			Make("conveyorBeltStraight", 7, 6, 90);
 
@@ -190,14 +190,14 @@ namespace Tests {
 			Make("conveyorBeltStraight", 7, 4, 90);
 
 			yield return null;
-			var dist = Make("conveyorDistributor", x:5, y:5, angle:0);
+			var dist = Make("conveyorDistributor", x:5, y:5, rot:0);
 			yield return null;
 			var depot = Make("Depot5x5", 11, 5 , faction: Faction.Neutral);
 			yield return null;
 
-			Make("Inserter", x: 8, y: 4, angle: 90);
-			Make("Inserter", x: 8, y: 5, angle: 90);
-			Make("Inserter", x: 8, y: 6, angle: 90);
+			Make("Inserter", x: 8, y: 4, rot: 90);
+			Make("Inserter", x: 8, y: 5, rot: 90);
+			Make("Inserter", x: 8, y: 6, rot: 90);
 
 			Make("DepotEntry", 9, 4);
 			Make("DepotEntry", 9, 5);
@@ -207,7 +207,7 @@ namespace Tests {
 			var exit = Make<ExitHopperCC>("DepotExit", 13, 5);
 			exit.typeFilter.AddType(objectTypeRepo.Get("log"), 0);
 
-			Make("Inserter", x: 14, y: 5, angle: 90);
+			Make("Inserter", x: 14, y: 5, rot: 90);
 			Make("conveyorBeltStraight", x: 15, y: 4);
 			Make("conveyorBeltStraight", x: 15, y: 5);
 			Make("conveyorBeltStraight", x: 15, y: 6);

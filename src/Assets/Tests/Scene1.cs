@@ -21,11 +21,11 @@ namespace Tests {
 			exit.typeFilter.AddType(objectTypeRepo.Get("log"), 0);
 
 			Make("DepotEntry", 13, 5, faction: Faction.Neutral);
-			Make("Inserter", 6, 5, angle: 90, faction: Faction.Neutral);
-			Make("Inserter", 12, 5, angle: 90, faction: Faction.Neutral);
+			Make("Inserter", 6, 5, rot: 90, faction: Faction.Neutral);
+			Make("Inserter", 12, 5, rot: 90, faction: Faction.Neutral);
 
 			for(int x = 7; x <= 11; x ++) {
-				Make("ConveyorBeltStraight", x, 5, angle:90, faction: Faction.Neutral);
+				Make("ConveyorBeltStraight", x, 5, rot:90, faction: Faction.Neutral);
 			}
 
 			for(int i = 0; i < 40; i ++) {
@@ -47,11 +47,11 @@ namespace Tests {
 			exit.typeFilter.AddType(objectTypeRepo.Get("log"), 0);
 
 			Make("DepotEntry", 13, 5, faction: Faction.Neutral);
-			Make("Inserter", 6, 5, angle: 90, faction: Faction.Neutral);
-			Make("Inserter", 12, 5, angle: 90, faction: Faction.Neutral);
+			Make("Inserter", 6, 5, rot: 90, faction: Faction.Neutral);
+			Make("Inserter", 12, 5, rot: 90, faction: Faction.Neutral);
 
 			for(int x = 7; x <= 11; x ++) {
-				Make("ConveyorBeltStraight", x, 5, angle:90, faction: Faction.Neutral);
+				Make("ConveyorBeltStraight", x, 5, rot:90, faction: Faction.Neutral);
 			}
 
 			for(int i = 0; i < 40; i ++) {
@@ -66,11 +66,11 @@ namespace Tests {
 			yield return WaitForSeconds(5);
 			var c3 = Make("ConveyorBeltStraight", 9, 4, faction: Faction.Neutral);
 			yield return WaitForSeconds(5);
-			var c4 = Make("ConveyorBeltStraight", 10, 6, angle: 180, faction: Faction.Neutral);
+			var c4 = Make("ConveyorBeltStraight", 10, 6, rot: 180, faction: Faction.Neutral);
 			yield return WaitForSeconds(5);
-			var c5 = Make("ConveyorBeltStraight", 9, 6, angle: 180, faction: Faction.Neutral);
+			var c5 = Make("ConveyorBeltStraight", 9, 6, rot: 180, faction: Faction.Neutral);
 			yield return WaitForSeconds(5);
-			var c6 = Make("ConveyorBeltStraight", 8, 6, angle: 180, faction: Faction.Neutral);
+			var c6 = Make("ConveyorBeltStraight", 8, 6, rot: 180, faction: Faction.Neutral);
 			yield return WaitForSeconds(5);
 
 			objectDestroyer.Destroy(c1);

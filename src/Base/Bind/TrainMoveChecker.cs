@@ -1,5 +1,5 @@
 using System.Linq;
-using Stuff;
+using JetBrains.Annotations;
 using Zenject;
 
 [Bind(Bind.From.New, Bind.As.Single, true)]

@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using JetBrains.Annotations;
 using Signal;
-using Stuff;
-using Stuff.Perlin;
 using UnityEngine;
 using Zenject;
 using Object = System.Object;
@@ -78,7 +77,7 @@ public class TrainPathFinder
 	
 	private void RepathIfBlocked([NotNull] Train train)
 	{
-		if (train.curveManager.NextSegments(3).Any(s => s != null && s.ReservedByOtherTrain(train)) == false) { return; }
+		if (train.curveManager.NextSegments(3, 1).Any(s => s != null && s.ReservedByOtherTrain(train)) == false) { return; }
 		if (CanGoToNextStation(train))
 		{
 			if (train.targetStationIndex >= train.GetSchedule().Count) { return; }

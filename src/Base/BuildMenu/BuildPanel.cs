@@ -6,7 +6,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
-using zUI;
 
 /// <summary>Building construction menu.</summary>
 public class BuildPanel : ModalPanel

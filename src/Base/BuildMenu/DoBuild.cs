@@ -37,7 +37,7 @@ public class DoBuild : AbstractDo
 
     [Pure]
     private bool CanBuild([CanBeNull] Tile t)
-        => buildabilityChecker.CanBuild(type, t, rotation, forceUnDeco: true, deleteExisting: true);
+        => buildabilityChecker.CanBuild(type, t, rotation, true, true);
 
     public bool CanBuild(Rect rect)
     {
@@ -149,7 +149,7 @@ public class DoBuild : AbstractDo
         if (t == null) return false;
         if (mouseController == null) return false;
         if (mouseController.hovertile == null) return false;
-        if (t.faction == Faction.None) return false;
+        if (t.faction == Faction.Player) return false;
         return mouseController.hovertile.Dist2(t) < ClaimRange2;
     }
 

@@ -1,6 +1,6 @@
 using System.Linq;
+using JetBrains.Annotations;
 using Signal;
-using Stuff;
 using UI;
 using UnityEngine;
 using UnityEngine.Events;

@@ -105,7 +105,7 @@ public static class ExtGameObjectUIImages
     }
 
     [NotNull]
-    public static GameObject UIRawImageColoring([NotNull] this GameObject gameObject, bool active)
+    public static GameObject UIRawImageColoring([NotNull] this GameObject gameObject, bool active = true)
     {
         gameObject.GetComponentInChildrenNotNull<WelmeraButton>().colorRawImage = active;
         return gameObject;

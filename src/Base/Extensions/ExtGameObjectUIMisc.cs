@@ -18,9 +18,9 @@ public static class ExtGameObjectUIMisc
 
     [NotNull]
     public static GameObject UITooltip([NotNull] this GameObject gameObject, [NotNull] Func<ToolTipInfo> tooltipgen,
-        Vector3 position,
-        Vector3 pivot,
-        Vector2 anchor)
+        Vector3 position = new(),
+        Vector3 pivot = new(),
+        Vector2 anchor = new())
     {
         gameObject.AddComponentInject<ToolTipShower>()
             .Init(tooltipgen, null, position, pivot, anchor);
@@ -61,6 +61,11 @@ public static class ExtGameObjectUIMisc
 
         return gameObject;
     }
+
+    [NotNull]
+    public static GameObject UIActive([NotNull] this GameObject gameObject,
+        [NotNull] [ItemNotNull] params ISignal[] updateTriggerSignals)
+        => gameObject.UIActive(() => true, updateTriggerSignals);
 
     [NotNull]
     public static GameObject UIEnabled([NotNull] this GameObject gameObject, [NotNull] Func<bool> enabledfunction,

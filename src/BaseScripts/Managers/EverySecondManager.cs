@@ -1,6 +1,5 @@
-using Schedule;
 
-[Bind]
+[Bind(Bind.From.NewComponentOnNewGameObject)]
 public class EverySecondManager : GenericRepeatManager
 {
     public EverySecondManager() : base(1f)
@@ -8,7 +7,7 @@ public class EverySecondManager : GenericRepeatManager
     }
 }
 
-[Bind]
+[Bind(Bind.From.NewComponentOnNewGameObject)]
 public class EverySecondSecondManager : GenericRepeatManager
 {
     public EverySecondSecondManager() : base(2f)
@@ -16,7 +15,7 @@ public class EverySecondSecondManager : GenericRepeatManager
     }
 }
 
-[Bind]
+[Bind(Bind.From.NewComponentOnNewGameObject)]
 public class EveryFifthSecondManager : GenericRepeatManager
 {
     public EveryFifthSecondManager() : base(5f)
@@ -24,7 +23,7 @@ public class EveryFifthSecondManager : GenericRepeatManager
     }
 }
 
-[Bind]
+[Bind(Bind.From.NewComponentOnNewGameObject)]
 public class EveryQuarterSecondManager : GenericRepeatManager
 {
     public EveryQuarterSecondManager() : base(0.25f)
@@ -32,7 +31,7 @@ public class EveryQuarterSecondManager : GenericRepeatManager
     }
 }
 
-[Bind]
+[Bind(Bind.From.NewComponentOnNewGameObject)]
 public class EveryThirdMinuteManager : GenericRepeatManager
 {
     public EveryThirdMinuteManager() : base(3 * 60)

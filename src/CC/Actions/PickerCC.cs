@@ -107,7 +107,7 @@ public abstract class PickerCC<T> : BuildingCC<T>, IFinalizationCallbackReceiver
               .OrderByDescending(i => i.transform.position.y)
     ) {
       var storageTile = storage.AvailableTiles(entrygo.GetObjectType()).FirstOrDefault();
-      if(!entrygo.Available()) entrygo._Free();
+      if(!entrygo.Available()) ReservedResources._Free(entrygo);
         
       if(crane == null) return null;
       if(storageTile != null) return new DepotCraneTransportJob(crane, entrygo, storageTile);

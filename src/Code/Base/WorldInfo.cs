@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using JetBrains.Annotations;
-using Model;
 using NUnit.Framework;
 using UnityEngine;
 using Zenject;
@@ -39,7 +38,7 @@ public class WorldMapGenerator : MonoBehaviour {
 		if (globalInfo.worldMap == null) {
 			throw new NullReferenceException("globalInfo.worldMap");
 		}
-		return globalInfo.worldMap.NN(t => "globalInfo.GetWorldMap()");
+		return globalInfo.worldMap.NN("globalInfo.GetWorldMap()");
 	}
 
 	private void Generate() {
@@ -59,7 +58,7 @@ public class WorldMapGenerator : MonoBehaviour {
 			.ToList();
 		
 		var i = Mathf.FloorToInt(Mathf.Clamp(f, 0, 0.999f)*x.Count);
-		return x.ElementAt(i).NN(t => "?").name;
+		return x.ElementAt(i).NN("?").name;
 	}
 
 	private void GenerateIslands([NotNull] WorldMap wm) {
@@ -74,7 +73,7 @@ public class WorldMapGenerator : MonoBehaviour {
 		var stratifiedSizes = spawnpositions.Count.Times(i => { return sizes[(int) Mathf.Min(i / (float) (spawnpositions.Count)*sizes.Length, sizes.Length-1)];}).ToArray();
 		var j = 0;
 		foreach (var (pos, ter) in spawnpositions.Zip(stratifiedTypes, (pos, ter) => (pos, ter))) {
-			var type   = stratifiedSizes[j].NN(t => "stratifiedSizes");
+			var type   = stratifiedSizes[j].NN("stratifiedSizes");
 			var island = diContainer.Instantiate<Island>();
 			island.Init(j, pos,  ter, type);
 			island.name = Names.CommaSplit().RandomOrDefault() + " island";

@@ -4,7 +4,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, NonLazy = true, Copy = CopyType.All)]
+[Bind(Bind.From.New, Bind.As.Single, false)]
 public class PetMaker {
     [Inject] [NotNull] [ItemNotNull] private List<ActorCC> actors;
     [Inject] [NotNull] private DiContainer diContainer;

@@ -62,7 +62,7 @@ public class SkirmishSettingsScreenScenarios : MonoBehaviour, IPageSelectionClie
 
       var txt = $"<b>{si.Number}. {si.name}</b><br>{localization.Get(si.Description)}";
 
-      PanelPresets.UIIcon(uiRepo.ButtonLabelIcon, icon).UIText(txt).UITextWidth(CellWidth)
+      uiRepo.ButtonLabelIcon(PanelPresets).UIIcon(icon).UIText(txt).UITextWidth(CellWidth)
         .UIHighlighted(() => skirmishSettings.scenarioInfo == si, settingsChanged)
         .UIAction(() => skirmishSettings.ApplyScenario(si));
 

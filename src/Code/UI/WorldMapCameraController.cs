@@ -44,7 +44,7 @@ public class WorldMapCameraController : MonoBehaviour {
 		cameraSpeed = Vector3.Lerp(cameraSpeed, target - position, cameraAcceleration);
 		position += cameraspeedfactor * Time.deltaTime * cameraSpeed;
 
-		this.NN(t => t.transform).position = position + Vector3.up * height;
+		this.transform.NN().position = position + Vector3.up * height;
 		transform.rotation = Quaternion.Euler(angle, angleY, 0);
 
 		var cameraComponent = this.GetComponentNotNull<Camera>();

@@ -16,8 +16,8 @@ public class WorldMapCargoPanel : MonoBehaviour {
 
 		currentPanel =
 			Instantiate(
-				    Resources.Load<GameObject>("ui/InfoBasePanel"), this.NN(t => t.transform).parent)
-			    .NN(t => "?");
+				    Resources.Load<GameObject>("ui/InfoBasePanel"), this.transform.NN().parent)
+			    .NN("?");
 		currentPanel.name = "Cargo panel";
 		RectTransform transform = currentPanel.GetComponentNotNull<RectTransform>();
 		transform.anchorMin = Vector2.zero;

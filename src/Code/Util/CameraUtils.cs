@@ -47,7 +47,7 @@ public class CameraFrustumToWorldConverter {
         if (hitsamount > 0) {
             firsthoverobject = hits
                 .Take(hitsamount)
-                .OrderBy(h => (h.point - camera.SafePosition()).Dist2())
+                .OrderBy(h => h.point.Dist2(camera.SafePosition()))
                 .FirstOrDefault().collider.NN("collider").gameObject;
 
             if (firsthoverobject.HasMeta() && firsthoverobject.GetObjectType().mountainInfo != null) {

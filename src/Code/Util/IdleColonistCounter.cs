@@ -6,7 +6,7 @@ using UnityEngine;
 using Zenject;
 using Object = UnityEngine.Object;
 
-[Bind(Bind.From.New, Bind.As.Single, NonLazy = true, Copy = CopyType.All)]
+[Bind(Bind.From.New, Bind.As.Single, false)]
 public class IdleColonistCounter {
     [Inject] [NotNull] private FactionUtil factionUtil;
 

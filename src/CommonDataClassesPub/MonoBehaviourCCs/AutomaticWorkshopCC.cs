@@ -2,11 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using CommonDataClassesPub.InjectionFastPaths;
-using Domains.RecipeDomain;
-using Domains.TileManagerDomain;
 using JetBrains.Annotations;
-using WelmeraDomain;
 using UnityEngine;
 using Zenject;
 

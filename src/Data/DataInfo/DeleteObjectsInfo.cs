@@ -1,5 +1,4 @@
 using System;
-using Base.Other;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;

@@ -4,6 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using JetBrains.Annotations;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 using UnityEngine;
 
 /// <summary>
@@ -259,6 +260,14 @@ public static class ExtGameObject
             throw new NullReferenceException("mb");
         return list.Where(mb.gameObject.InRange(range));
     }
+
+    [NotNull]
+    public static IEnumerable<GameObject> OrderByDistanceTo([NotNull] this IEnumerable<GameObject> list,
+        [NotNull] Component c) => list.OrderBy(e => e.Dist2(c));
+
+    [NotNull]
+    public static IEnumerable<T> OrderByDistanceTo<T>([NotNull] this IEnumerable<T> list,
+        [NotNull] Component c) where T : Component => list.OrderBy(e => e.Dist2(c));
 
 
     /// <summary>

@@ -58,7 +58,7 @@ public class ToolTipInfo
 		{
 			if (!(productionTargetCalculator is null))
 			{
-				var acrossData = productionTargetCalculator.GetTarget(type, type);
+				var acrossData = productionTargetCalculator.GetTarget(type, type, 0);
 				
 				var p = localization.Get("UI.ProductionTarget.TooltipTitle") + "\n";
 				if (!(productionTargetTracker is null) && productionTargetTracker.targets.ContainsKey(type))

@@ -2,7 +2,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, executionOrder:(short)63, copyIntoAllSubContainers:false)]
+[Bind(Bind.From.New, Bind.As.Single, false)]
 public class FailEventProcessor
 {
 	[NotNull, Inject]

@@ -105,7 +105,7 @@ public class WeatherController : MonoBehaviour
     {
         if (rain > 0.9f && UnityEngine.Random.value < Time.deltaTime / shaderInfo.RainTimeBetweenLightning)
         {
-            soundEvent.Fire("Thunder");
+            soundEvent.Fire("Thunder", null);
             if (colorGradingProfile != null && colorGradingProfile.postExposure != null)
             {
                 colorGradingProfile.postExposure.value += 3;

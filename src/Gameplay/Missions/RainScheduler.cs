@@ -4,7 +4,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.NewComponentOnNewGameObject, copyIntoAllSubContainers:false)]
+[Bind(Bind.From.NewComponentOnNewGameObject)]
 public class RainScheduler : MonoBehaviour
 {
     [Inject]

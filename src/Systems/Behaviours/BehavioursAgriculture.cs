@@ -2,12 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Context.ExtensionMethods;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, true, _order: 9)]
+[Bind(Bind.From.New, Bind.As.Single, true, scene: 9)]
 public class BehavioursAgriculture
 {
     [Inject][NotNull][ItemNotNull] private List<FarmZoneCC> farmZones;
@@ -32,7 +31,7 @@ public class BehavioursAgriculture
     [CanBeNull]
     private Actions.Task Clear([NotNull] ActorCC actor, [NotNull][ItemNotNull] IEnumerable<FarmZoneCC> zonelist)
     {
-        if (actor.faction != Actors.Faction.Human) return null;
+        if (actor.faction != Faction.Player) return null;
         foreach (var element in zonelist.SelectMany(z => z.ItemsInTheWay()).AvailableElements().Where(actor.CanAccess).OrderByDistanceTo(actor))
         {
             var tile = tileEnumerator.NearestAccessibleFreeSolidUnreservedTile(element, actor);
@@ -50,7 +49,7 @@ public class BehavioursAgriculture
     [CanBeNull]
     private Actions.Task Water([NotNull] ActorCC actor, [NotNull] IEnumerable<FarmZoneCC> zonelist)
     {
-        if (actor.faction != Actors.Faction.Human) return null;
+        if (actor.faction != Faction.Player) return null;
         var waterBuckets = tagRepo.Items.Where(i => i.GetObjectType().name == "WaterBucket" && actor.CanAccess(i)).AvailableElements().OrderByDistanceTo(actor);
         var waterBucket = waterBuckets.FirstOrDefault();
         if (waterBucket == null) return null;
@@ -92,7 +91,7 @@ public class BehavioursAgriculture
 
     [CanBeNull] private Actions.Task Plant([NotNull] ActorCC actor, [NotNull][ItemNotNull] in IEnumerable<FarmZoneCC> zonelist)
     {
-        if (actor.faction != Actors.Faction.Human) return null;
+        if (actor.faction != Faction.Player) return null;
         foreach (var zone in zonelist.Where(f => f.planttype != null))
         {
             foreach (var element in zone.ToPlant().Where(t => (!zone.NeedsTilling || t.farmLand != null) && (!zone.NeedsWatering || (t.farmLand != null && !t.farmLand.NeedsWater)) && actor.CanAccess(t)).AvailableElements())
@@ -107,7 +106,7 @@ public class BehavioursAgriculture
     [CanBeNull]
     public Actions.Task Till([NotNull] ActorCC actor)
     {
-        if (actor.faction != Actors.Faction.Human) return null;
+        if (actor.faction != Faction.Player) return null;
         foreach (var zone in farmZones)
         {
             var tile = zone.ToTill().Where(actor.CanAccess).FirstOrDefault(ExtGameObjectReservation.Available);
@@ -122,10 +121,10 @@ public class BehavioursAgriculture
     [CanBeNull]
     private Actions.Task Harvest([NotNull] ActorCC actor, [ItemNotNull][NotNull] IEnumerable<FarmZoneCC> zonelist)
     {
-        if (actor.faction != Actors.Faction.Human) return null;
+        if (actor.faction != Faction.Player) return null;
         foreach (var zone in zonelist.Where(f => f.planttype != null))
         {
-            var plants = from tile in zone.ToHarvest() select tile.plant into plant where plant != null && plant.readyToHarvest select plant.plantsCC;
+            var plants = from tile in zone.ToHarvest() select tile.plant into plant where plant != null && plant.IsGrown select plant.gameObject;
             foreach (var element in plants.Where(actor.CanAccess).AvailableElements())
             {
                 return taskFactory.Task().Init(taskFactory.Goto().Init(element), taskFactory.Harvest()).SetTexts(zone.planttype?.localizedName).SetExperienceFactorTier(zone.planttype?.baseInfo.Tier ?? 1);

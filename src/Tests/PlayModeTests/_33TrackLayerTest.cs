@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
 using NUnit.Framework;
-using Scissors;
 using UnityEngine.TestTools;
 using Zenject;
 

@@ -5,7 +5,6 @@ using JetBrains.Annotations;
 using NUnit.Framework;
 using UnityEngine.TestTools;
 using Zenject;
-using BuildTools = Scissors.BuildTools;
 
 namespace Tests {
     [System.Serializable]

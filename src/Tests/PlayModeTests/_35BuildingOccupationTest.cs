@@ -1,5 +1,4 @@
 using System.Collections;
-using Scissors;
 using UnityEngine.TestTools;
 
 namespace Tests {

@@ -1,12 +1,6 @@
 using System.Collections;
 using JetBrains.Annotations;
 using NUnit.Framework;
-using Scissors;
-using Scissors.Actors;
-using Scissors.Serialization;
-using Scissors.Siege;
-using Scissors.Workshops;
-using Scissors.World;
 using UnityEngine;
 using UnityEngine.TestTools;
 using Zenject;

@@ -22,9 +22,9 @@ namespace Tests {
 		[UnityTest]
 		public IEnumerator _1TracksAreRegisteredAndUnregistered() {
 			var tracks = new[] {
-				GetComponentNotNull<TrackCC>(Make("TracksStraight", 3f, 3f, 0, Faction.Neutral)),
-				GetComponentNotNull<TrackCC>(Make("TracksStraight", 3f, 4f, 0, Faction.Neutral)),
-				GetComponentNotNull<TrackCC>(Make("TracksStraight", 3f, 5f, 0, Faction.Neutral)),
+				ExtGameObjectComponents.GetComponentNotNull<TrackCC>(Make("TracksStraight", 3f, 3f, 0, Faction.Neutral)),
+				ExtGameObjectComponents.GetComponentNotNull<TrackCC>(Make("TracksStraight", 3f, 4f, 0, Faction.Neutral)),
+				ExtGameObjectComponents.GetComponentNotNull<TrackCC>(Make("TracksStraight", 3f, 5f, 0, Faction.Neutral)),
 			};
 			yield return null;
 			yield return null;
@@ -46,9 +46,9 @@ namespace Tests {
 
 		[UnityTest]
 		public IEnumerator _2ManagerFindsPath() {
-			var t1 = GetComponentNotNull<TrackCC>(Make("TracksStraight", 3f, 3f, 0, Faction.Neutral));
+			var t1 = ExtGameObjectComponents.GetComponentNotNull<TrackCC>(Make("TracksStraight", 3f, 3f, 0, Faction.Neutral));
 			Make("TracksStraight", 3f, 4f, 0, Faction.Neutral);
-			var t3 = GetComponentNotNull<TrackCC>(Make("TracksStraight", 3f, 5f, 0, Faction.Neutral));
+			var t3 = ExtGameObjectComponents.GetComponentNotNull<TrackCC>(Make("TracksStraight", 3f, 5f, 0, Faction.Neutral));
 			yield return null;
 			yield return null;
 			RunGeneralConsistencyTests();
@@ -122,7 +122,7 @@ namespace Tests {
 			Make("TrainFactory", 3f, 3f, 90, Faction.Neutral);
 			Make("TracksStraight", 3f, 6f, 0, Faction.Neutral);
 			Make("TracksStraight", 3f, 7f, 0, Faction.Neutral);
-			var station = GetComponentNotNull<TrainStationCC>(Make("TrainStation", 3f, 10f, 90, Faction.Neutral));
+			var station = ExtGameObjectComponents.GetComponentNotNull<TrainStationCC>(Make("TrainStation", 3f, 10f, 90, Faction.Neutral));
 			yield return null;
 			yield return null;
 			AssertNotNull(station.platforms);
@@ -131,8 +131,8 @@ namespace Tests {
 			AssertEq(station.platforms[1]?.tiles.Count, 5);
 			AssertEq(station.platforms[0]?.tracks.Count, 5);
 			AssertEq(station.platforms[1]?.tracks.Count, 5);
-			var track1 = tracks.Where(t => t != null).Single(t => t.GetNotNull() == TileManager.GetNotNull(3, 1));
-			var track2 = tracks.Where(t => t != null).Single(t => t.GetNotNull() == TileManager.GetNotNull(3, 10));
+			var track1 = tracks.Where(t => t != null).Single(t => TileManager.GetNotNull(t) == TileManager.GetNotNull(3, 1));
+			var track2 = tracks.Where(t => t != null).Single(t => TileManager.GetNotNull(t) == TileManager.GetNotNull(3, 10));
 			AssertNotNull(track1);
 			AssertNotNull(track2);
 			var path = networkManager.FindWay(track1, track2);
@@ -142,10 +142,10 @@ namespace Tests {
 		
 		[UnityTest]
 		public IEnumerator _7LocomotiveGetsPath() {
-			var factory = GetComponentNotNull<TrainFactoryCC>(Make("TrainFactory", 3f, 3f, 90, Faction.Neutral));
+			var factory = ExtGameObjectComponents.GetComponentNotNull<TrainFactoryCC>(Make("TrainFactory", 3f, 3f, 90, Faction.Neutral));
 			Make("TracksStraight", 3f, 6f, 0, Faction.Neutral);
 			Make("TracksStraight", 3f, 7f, 0, Faction.Neutral);
-			var station = GetComponentNotNull<TrainStationCC>(Make("TrainStation", 3f, 10f, 90, Faction.Neutral));
+			var station = ExtGameObjectComponents.GetComponentNotNull<TrainStationCC>(Make("TrainStation", 3f, 10f, 90, Faction.Neutral));
 			yield return null;
 			yield return null;
 			var train = factory.BuildTrain();
@@ -158,14 +158,14 @@ namespace Tests {
 			yield return new WaitForSeconds(2);
 			AssertNotNull(train.path);
 			AssertThat(train.path.Count > 5);
-			AssertEq(train.path.Last().NN("?").GetNotNull(), TileManager.GetNotNull(3, 12));
+			AssertEq(TileManager.GetNotNull(train.path.Last().NN("?")), TileManager.GetNotNull(3, 12));
 			AssertThat(train.curveManager.curvePoints.points.Count > 30);
 			UnityEngine.Debug.Log($"train.GetCurveManager().points.Count = {train.curveManager.curvePoints.points.Count}");
 		}
 
 		[UnityTest]
 		public IEnumerator _7LocomotiveGetsPathSeri() {
-			var factory = GetComponentNotNull<TrainFactoryCC>(Make("TrainFactory", 3f, 3f, 90, Faction.Neutral));
+			var factory = ExtGameObjectComponents.GetComponentNotNull<TrainFactoryCC>(Make("TrainFactory", 3f, 3f, 90, Faction.Neutral));
 			Make("TracksStraight", 3f, 6f, 0, Faction.Neutral);
 			Make("TracksStraight", 3f, 7f, 0, Faction.Neutral);
 			Make("TrainStation", 3f, 10f, 90, Faction.Neutral);
@@ -191,19 +191,19 @@ namespace Tests {
 			yield return WaitForSeconds(2);
 			AssertNotNull(train.path);
 			AssertThat(train.path.Count > 5);
-			AssertEq(train.path.Last().NN("?").GetNotNull(), TileManager.GetNotNull(3, 12));
+			AssertEq(TileManager.GetNotNull(train.path.Last().NN("?")), TileManager.GetNotNull(3, 12));
 			AssertThat(train.curveManager.curvePoints.points.Count > 30);
 			UnityEngine.Debug.Log($"train.GetCurveManager().points.Count = {train.curveManager.curvePoints.points.Count}");
 		}
 
 		[UnityTest]
 		public IEnumerator _7LocomotiveGetsPathConstructed() {
-			var factory = GetComponentNotNull<TrainFactoryCC>(Make("TrainFactory", 3f, 3f, 90, Faction.Neutral));
+			var factory = ExtGameObjectComponents.GetComponentNotNull<TrainFactoryCC>(Make("TrainFactory", 3f, 3f, 90, Faction.Neutral));
 			var s1 = Make("TracksStraight", 3f, 6f, 0, Faction.Neutral);
 			var s2 = Make("TracksStraight", 3f, 7f, 0, Faction.Neutral);
 			AssertNotNull(s1);
 			AssertNotNull(s2);
-			var station = GetComponentNotNull<TrainStationCC>(Make("TrainStation", 3f, 10f, 90, Faction.Neutral));
+			var station = ExtGameObjectComponents.GetComponentNotNull<TrainStationCC>(Make("TrainStation", 3f, 10f, 90, Faction.Neutral));
 			var t2 = objectTypeRepo.Get("TracksStraight");
 			var recipe = t2.recipeInfo;
 			var cons1 = diContainer.InstantiateComponent<AutoConstructionJobCC>(s1);
@@ -239,7 +239,7 @@ namespace Tests {
 			
 			AssertNotNull(train.path);
 			AssertThat(train.path.Count > 5);
-			AssertEq(train.path.Last().NN("?").GetNotNull(), TileManager.GetNotNull(3, 12));
+			AssertEq(TileManager.GetNotNull(train.path.Last().NN("?")), TileManager.GetNotNull(3, 12));
 			AssertThat(train.curveManager.curvePoints.points.Count > 30);
 			UnityEngine.Debug.Log($"train.GetCurveManager().points.Count = {train.curveManager.curvePoints.points.Count}");
 		}

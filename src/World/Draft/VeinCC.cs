@@ -1,6 +1,4 @@
 using System;
-using Behind;
-using Bind;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;

@@ -7,7 +7,7 @@ using Zenject;
 using JetBrains.Annotations;
 #endregion
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, '?', false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.NoTestScene, false)]
 public class NormalSaver : AbstractSaver
 {
     [NotNull]

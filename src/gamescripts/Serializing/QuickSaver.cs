@@ -9,7 +9,7 @@ using JetBrains.Annotations;
 
 #endregion
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, '?', false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.ScenesWithObjects, false)]
 public class QuickSaver : AbstractSaver
 {
     public void Load()

@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using Zenject;
 using JetBrains.Annotations;
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, '?', false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneWorldMap, false)]
 public class WorldMapAutoSaver : AbstractSaver
 {
     public void Save()

@@ -72,6 +72,13 @@ public abstract partial class AbstractWorkshopInfo : BuildingInfo
         return recipieWorkshops.Contains(name.ToLower());
     }
 
+    private bool CanProduceRecipieViaInheritance([NotNull] string[] recipieWorkshops)
+    {
+        if (recipieWorkshops == null) throw new ArgumentNullException("recipieWorkshops");
+
+        return !string.IsNullOrEmpty(InheritRecipiesFrom) && InheritRecipiesFrom.ToLower().CommaSplit().Any(recipieWorkshops.Contains);
+    }
+
     [NotNull]
     public IEnumerable<ObjectType> PossibleOutputs => recipes.SelectMany(r => r.outputs);
 

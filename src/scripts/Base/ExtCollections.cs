@@ -52,6 +52,14 @@ public static class ExtCollections
         return !list.Any(condition);
     }
 
+    public static void ForEach<T>([NotNull] this IEnumerable<T> list, [NotNull] Action<T> action)
+    {
+        foreach (var e in list)
+        {
+            action(e);
+        }
+    }
+
     [Pure, NotNull]
     public static IEnumerable<float> Normalize([NotNull] this IEnumerable<float> list)
     {

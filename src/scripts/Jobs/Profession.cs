@@ -72,7 +72,7 @@ public class Profession
 
         if (actor == null) yield break;
         if (actor.Healthy
-            || (actor.faction != Faction.Colony))
+            || (actor.faction != Faction.Player))
             foreach (var tt in workTasks.Where(tt => actor.workSystem.preference.GetTaskPriority(tt.taskGroup)).OrderBy(tt => (float) tt.taskGroup?.Priority))
             {
                 yield return tt;

@@ -54,7 +54,7 @@ public class Recipe : ISerializationCallbackReceiver
     }
 
     [NotNull]
-    public string GetOutputString(bool showInputs)
+    public string GetOutputString(bool showInputs = false)
     {
         if (outputs == null) return "";
         var inputStr = inputs.Any()

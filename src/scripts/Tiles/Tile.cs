@@ -111,7 +111,7 @@ public partial class Tile
         UpdateNavMesh();
     }
 
-    public Vector3 GroundPosition([CanBeNull] GameObject item) =>
+    public Vector3 GroundPosition([CanBeNull] GameObject item = null) =>
         new Vector3(x,positionManager.GetHeightForObject(this, item), y);
 
     public override string ToString() => $"{x},{y}";
@@ -121,6 +121,14 @@ public partial class Tile
         if (go == null) throw new ArgumentNullException(nameof(go));
         incomingObjectType = null;
         ProcessDropOnGround(go, exactPosition, smokeCloud);
+    }
+
+    private void ProcessDropOnGround([NotNull] in GameObject go, in Vector3? exactPosition, bool smokeCloud)
+    {
+        go.SetParent(null);
+        RegisterDrop(go);
+        positionManager.UpdateHeightAndPosition(this, go, exactPosition);
+        if (smokeCloud) smokeCloudEvent.Fire(go.SafePosition(), 0f, "SmokeCloud");
     }
 
     public void RegisterDrop(GameObject go)
@@ -147,7 +155,7 @@ public partial class Tile
     }
 
 
-    public static explicit operator Vector3([CanBeNull] in Tile t) => t != null ? new Vector3(t.x, 0, t.y) : Vector3.zero;
+    public static implicit operator Vector3([CanBeNull] in Tile t) => t != null ? new Vector3(t.x, 0, t.y) : Vector3.zero;
 
     public void ProcessPickup([NotNull] GameObject go, [CanBeNull] GameObject carrier = null, bool arrange = true)
     {

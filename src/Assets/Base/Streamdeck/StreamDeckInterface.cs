@@ -4,7 +4,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.Only.Component)]
+[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, false, scene: Bind.SceneMain)]
 public class StreamDeckInterface : MonoBehaviour
 {
     [Inject] [NotNull] private PathLibrary pathLibrary;

@@ -52,7 +52,7 @@ public sealed class RecyclingWorkshopCC : BuildingCC<RecyclingWorkshopInfo>, IOu
         return this.objectTypeRepo.All
             .Select(e =>
             {
-                var r = e.manualWorkshopInfo;
+                AbstractWorkshopInfo r = e.manualWorkshopInfo;
                 if (r == null)
                 {
                     r = e.automaticWorkshopInfo;
@@ -63,7 +63,7 @@ public sealed class RecyclingWorkshopCC : BuildingCC<RecyclingWorkshopInfo>, IOu
             .SelectMany(e => e.recipes).ToList().FirstOrDefault(e => e != null && e.outputs.Contains(_type));
     }
 
-    public (GameObject obj, Recipe recipe) GetItemToRecycle()
+    public (GameObject item, Recipe recipe) GetItemToRecycle()
     {
         foreach (var o in this.inputStockpiles.AllItems())
         {

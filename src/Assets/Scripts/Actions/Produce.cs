@@ -125,7 +125,7 @@ namespace Actions {
 					workshop.effects.SetProductionProgress(workshop.currentRecipeCompletion);
 
 					if (workshop.gameObject.transform != null) {
-						smokeCloudEvent.Fire(workshop.gameObject.transform.position);
+						smokeCloudEvent.Fire(workshop.gameObject.transform.position, 0f, null);
 					}
 
 					if (workshop.type is ManualWorkshopInfo mWInfo && mWInfo.CraftingSound != null) {

@@ -58,7 +58,7 @@ namespace Actions {
 						yield break;
 					}
 
-					smokeCloudEvent.Fire(workshop.gameObject.GetTile());
+					smokeCloudEvent.Fire(workshop.gameObject.GetTile(), 0f, null);
 					soundEvent.Fire("Construct", actor.gameObject);
 
 					float waitUntil = Time.time + EffectiveDuration(level);

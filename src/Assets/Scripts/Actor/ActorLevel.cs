@@ -5,7 +5,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Transient, local: true)]
+[Bind(Bind.From.New, Bind.As.Transient)]
 [Serializable]
 public class ActorLevel : ISerializationCallbackReceiver
 {

@@ -26,7 +26,7 @@ public class ProductionResolver
 
         AbstractWorkshopInfo? w = objectTypeRepo.All
             .Where(e => e.baseInfo.Tier <= campaignProgress.Tier)
-            .Select(e => e.manualWorkshopInfo ?? e.automaticWorkshopInfo)
+            .Select(e => (AbstractWorkshopInfo) e.manualWorkshopInfo ?? e.automaticWorkshopInfo)
             .FirstOrDefault(e => e != null && e.recipes.Any(r => r.outputs.Contains(type)));
 
         if (w != null)

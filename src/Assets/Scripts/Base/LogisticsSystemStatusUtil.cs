@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
 using Zenject;
-using ExtEnumerable;
 
 [Bind]
 public class LogisticsSystemStatusUtil : List<ILogisticsClient>
@@ -18,7 +17,7 @@ public class LogisticsSystemStatusUtil : List<ILogisticsClient>
 		return new ValueTuple<bool, bool, bool>(canProvide, canRequest, linked);
 	}
 
-	public ValueTuple<bool, string> Warning([CanBeNull] ILogisticsClient c, bool MustBeConnected)
+	public ValueTuple<bool, string> Warning([CanBeNull] ILogisticsClient c, bool MustBeConnected = false)
 	{
 		if (c.IsNull())
 			return new ValueTuple<bool, string>(false, "Logistics.Status.NotConnected");

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ExtEnumerable;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
@@ -70,7 +69,7 @@ public class PastureZoneCC : ZoneCC, IOutputStockpiles, IProductionStatus, IWarn
 		if (animalType == null)
 			return new ValueTuple<bool, string>(true, "Pasture.Status.Paused");
 
-		var outputType = animalType.CINN().Yield;
+		var outputType = animalType.CINN<PastureAnimalInfo>().Yield;
 		if (!String.IsNullOrEmpty(outputType) && outputStockpiles.NotNull().None(
 			sp => sp?.GetTypeFilter().AcceptsType(objectTypeRepo.Get(outputType)) ?? false))
 			return new ValueTuple<bool, string>(true, "Farm.Status.NoOutputForProduct");

@@ -3,7 +3,7 @@ using System.Linq;
 using JetBrains.Annotations;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, copyIntoAllSubContainers: true)]
+[Bind(Bind.From.New, Bind.As.Single)]
 public class ScenarioRepo
 {
     [NotNull] public readonly Dictionary<string, ScenarioInfoCollection> Scenarios = new Dictionary<string, ScenarioInfoCollection>();

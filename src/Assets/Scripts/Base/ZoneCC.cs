@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ExtEnumerable;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
@@ -191,7 +190,7 @@ public abstract class ZoneCC : MonoBehaviour, IWarningFlagTarget, INameOwner
 		if (!tiles.Contains(TileManager.Get(gameObject, tile.x + dx, tile.y + dy)))
 		{
 			var fencePrefab = Resources.Load(type.fencePrefab) as GameObject;
-			var y = positionManager.GetHeightForObject(tile);
+			var y = positionManager.GetHeightForObject(tile, null);
 			Instantiate(fencePrefab, new Vector3(tile.x, y, tile.y),
 				Quaternion.AngleAxis(rot, Vector3.up), transform);
 		}

@@ -6,7 +6,7 @@ using Zenject;
 namespace BuildTools
 {
 	[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, true,
-		priority: 63)]
+		scene: 63)]
 	public class TrackLayer : ModalPanel
 	{
 		[NotNull]

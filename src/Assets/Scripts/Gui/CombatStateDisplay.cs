@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Domains.Gui.Buildings.Common;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;

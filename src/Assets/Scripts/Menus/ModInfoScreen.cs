@@ -91,7 +91,7 @@ public class ModInfoScreen : ModalPanel, IPageSelectionClient
 		containerControls.ClearChildren();
 		buttonSubmit = uiRepo.ButtonLabelIcon(containerControls).UIText(localization.Get("UI.Modding.Submit")).UIIcon("Build")
 			.UIAction(SubmitMod);
-		buttonSubmit.GetComponentNotNull<WelmeraButton>().SetButtonEnabled(enabled: false);
+		buttonSubmit.GetComponentNotNull<WelmeraButton>().SetButtonEnabled(false);
 		if (containerControls == null)
 		{
 			throw new NullReferenceException("containerControls");
@@ -119,7 +119,7 @@ public class ModInfoScreen : ModalPanel, IPageSelectionClient
 	{
 		if (buttonSubmit != null && selectedMod != null && selectedMod.own)
 		{
-			buttonSubmit.GetComponentNotNull<WelmeraButton>().SetButtonEnabled(enabled: true);
+			buttonSubmit.GetComponentNotNull<WelmeraButton>().SetButtonEnabled(true);
 		}
 	}
 }

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 using Zenject;
 
-[Bind(Bind.From.PrefabInstance, Bind.As.Single, copyIntoAllSubContainers:false, fromResource:"effects/Rain/RainParticleEffect", executionOrder:(short)3)]
+[Bind(Bind.From.PrefabInstance, Bind.As.Single, prefab: "effects/Rain/RainParticleEffect", scene: 3)]
 public class RainParticleEffect : MonoBehaviour
 {
     [NotNull]

@@ -1,8 +1,5 @@
 using System.Linq;
-using CI.TableExtensions;
-using Domains.MapDomain;
 using JetBrains.Annotations;
-using Player;
 using Zenject;
 
 [Bind(Bind.From.New, Bind.As.Single, true, null, null, 13, false)]

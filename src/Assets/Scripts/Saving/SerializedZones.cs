@@ -2,9 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Helpers.TypedSignal;
 using JetBrains.Annotations;
-using UnityCommonNetLegacyGame.Scripts;
 using UnityEngine;
 using Zenject;
 

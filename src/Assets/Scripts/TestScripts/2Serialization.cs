@@ -3,14 +3,12 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Cinemachine;
-using Extensions;
 using JetBrains.Annotations;
 using NUnit.Framework;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.SceneManagement;
 using UnityEngine.TestTools;
-using Util;
 using Zenject;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
@@ -29,7 +27,7 @@ namespace Tests {
         public IEnumerator SerializingAnEmptyWorld()
         {
             var sr = Container.Instantiate<SerializableRepresentationOfGameState>();
-            sr.Serialize(forQuickSave:false);
+            sr.Serialize(isWorldMapState:false);
             var stringRep = JsonUtility.ToJson(sr).NN("stringrep");
             AssertThat(stringRep.Length > 10);
             yield break;
@@ -39,7 +37,7 @@ namespace Tests {
         [UnityTest]
         public IEnumerator DeSerializingAnEmptyWorld() {
             var sr = Container.Instantiate<SerializableRepresentationOfGameState>();
-            sr.Serialize(forQuickSave:false);
+            sr.Serialize(isWorldMapState:false);
             var sr2 = JsonUtility.ToJson(sr);
             sr = null;
             sr = JsonUtility.FromJson<SerializableRepresentationOfGameState>(sr2);

@@ -4,7 +4,6 @@ using JetBrains.Annotations;
 using NUnit.Framework;
 using UnityEngine;
 using UnityEngine.TestTools;
-using Util;
 using Zenject;
 using Random = UnityEngine.Random;
 

@@ -6,7 +6,6 @@ using JetBrains.Annotations;
 using NUnit.Framework;
 using UnityEngine;
 using UnityEngine.TestTools;
-using Util;
 using Zenject;
 using Object = System.Object;
 

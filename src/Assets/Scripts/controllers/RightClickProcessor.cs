@@ -3,7 +3,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(From.New, As.Single, true, null, null, 63, false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, false)]
 public class RightClickProcessor
 {
     [Inject] [NotNull] private InputManager inputManager;
@@ -55,7 +55,7 @@ public class RightClickProcessor
                 os.PropagateToOutputs(es);
 
                 arrowUpdateRequest.Fire();
-                soundEvent.Fire("Paper");
+                soundEvent.Fire("Paper", null);
 
                 return true;
             }
@@ -75,7 +75,7 @@ public class RightClickProcessor
             {
                 AddToScheduleIfPossible(loc, ts);
 
-                soundEvent.Fire("ClickConfirm");
+                soundEvent.Fire("ClickConfirm", null);
                 return true;
             }
         }
@@ -89,7 +89,7 @@ public class RightClickProcessor
             {
                 AddToScheduleIfPossible(loc, ts);
 
-                soundEvent.Fire("ClickConfirm");
+                soundEvent.Fire("ClickConfirm", null);
                 return true;
             }
         }
@@ -129,7 +129,7 @@ public class RightClickProcessor
             {
                 es.InputStockpiles.Toggle(os);
                 arrowUpdateRequest.Fire();
-                soundEvent.Fire("ClickConfirm");
+                soundEvent.Fire("ClickConfirm", null);
                 return true;
             }
         }
@@ -166,7 +166,7 @@ public class RightClickProcessor
                 {
                     current.linkedStations.Toggle(e);
                     arrowUpdateRequest.Fire();
-                    soundEvent.Fire("ClickConfirm");
+                    soundEvent.Fire("ClickConfirm", null);
 
                     return true;
                 }
@@ -191,7 +191,7 @@ public class RightClickProcessor
             {
                 g.GetLogisticsTargets().Toggle(z);
                 arrowUpdateRequest.Fire();
-                soundEvent.Fire("ClickConfirm");
+                soundEvent.Fire("ClickConfirm", null);
                 invalidateLogisticsPaths.Fire();
 
                 return true;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Actions;
-using Buildings;
 using JetBrains.Annotations;
 using NUnit.Framework;
 using UI.BuildingEvaluators;

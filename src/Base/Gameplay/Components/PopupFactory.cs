@@ -3,7 +3,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, run: true)]
+[Bind(Bind.From.New, Bind.As.Single)]
 public class PopupFactory {
     [Inject] [NotNull] private readonly DiContainer diContainer;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Actions;
-using Buffers;
 using JetBrains.Annotations;
 using Signal;
 using UnityEngine;

@@ -73,7 +73,7 @@ public class HitpointCC : WorldObjectController<HitpointInfo> {
             return;
         }
 
-        smokeCloudEvent.Fire(gameObject.SafePosition());
+        smokeCloudEvent.Fire(gameObject.SafePosition(), 0f, null);
 
         if (playerSettings.HitAnimations) WelmeraThreadDispatcher.Register(HitAnimation());
         if (transform == null) throw new NullReferenceException(nameof(transform));
@@ -102,8 +102,8 @@ public class HitpointCC : WorldObjectController<HitpointInfo> {
     private void Die() {
         if (this == null || transform == null || gameObject == null) return;
 
-        smokeCloudEvent.Fire(gameObject.SafePosition());
-        smokeCloudEvent.Fire(gameObject.SafePosition());
+        smokeCloudEvent.Fire(gameObject.SafePosition(), 0f, null);
+        smokeCloudEvent.Fire(gameObject.SafePosition(), 0f, null);
         ActorCC a = GetComponent<ActorCC>();
         if (a != null && a.GetComponent<DeathController>() == null) {
             a.Kill();

@@ -20,6 +20,18 @@ public static class ExtInjection
         injectionFastPath = activeContainer.Resolve<InjectionFastPath>();
     }
 
+    [NotNull]
+    public static T InstantiateParams<T>([NotNull] this DiContainer container, [NotNull] params object[] args)
+    {
+        return container.Instantiate<T>(args);
+    }
+
+    public static void TryListen([NotNull] this ISignal signal, [NotNull] Action listener)
+    {
+        signal.Unlisten(listener);
+        signal.Listen(listener);
+    }
+
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     [NotNull]
     public static T AddComponentInject<T>([NotNull] this GameObject go) where T : Component

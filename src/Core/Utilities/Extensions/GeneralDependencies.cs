@@ -37,6 +37,10 @@ public class GeneralDependencies : MonoBehaviour
 }
 public class ActiveSceneType
 {
+    public const short MainMenu = Bind.SceneMenu;
+    public const short Tutorial = Bind.SceneTest;
+    public const short Ftl = Bind.SceneTest;
+
     public short mask;
 
     public static implicit operator short([NotNull] ActiveSceneType msi)

@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using JetBrains.Annotations;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, executionOrder:(short)63)]
+[Bind(Bind.From.New, Bind.As.Single)]
 public class FactionUtil
 {
     [NotNull]

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Weighting;
 using Zenject;
 using Debug = UnityEngine.Debug;
 using JetBrains.Annotations;

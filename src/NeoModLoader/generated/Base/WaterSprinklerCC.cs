@@ -5,7 +5,6 @@ using Zenject;
 using Debug = UnityEngine.Debug;
 using JetBrains.Annotations;
 using Object = UnityEngine.Object;
-using Weighting;
 
 [Serializable]
 public class WaterSprinklerCC : BuildingCC<WaterSprinklerInfo>

@@ -1,11 +1,9 @@
 using System.Collections;
 using System.Linq;
 using Actions;
-using Database;
 using UnityEngine.TestTools;
 using Zenject;
 using JetBrains.Annotations;
-using Logic;
 
 namespace Tests
 {
@@ -196,8 +194,8 @@ namespace Tests
             AssertThat(Lef.CanAccess(house));
 
             // Make the house restricted for the actor
-            Lef.colorRestriction.Deactivate(Faction.Neutral);
-            Lef.colorRestriction.Activate(Faction.Enemy);
+            Lef.colorRestriction.Deactivate(0);
+            Lef.colorRestriction.Activate(1);
             AssertThat(!Lef.CanAccess(house));
             yield return WaitForSeconds(10f);
 

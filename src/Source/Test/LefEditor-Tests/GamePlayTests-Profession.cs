@@ -2,13 +2,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Actions;
-using Database;
 using Pathfinding;
 using UnityEngine;
 using UnityEngine.TestTools;
 using Zenject;
 using JetBrains.Annotations;
-using Logic;
 
 namespace Tests
 {

@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Base;
-using Base.Utils;
 using JetBrains.Annotations;
 using ModestTree;
 using UnityEngine;

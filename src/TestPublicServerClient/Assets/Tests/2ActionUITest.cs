@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Base;
 using Signal;
 using JetBrains.Annotations;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System.Collections;
-using Base;
 using ModestTree;
 using UnityEngine;
 using UnityEngine.TestTools;

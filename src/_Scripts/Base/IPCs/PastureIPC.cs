@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Bewitched;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Bewitched;
 
 public class PlantIPC : AbstractIPC
 {

@@ -2,7 +2,6 @@ using System.Linq;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
-using Bewitched;
 
 public class PlayerClaimIPC : AbstractIPC
 {

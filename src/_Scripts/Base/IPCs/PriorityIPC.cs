@@ -1,4 +1,3 @@
-using Bewitched;
 using JetBrains.Annotations;
 using Zenject;
 

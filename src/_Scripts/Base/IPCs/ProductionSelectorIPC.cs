@@ -3,7 +3,6 @@ using System.Linq;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
-using Bewitched;
 
 public sealed class ProductionSelectorIPC : AbstractMultiPageIPC
 {

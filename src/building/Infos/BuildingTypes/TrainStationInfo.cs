@@ -1,6 +1,5 @@
 using System;
-using Base.Infos;
-using Stuff;
+using JetBrains.Annotations;
 
 [Documentation("Train Station.", DocumentationAttribute.EInfoType.Building)]
 public class TrainStationInfo : DepotInfo

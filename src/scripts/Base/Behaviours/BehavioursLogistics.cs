@@ -104,7 +104,7 @@ public class BehavioursLogistics
 	{
 		if (!actor || !actor.gameObject)
 			return null;
-		if (actor.faction != Faction.Colony)
+		if (actor.faction != Faction.Player)
 			return null;
 		LogisticsJobSegment segment = this.logisticsJobManager
 			.RequestAvailableSegments()
@@ -137,7 +137,7 @@ public class BehavioursLogistics
 	[CanBeNull]
 	public Task Unload([NotNull] ActorCC actor)
 	{
-		if (actor.faction != Faction.Colony)
+		if (actor.faction != Faction.Player)
 			return null;
 		ShipCC ship = ShipCC.instance;
 		if (!ship)
@@ -175,7 +175,7 @@ public class BehavioursLogistics
 	[CanBeNull]
 	public Task UnloadAuto([NotNull] ActorCC actor)
 	{
-		if (actor.faction != Faction.Colony)
+		if (actor.faction != Faction.Player)
 			return null;
 		ShipCC ship = ShipCC.instance;
 		if (!ship)
@@ -206,7 +206,7 @@ public class BehavioursLogistics
 	[CanBeNull]
 	public Task Export([NotNull] ActorCC actor)
 	{
-		if (actor.faction != Faction.Colony)
+		if (actor.faction != Faction.Player)
 			return null;
 		foreach (HarbourCC harbour in this.harbours.Where(h => h != null && h.enabled))
 		{

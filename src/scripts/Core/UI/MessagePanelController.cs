@@ -66,7 +66,7 @@ public sealed class MessagePanelController : MonoBehaviour, IPointerDownHandler
     {
         if (this!=null)
         {
-            WelmeraThreadDispatcher.Register(gameObject.FadeOut());
+            WelmeraThreadDispatcher.Register(Util.FadeOut(gameObject));
         }
     }
 }
@@ -92,7 +92,7 @@ public class MessageInfo
     public EJingle jingle;
     public bool autodestroy;
 
-    public MessageInfo([NotNull] string text, [CanBeNull] string icon, [CanBeNull] GameObject go, [CanBeNull] Tile place, EJingle jingle, bool autodestroy = true)
+    public MessageInfo([NotNull] string text, [CanBeNull] string icon = null, [CanBeNull] GameObject go = null, [CanBeNull] Tile place = null, EJingle jingle = EJingle.Neutral, bool autodestroy = true)
     {
         this.text = text;
         this.icon = icon;

@@ -36,7 +36,7 @@ public class BehavioursProduction
     [CanBeNull]
     public Task Mine([NotNull] ActorCC actor)
     {
-        if (actor.faction != Faction.Colony) return null;
+        if (actor.faction != Faction.Player) return null;
 
         foreach (var mj in miningJobs
                     .AvailableElements()
@@ -47,7 +47,7 @@ public class BehavioursProduction
             if (mj == null) throw new NullReferenceException(nameof(mj));
 
             var pos      = mj.SafePosition();
-            var metaInfo = mj.gameObject.GetMeta();
+            var metaInfo = mj.gameObject.Meta();
             if (metaInfo == null)
             {
                 Debug.LogError($"No meta for {mj}");
@@ -63,7 +63,7 @@ public class BehavioursProduction
             pos += (actor.SafePosition() - pos).normalized * offset;
 
             var res = taskFactory.Task().Init(
-                            taskFactory.Goto().Init(pos, distance: 0.9f),
+                            taskFactory.Goto().Init(pos, _AllowedTargetDistance: 0.9f),
                             taskFactory.Mine().Init(mj)
                            );
 
@@ -134,7 +134,7 @@ public class BehavioursProduction
             res.actions.Add(taskFactory.Pickup().Init(placeInfo));
 
             var buildingInputpos = inputSpots[inputSpotIndex % inputSpots.Length];
-            res.actions.Add(taskFactory.Goto().Init(buildingInputpos, distance: 0.9f));
+            res.actions.Add(taskFactory.Goto().Init(buildingInputpos, _AllowedTargetDistance: 0.9f));
             res.actions.Add(taskFactory.Drop().Init(TileManager.GetNotNull(buildingInputpos), placeInfo, buildingInputpos));
             inputSpotIndex++;
         }
@@ -165,8 +165,8 @@ public class BehavioursProduction
 
         foreach (var station in stations)
             return taskFactory.Task().Init(
-                                           taskFactory.Goto().Init(station.GetInteractionSpotGlobal(index: 0),
-                                                                   station.GetInteractionRotationGlobal(index: 0),
+                                           taskFactory.Goto().Init(station.GetInteractionSpotGlobal(0),
+                                                                   station.GetInteractionRotationGlobal(0),
                                                                    true,
                                                                    0.9f
                                                                   ),
@@ -179,7 +179,7 @@ public class BehavioursProduction
     [CanBeNull]
     public Task Recycle([NotNull] ActorCC actor)
     {
-        if (actor.faction != Faction.Colony) return null;
+        if (actor.faction != Faction.Player) return null;
 
         var workshops = recyclingWorkshops
                        .AvailableElements()
@@ -218,28 +218,28 @@ public class BehavioursProduction
     private GameObject GetFromEquipmentStockpileInfo(ObjectType typea, int quality, GameObject itema, GameObject itemb)
     {
         var goodStations = upgradeWorkshops
-                          .Concat<ManualWorkshopCC>(manualWorkshops)
+                          .Concat<IInputStockpiles>(manualWorkshops)
                           .Where(m=>m != null)
-                          .SelectMany(w => w.inputStockpiles)
+                          .SelectMany(w => w.InputStockpiles)
                           .Where(s => s != null && s.GetTypeFilter()
                                                     .AcceptsType(typea, quality)
                                              && s.GetTiles().Contains(itema.GetTile())
                                 )
-                          .SelectMany(s => s.Inventory)
+                          .SelectMany(s => s.ProvidedItems())
                           .FirstOrDefault();
 
         if (goodStations)
             return goodStations;
 
         var AvaiableStations = upgradeWorkshops
-                              .Concat<ManualWorkshopCC>(manualWorkshops)
+                              .Concat<IInputStockpiles>(manualWorkshops)
                               .Where(m=>m != null)
-                              .SelectMany(w => w.inputStockpiles)
+                              .SelectMany(w => w.InputStockpiles)
                               .Where(s => s != null &&s.GetTypeFilter()
                                                        .AcceptsType(typea, quality)
                                                 && s.GetTiles().Contains(itemb.GetTile())
                                 )
-                              .SelectMany(s => s.Inventory)
+                              .SelectMany(s => s.ProvidedItems())
                               .FirstOrDefault();
 
         return AvaiableStations;

@@ -221,12 +221,12 @@ public class UIRepo : ScriptableObject
     }
 
     [NotNull]
-    public GameObject ButtonObjectType([NotNull] GameObject parent, [NotNull] ObjectType t, int quality, Vector3 tooltipPosition = default(Vector3), Vector2 tooltipPivot = default(Vector2), Vector2 tooltipAnchor = default(Vector2))
+    public GameObject ButtonObjectType([NotNull] GameObject parent, [NotNull] ObjectType t, int quality = 0, Vector3 tooltipPosition = default(Vector3), Vector2 tooltipPivot = default(Vector2), Vector2 tooltipAnchor = default(Vector2))
     {
         Texture2D ico = t.GetIcon();
         if (t.toolInfo != null && ico != null && quality < 2)
         {
-            ico = ico.ChangeBrightness(quality * 0.25f + 0.5f);
+            ico = Util.ChangeBrightness(ico, quality * 0.25f + 0.5f);
         }
         return ButtonIcon(parent).UIIcon(ico).UITooltip(() => new ToolTipInfo(t, quality), tooltipPosition, tooltipPivot, tooltipAnchor);
     }

@@ -4,7 +4,7 @@ using System.Linq;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
-using static Actions;
+using Actions;
 
 [Bind]
 public class BehavioursCombat
@@ -52,7 +52,7 @@ public class BehavioursCombat
                         .Task()
                         .Init()
                         .SetTexts(other.Meta().givenname);
-                    attackTask.Add(taskFactory.Goto().Init(moveTarget, moveEulerAngles, true, animationWeight: 0.9f));
+                    attackTask.Add(taskFactory.Goto().Init(moveTarget, moveEulerAngles, true, _AllowedTargetDistance: 0.9f));
                     attackTask.Add(taskFactory.Attack().Init(hitpointCC));
 
                     return attackTask;
@@ -88,7 +88,7 @@ public class BehavioursCombat
 
                 var rallyTask = taskFactory
                     .Task()
-                    .Init(taskFactory.Goto().Init(moveTarget, moveEulerAngles, true, animationWeight: 0.9f))
+                    .Init(taskFactory.Goto().Init(moveTarget, moveEulerAngles, true, _AllowedTargetDistance: 0.9f))
                     .GivesNoXP();
                 return rallyTask;
             }

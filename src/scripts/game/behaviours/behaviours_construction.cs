@@ -4,7 +4,7 @@ using System.Linq;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
-using static Actions;
+using Actions;
 
 [Bind]
 public class BehavioursConstruction
@@ -17,7 +17,7 @@ public class BehavioursConstruction
 
     public static bool CanConstruct([JetBrains.Annotations.NotNull] ActorCC actor, [JetBrains.Annotations.NotNull] ConstructionJobCC cc)
     {
-        return actor.CanAccess(cc) || cc.Meta()?.GetObjectType()?.recipeInfo?.CanBuildOutsideTerritory == true;
+        return actor.CanAccess(cc) || cc.Meta()?.type?.recipeInfo?.CanBuildOutsideTerritory == true;
     }
 
     [CanBeNull]
@@ -40,12 +40,12 @@ public class BehavioursConstruction
                 continue;
             }
 
-            var objectType = task.Meta().GetObjectType();
+            var objectType = task.Meta().type;
             var tryMaterialShortage = recipieUtil.FetchIngredients(recipieUtil.BuiltFrom(task.type),
                                                                    actor,
-                                                                   canUseMaterialsOutsideTerritory: objectType?.recipeInfo?.CanBuildOutsideTerritory == true,
-                                                                   targetActor: actor,
-                                                                   importantTarget: task);
+                                                                   ignoreAccess: objectType?.recipeInfo?.CanBuildOutsideTerritory == true,
+                                                                   firstPosition: actor,
+                                                                   subsequentPosition: task);
 
             if (tryMaterialShortage != null)
             {
@@ -78,7 +78,7 @@ public class BehavioursConstruction
                 var result = taskFactory
                           .Task()
                           .Init()
-                          .SetTexts(title: objectType?.localizedName);
+                          .SetTexts(_text1: objectType?.localizedName);
 
                 var taskDist = Mathf.Max(2.5f, objectType?.baseInfo.Size ?? 0);
 
@@ -92,18 +92,18 @@ public class BehavioursConstruction
 
                 foreach (var tryMaterialFromShortageTask in task.ingredients)
                 {
-                    result.actions.Add(taskFactory.Goto().Init(tryMaterialFromShortageTask, objectDistance: 0.9f));
+                    result.actions.Add(taskFactory.Goto().Init(tryMaterialFromShortageTask, _AllowedTargetDistance: 0.9f));
                     result.actions.Add(taskFactory.Pickup().Init(tryMaterialFromShortageTask));
                     var tile1 = ingredientTiles[ingredientIndex];
                     if (tile1 == null) throw new ArgumentNullException(nameof(tile1));
-                    result.actions.Add(taskFactory.Goto().Init(tile1, objectDistance: taskDist));
+                    result.actions.Add(taskFactory.Goto().Init(tile1, _AllowedTargetDistance: taskDist));
                     result.actions.Add(taskFactory.Drop().Init(tile1, tryMaterialFromShortageTask));
                     ingredientIndex++;
                 }
 
                 foreach (var constructionTask in constructionTasks)
                 {
-                    result.actions.Add(taskFactory.Goto().Init(TileManager.GetNotNull(constructionTask), objectDistance: taskDist));
+                    result.actions.Add(taskFactory.Goto().Init(TileManager.GetNotNull(constructionTask), _AllowedTargetDistance: taskDist));
                     result.actions.Add(taskFactory.Construct().Init(constructionTask));
                 }
 
@@ -135,11 +135,11 @@ public class BehavioursConstruction
                 {
                     var task = taskFactory
                         .Task()
-                        .Init(taskFactory.Goto().Init(obstacle, objectDistance: 0.9f)
+                        .Init(taskFactory.Goto().Init(obstacle, _AllowedTargetDistance: 0.9f)
                             , taskFactory.Pickup().Init(obstacle)
-                            , taskFactory.Goto().Init(target, objectDistance: 0.9f)
+                            , taskFactory.Goto().Init(target, _AllowedTargetDistance: 0.9f)
                             , taskFactory.Drop().Init(target, obstacle))
-                        .SetTexts(title: obstacle.GetObjectType().localizedName)
+                        .SetTexts(_text1: obstacle.GetObjectType().localizedName)
                         .GivesNoXP();
                     return task;
                 }
@@ -167,14 +167,14 @@ public class BehavioursConstruction
                 continue;
             }
 
-            var objectType = deconstruct.Meta().GetObjectType();
+            var objectType = deconstruct.Meta().type;
             var taskDist = Mathf.Max(2.5f, objectType?.baseInfo.Size ?? 0);
 
             var task = taskFactory
                     .Task()
-                    .Init(taskFactory.Goto().Init(deconstruct.gameObject, objectDistance: taskDist)
+                    .Init(taskFactory.Goto().Init(deconstruct.gameObject, _AllowedTargetDistance: taskDist)
                         , taskFactory.Deconstruct().Init(deconstruct))
-                    .SetTexts(title: deconstruct.Meta().GetObjectType().localizedName)
+                    .SetTexts(_text1: deconstruct.Meta().type.localizedName)
                 ;
             return
                 task;

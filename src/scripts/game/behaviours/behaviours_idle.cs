@@ -3,7 +3,7 @@ using System.Linq;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
-using static Actions;
+using Actions;
 
 [Bind]
 public partial class BehavioursIdle
@@ -45,7 +45,7 @@ public partial class BehavioursIdle
             {
                 var task = taskFactory
                     .Task()
-                    .Init(taskFactory.Wander().Init(position, objectDistance: 0.9f))
+                    .Init(taskFactory.Wander().Init(position, _AllowedTargetDistance: 0.9f))
                     .GivesNoXP()
                     ;
                 return task;
@@ -72,7 +72,7 @@ public partial class BehavioursIdle
             {
                 var task = taskFactory
                     .Task()
-                    .Init(taskFactory.Wander().Init(objectPosition: claimController.gameObject.GetTile()))
+                    .Init(taskFactory.Wander().Init(_target: claimController.gameObject.GetTile()))
                     .GivesNoXP()
                     ;
                 return task;
@@ -90,7 +90,7 @@ public partial class BehavioursIdle
                     {
                         var task = taskFactory
                             .Task()
-                            .Init(taskFactory.Wander().Init(objectPosition: tile1))
+                            .Init(taskFactory.Wander().Init(_target: tile1))
                             .GivesNoXP()
                             ;
                         return task;
@@ -114,7 +114,7 @@ public partial class BehavioursIdle
             {
                 var task = taskFactory
                     .Task()
-                    .Init(taskFactory.Wander().Init(tile, objectDistance: 0.9f))
+                    .Init(taskFactory.Wander().Init(tile, _AllowedTargetDistance: 0.9f))
                     .GivesNoXP()
                     ;
                 return task;
@@ -134,12 +134,12 @@ public partial class BehavioursIdle
                 continue;
             }
 
-            var tile = tileEnumerator.RandomTileAroundWhere(recruitingFlag.gameObject, TileExt.IsOnNavMesh, range: 5);
+            var tile = tileEnumerator.RandomTileAroundWhere(recruitingFlag.gameObject, TileExt.IsOnNavMesh, maxrange: 5);
             if (tile != null)
             {
                 var task = taskFactory
                     .Task()
-                    .Init(taskFactory.Wander().Init(tile, objectDistance: 0.9f))
+                    .Init(taskFactory.Wander().Init(tile, _AllowedTargetDistance: 0.9f))
                     .GivesNoXP()
                     ;
                 return task;
@@ -153,12 +153,12 @@ public partial class BehavioursIdle
     private Task WanderRandomly([NotNull] ActorCC actor)
     {
         // random chance to move to another tile
-        var tile = tileEnumerator.RandomTileAroundWhere(actor.gameObject, TileExt.IsWanderable, range: 3);
+        var tile = tileEnumerator.RandomTileAroundWhere(actor.gameObject, TileExt.IsWanderable, maxrange: 3);
         if (tile != null)
         {
             var task = taskFactory
                        .Task()
-                       .Init(taskFactory.Wander().Init(tile, objectDistance: 0.9f))
+                       .Init(taskFactory.Wander().Init(tile, _AllowedTargetDistance: 0.9f))
                        .GivesNoXP()
                 ;
 

@@ -47,7 +47,7 @@ public class VictoryScreenController : MonoBehaviour
 		if (globalInfo.gameType == GlobalInfo.GameType.Tutorial && scenarioRepo.GetTutorials().Any(t => t != null && t.Number == globalInfo.tutorialNum + 1))
 		{
 			// Leave to main menu.
-			buttonPanel.UIIcon(uiRepo.ButtonLabelIcon(buttonPanel), "List")
+			uiRepo.ButtonLabelIcon(buttonPanel).UIIcon("List")
 				.UIAction(LeaveToMainMenu)
 				.UITooltip("UI.ReturnToMain")
 				.UIText(localization.Get("UI.ReturnToMain"))
@@ -55,7 +55,7 @@ public class VictoryScreenController : MonoBehaviour
 
 			// Leave to next tutorial.
 			if (buttonPanel == null) throw new NullReferenceException("buttonPanel");
-			buttonPanel.UIIcon(uiRepo.ButtonLabelIcon(buttonPanel), "Right")
+			uiRepo.ButtonLabelIcon(buttonPanel).UIIcon("Right")
 				.UIAction(LeaveToNextTutorial)
 				.UITooltip("UI.NextTutorial")
 				.UIText(localization.Get("UI.NextTutorial"))
@@ -64,14 +64,14 @@ public class VictoryScreenController : MonoBehaviour
 		else if (globalInfo.gameType == GlobalInfo.GameType.Campaign && !DemoState.DEMO)
 		{
 			if (productionTargetTracker != null && productionTargetTracker.progress < 1f)
-				buttonPanel.UIIcon(uiRepo.ButtonLabelIcon(buttonPanel), "item")
+				uiRepo.ButtonLabelIcon(buttonPanel).UIIcon("item")
 					.UIAction(IncreaseProductionTarget)
 					.UITooltip("UI.IncreaseProductionTarget")
 					.UIText(localization.Get("UI.IncreaseProductionTarget"))
 					.UIActive();
 			
 			// Leave to world map.
-			buttonPanel.UIIcon(uiRepo.ButtonLabelIcon(buttonPanel), "World")
+			uiRepo.ButtonLabelIcon(buttonPanel).UIIcon("World")
 				.UIAction(LeaveToWorldMap)
 				.UITooltip("UI.LeaveMap")
 				.UIText(localization.Get("UI.LeaveMap"))
@@ -80,7 +80,7 @@ public class VictoryScreenController : MonoBehaviour
 		else
 		{
 			// It's not a tutorial or campaign, or there are no more tutorials.  Leave to main menu.
-			buttonPanel.UIIcon(uiRepo.ButtonLabelIcon(buttonPanel), "List")
+			uiRepo.ButtonLabelIcon(buttonPanel).UIIcon("List")
 				.UIAction(LeaveToMainMenu)
 				.UITooltip("UI.ReturnToMain")
 				.UIText(localization.Get("UI.ReturnToMain"))
@@ -88,7 +88,7 @@ public class VictoryScreenController : MonoBehaviour
 		}
 
 		// Close the dialog and resume playing.
-		buttonPanel.UIIcon(uiRepo.ButtonLabelIcon(buttonPanel), "Close")
+		uiRepo.ButtonLabelIcon(buttonPanel).UIIcon("Close")
 			.UIAction(() =>
 			{
 				if (victoryPanelWatchdog == null) throw new NullReferenceException("victoryPanelWatchdog");
@@ -106,7 +106,7 @@ public class VictoryScreenController : MonoBehaviour
 		// Store the victory.
 		victories.Add((icon, text));
 		if (victoryPanel == null) throw new NullReferenceException("victoryPanel");
-		victoryPanel.UIIcon(uiRepo.ButtonLabelIcon(victoryPanel).UITextWidth(270), icon).UIOverrideHeight(50f).UITextEnableWrapping().UIText(text);
+		uiRepo.ButtonLabelIcon(victoryPanel).UITextWidth(270).UIIcon(icon).UIOverrideHeight(50f).UITextEnableWrapping().UIText(text);
 	}
 
 	private void IncreaseProductionTarget()

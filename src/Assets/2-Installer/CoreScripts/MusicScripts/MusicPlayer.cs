@@ -6,7 +6,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.PrefabInstance, Bind.As.Single, signalHandler: SignalHandler.InstallWithoutSignal, resourcesPath: "audio/Music", installMonoBehaviour: false, works: true)]
+[Bind(Bind.From.PrefabInstance, Bind.As.Single, prefab: "audio/Music")]
 public class MusicPlayer : MonoBehaviour
 {
     [NotNull]

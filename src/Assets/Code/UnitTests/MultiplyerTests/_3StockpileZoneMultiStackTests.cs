@@ -24,7 +24,7 @@ namespace Tests
 			AssertEq(Tile(6, 6).reservationCount, 3);
 			AssertEq(Tile(6, 6).itemsOnTile, 0);
 
-			yield return WaitForTaskCompletion<Actions.Drop>(actors[0].NN(), sec: 20);
+			yield return WaitForTaskCompletion<Actions.Drop>(actors[0].NN(), timeout: 20);
 			yield return WaitForSeconds(10);
 			AssertEq(log1.GetTile(), Tile(6, 6));
 			AssertEq(log2.GetTile(), Tile(6, 6));
@@ -55,7 +55,7 @@ namespace Tests
 			AssertEq(Tile(6, 7).reservationCount, 1);
 			AssertEq(Tile(6, 7).itemsOnTile, 0);
 
-			yield return WaitForTaskCompletion<Actions.Drop>(actors[0].NN(), sec: 20);
+			yield return WaitForTaskCompletion<Actions.Drop>(actors[0].NN(), timeout: 20);
 			yield return WaitForSeconds(10);
 
 			AssertEq(Tile(6, 6).reservationCount, 0);
@@ -131,7 +131,7 @@ namespace Tests
 			AssertEq(Tile(6, 6).itemsOnTile, 0);
 
 			sp.Remove();
-			yield return WaitForTaskCompletion<Actions.Drop>(actors[0].NN(), sec: 20);
+			yield return WaitForTaskCompletion<Actions.Drop>(actors[0].NN(), timeout: 20);
 			TileManager.DisableTest = true;
 			yield return WaitForSeconds(10);
 			AssertEq(log1.GetTile(), Tile(6, 6));

@@ -20,7 +20,7 @@ public class DoDebugBuild : DoBuild {
 
         var go = objectFactory.Create(type, tile.x + buildUtil.EvenOffset(type).x,
             tile.y + buildUtil.EvenOffset(type).z,
-            null, growthProgress: 0, rotation, variation, inputUtil.control()?Faction.Enemy:Faction.Player, net: true);
+            null, height: 0, rotation, variation, inputUtil.control()?Faction.Enemy:Faction.Player, addedSpawns: true);
         var plantCC = go.GetComponent<PlantCC>();
         
         if (plantCC != null) {

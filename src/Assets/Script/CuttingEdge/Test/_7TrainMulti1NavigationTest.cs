@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using GameResources;
 using JetBrains.Annotations;
 using NUnit.Framework;
 using UnityEngine;

@@ -17,7 +17,7 @@ public interface IGoodContainer : ILogisticsClient
     /// <param name="ignoreFilter"></param>
     /// <returns></returns>
     [NotNull]
-    IEnumerable<Tile> GetFreeTiles([CanBeNull] ObjectType otype, int quality, bool ignoreFilter = false);
+    IEnumerable<Tile> GetFreeTiles([CanBeNull] ObjectType otype, int quality = 0, bool ignoreFilter = false);
 
     /// <summary>
     /// Returns a list of all tiles that the container provides space on.

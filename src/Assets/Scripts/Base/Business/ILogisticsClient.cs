@@ -36,7 +36,7 @@ public interface ILogisticsClient : IWarningFlagTarget, ITypeFilterOwner, IPrior
     bool WantsToHave(ObjectType _type, int quality, bool logisticsSystem);
 
     [NotNull]
-    IEnumerable<(ObjectType, int)> RequestedTypes();
+    IEnumerable<(ObjectType type, int quality)> RequestedTypes();
 
     Vector3 GetCenter();
 

@@ -3,7 +3,6 @@ using JetBrains.Annotations;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Pckg.Zenject.Asset.Scripts;
 using UnityEngine;
 using Zenject;
 using Debug = UnityEngine.Debug;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
-using Pckg.Zenject.Asset.Scripts;
 using UnityEngine;
 using Zenject;
 using Object = UnityEngine.Object;

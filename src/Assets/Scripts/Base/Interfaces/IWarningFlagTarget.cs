@@ -5,7 +5,7 @@ public interface IWarningFlagTarget
     /// <summary>
     /// Should return true if a warning is active. The function should return a useful error message.
     /// </summary>
-    (bool, string) Warning();
+    (bool warning, string warningReason) Warning();
 
     /// <summary>
     /// Should return the position of the warning flag

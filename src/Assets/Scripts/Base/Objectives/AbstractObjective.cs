@@ -1,5 +1,4 @@
 using System;
-using ExtEnumerable;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using ExtEnumerable;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;

@@ -72,7 +72,7 @@ public class ProductionTargetResourceSpawner : GenericSpawner
                                                         e.spawnerInfo.SpawnMinimumTier <= campaignProgress.Tier &&
                                                         e.mineableInfo != null &&
                                                         e.mineableInfo.MinesTo != null &&
-                                                        Util.ParseRecipieString(e.mineableInfo.MinesTo).ContainsItem(type.name));
+                                                        Util.ParseRecipieString(e.mineableInfo.MinesTo).Contains(type.name));
             if (fromSpawns.Any())
             {
                 var hasPlant = fromSpawns.Any(s => s != null && s.plantInfo != null);

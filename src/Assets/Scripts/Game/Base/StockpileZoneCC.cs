@@ -87,7 +87,7 @@ public class StockpileZoneCC : ZoneCC, IGoodContainer, ILogisticsClient, IWarnin
 	public static bool _TileValid(Tile t)
 	{
 		if (t is null) throw new ArgumentNullException(nameof(t));
-		return t.type.Walkable && t.IsBuildable && t.faction == Faction.Unset && t.CanPlaceZone;
+		return t.type.Walkable && t.IsBuildable && t.faction == Faction.Player && t.CanPlaceZone;
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -108,7 +108,7 @@ public class StockpileZoneCC : ZoneCC, IGoodContainer, ILogisticsClient, IWarnin
 		return tiles.SelectMany(t => t.itemsOnTile).Count(t => t != null && t.HasMeta() && t.GetObjectType() == ot && (ot.toolInfo == null || t.GetObjectQuality() == quality));
 	}
 
-	public bool CanTakeMoreOf(ObjectType output, int quality, bool logisticsSystem)
+	public bool CanTakeMoreOf(ObjectType output, int quality = 0, bool logisticsSystem = false)
 	{
 		if (output is null) throw new ArgumentNullException(nameof(output));
 		return GetFreeTiles(output, quality).Any();
@@ -133,7 +133,7 @@ public class StockpileZoneCC : ZoneCC, IGoodContainer, ILogisticsClient, IWarnin
 		return tiles.SelectMany(t => t.itemsOnTile);
 	}
 
-	public Tile AvailableTileForLogisticsSystem(GameObject go, ILogisticsClient logisticsClient)
+	public Tile AvailableTileForLogisticsSystem(GameObject go, ILogisticsClient logisticsClient = null)
 	{
 		if (go == null || !go.HasMeta())
 		{
@@ -161,7 +161,7 @@ public class StockpileZoneCC : ZoneCC, IGoodContainer, ILogisticsClient, IWarnin
 			: ignoreFilter || typeFilter.AcceptsType(otype, quality) ? tiles.AvailableElements().Where(t => t.CanTakeOneMoreOf(otype)) : Array.Empty<Tile>();
 	}
 
-	public bool WantsToHave(GameObject item, bool logisticsSystem)
+	public bool WantsToHave(GameObject item, bool logisticsSystem = false)
 	{
 		var (type, quality) = item.GetTypeAndQuality();
 		return type != null && typeFilter.AcceptsType(type, quality);

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
 
-[Bind(Bind.From.ComponentInHierarchy, Bind.As.Single, lateBinding: true)]
+[Bind(Bind.From.ComponentInHierarchy, Bind.As.Single)]
 #pragma warning disable 649
 public class WinLossTracker : MonoBehaviour {
     public GameObject prefabObjective;

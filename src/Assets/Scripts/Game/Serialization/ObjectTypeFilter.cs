@@ -28,7 +28,7 @@ public class ObjectTypeFilter : ISerializationCallbackReceiver
 		return AcceptsType(item.GetObjectType(), item.GetObjectQuality());
 	}
 
-	public bool AcceptsType(ObjectType type, int quality)
+	public bool AcceptsType(ObjectType type, int quality = 0)
 	{
 		if (type is null) throw new ArgumentNullException(nameof(type));
 		return acceptedtypes.Contains((type, quality));

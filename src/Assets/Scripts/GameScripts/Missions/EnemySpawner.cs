@@ -6,7 +6,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, executionOrder:(short)63)]
+[Bind(Bind.From.New, Bind.As.Single)]
 public class EnemySpawner
 {
     [NotNull]
@@ -86,7 +86,7 @@ public class EnemySpawner
                 if (target != null)
                 {
                     actor.workSystem.QueueTask(
-                        taskFactory.Task().Init(taskFactory.Goto().Init(target.GetNotNull(),false,0.9f)));
+                        taskFactory.Task().Init(taskFactory.Goto().Init(TileManager.GetNotNull(target),false,0.9f)));
                 }
             }
         }

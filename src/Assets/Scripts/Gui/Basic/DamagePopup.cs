@@ -20,7 +20,7 @@ public class DamagePopup : MonoBehaviour
 
     public void Init(Color _color, [NotNull] string _damage)
     {
-        dx = (float)new UnityEngine.Random().NextGaussian(mean: 0, stdDev: 20);
+        dx = (float)new UnityEngine.Random().NextGaussian(mean: 0, sd: 20);
         color = _color;
         text = _damage ?? throw new System.ArgumentNullException(nameof(_damage));
         text = text.Replace("\u00AD", ""); //el carácter en medio tiene que ser = '\xad'

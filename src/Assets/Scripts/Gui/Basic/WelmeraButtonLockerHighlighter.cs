@@ -4,7 +4,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(dontIgnoreUnlessValidate=true)]
+[Bind]
 public class WelmeraButtonLockerHighlighter
 {
 

@@ -68,7 +68,7 @@ public abstract class AbstractMultiPageIPC : AbstractIPC
     {
         GameObject head = uiRepo.HorizontalPanel(gameObject);
 
-        uiRepo.Label(head).UIText(displayname).UITextWidth(250-35*addcols, horizontal: false);
+        uiRepo.Label(head).UIText(displayname).UITextWidth(250-35*addcols, autoSize: false);
         uiRepo.ButtonMiniIcon(head).UIIcon("Left").UIIconSize(20)
             .UIAction(() =>
             {

@@ -41,7 +41,7 @@ public class ObjectFactory
                                                                   : Create(type, at.x, at.y);
 
     [MethodImpl (MethodImplOptions.AggressiveInlining)] [NotNull]
-    public UnityEngine.GameObject Create([NotNull] string type, float x, float y
+    public UnityEngine.GameObject Create([NotNull] string type, float x = 0f, float y = 0f
       , [CanBeNull] UnityEngine.GameObject parent    = null, float z = 0f, float rot = 0f, int variation = -1
       , Faction                            faction   = Faction.Neutral, bool        addedSpawns = true)
         => type == null
@@ -49,7 +49,7 @@ public class ObjectFactory
             : Create(objectTypeRepo.Get(type), x, y, parent, z, rot, variation, faction, addedSpawns);
 
     [NotNull]
-    public UnityEngine.GameObject Create(ObjectType type, float x, float y
+    public UnityEngine.GameObject Create(ObjectType type, float x = 0f, float y = 0f
       , [CanBeNull] UnityEngine.GameObject parent    = null, float height = 0f, float rot = 0f,  int variation = -1
       , Faction                            faction   = Faction.Neutral, bool        addedSpawns = true)
     {

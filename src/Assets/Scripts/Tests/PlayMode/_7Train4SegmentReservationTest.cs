@@ -110,18 +110,18 @@ namespace Tests {
             AssertThat(segmentManager.GetSegment(Tile(17, 3).SubTileLow).IsReserved());
             AssertThat(!segmentManager.GetSegment(Tile(3, 3).SubTileLow).IsReserved());
 
-            yield return WaitUntilWithTimeout(() => segmentManager.GetSegment(Tile(10, 3).SubTileLow).IsReserved(), "Reserve middle", checkAlways: true);
+            yield return WaitUntilWithTimeout(() => segmentManager.GetSegment(Tile(10, 3).SubTileLow).IsReserved(), "Reserve middle");
 
             AssertThat(segmentManager.GetSegment(Tile(17, 3).SubTileLow).IsReserved());
             AssertThat(!segmentManager.GetSegment(Tile(3, 3).SubTileLow).IsReserved());
 
-            yield return WaitUntilWithTimeout(() => segmentManager.GetSegment(Tile(3, 3).SubTileLow).IsReserved(), "Reserve left", checkAlways: true);
+            yield return WaitUntilWithTimeout(() => segmentManager.GetSegment(Tile(3, 3).SubTileLow).IsReserved(), "Reserve left");
 
             AssertThat(!segmentManager.GetSegment(Tile(17, 3).SubTileLow).IsReserved());
             AssertThat(segmentManager.GetSegment(Tile(3, 3).SubTileLow).IsReserved());
             AssertThat(segmentManager.GetSegment(Tile(10, 3).SubTileLow).IsReserved());
 
-            yield return WaitUntilWithTimeout(() => !segmentManager.GetSegment(Tile(10, 3).SubTileLow).NN().IsReserved(), "un Reserve mid", checkAlways: true);
+            yield return WaitUntilWithTimeout(() => !segmentManager.GetSegment(Tile(10, 3).SubTileLow).NN().IsReserved(), "un Reserve mid");
         }
 
         [UnityTest, Timeout(120_000)]
@@ -166,8 +166,8 @@ namespace Tests {
             train1.GetSchedule().Add(ts);
 
             var t2seg = (segmentManager.GetSegment(Tile(10, 3).SubTileLow)).NN();
-            yield return WaitUntilWithTimeout(() => !tfseg.IsReserved(), "t1 leave", checkAlways: true);
-            yield return WaitUntilWithTimeout(() => !t2seg.IsReserved(), "t1 mid leave", checkAlways: true);
+            yield return WaitUntilWithTimeout(() => !tfseg.IsReserved(), "t1 leave");
+            yield return WaitUntilWithTimeout(() => !t2seg.IsReserved(), "t1 mid leave");
             yield return WaitForSeconds(1);
             AssertThat(s1.Green());
             AssertThat(s2.Green());
@@ -306,8 +306,8 @@ namespace Tests {
 
             train1.GetSchedule().Add(ts);
             var t2seg = (segmentManager.GetSegment(Tile(10, 3).SubTileLow)).NN();
-            yield return WaitUntilWithTimeout(() => !tfseg.IsReserved(), "t1 leave", checkAlways: true);
-            yield return WaitUntilWithTimeout(() => !t2seg.IsReserved(), "t1 mid leave", checkAlways: true);
+            yield return WaitUntilWithTimeout(() => !tfseg.IsReserved(), "t1 leave");
+            yield return WaitUntilWithTimeout(() => !t2seg.IsReserved(), "t1 mid leave");
             yield return WaitForSeconds(1);
             var train2 = tf.BuildTrain();
             yield return WaitForSeconds(1);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
-using Schedule;
 using UnityEngine;
 using Zenject;
 using Random = UnityEngine.Random;

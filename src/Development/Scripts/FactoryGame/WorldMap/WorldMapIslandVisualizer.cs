@@ -62,7 +62,7 @@ public class WorldMapIslandVisualizer : MonoBehaviour
     private void Create([NotNull] Island island)
     {
         var map = island.CreateMap();
-        var size = (int) map.CINN().size;
+        var size = (int) map.CINN<MapSizeInfo>().Size;
 
         islandGenerator.Init(map, island.seed);
 
@@ -98,7 +98,7 @@ public class WorldMapIslandVisualizer : MonoBehaviour
             for (var z = 0; z < size; z += scale)
             {
                 var typeName = islandGenerator.GetTerrainType(map, x, z);
-                var type = objectTypeRepo.Get(typeName).CINN();
+                var type = objectTypeRepo.Get(typeName).CINN<TileInfo>();
 
                 var color = visited ? type.WMColor.ToGrayScale(0.3f, 0.3f) : type.WMColor;
 

@@ -22,6 +22,7 @@ public class DocumentationAttribute : Attribute {
 
    public string info;
     public EInfoType infoType;
+    public bool Unimplemented;
 
     public DocumentationAttribute([NotNull] string _info, EInfoType _infoType = EInfoType.Unspecified) {
         info     = _info;

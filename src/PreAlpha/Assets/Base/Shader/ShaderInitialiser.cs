@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, include: EBindFlags.Lazy)]
+[Bind(Bind.From.New, Bind.As.Single)]
 public class ShaderInitialiser {
     [Inject]
     void Start(

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Statistics;
-using Statistics.Storage;
 using UnityEngine;
 using UnityEngine.CrashReportHandler;
 using UnityEngine.Events;

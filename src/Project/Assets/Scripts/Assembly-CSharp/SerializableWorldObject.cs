@@ -107,7 +107,7 @@ public class SerializableWorldObject
 
         var tile0 = TileManager.Get(in go);
         
-        tile0?.ProcessPickup(go, null, silent: true);
+        tile0?.ProcessPickup(go, null, arrange: false);
 
         metaRepository.UnRegister(go);
         go.name = name ?? throw new NullReferenceException(nameof(name));
@@ -148,7 +148,7 @@ public class SerializableWorldObject
         if (droppedOnGround && go.GetObjectType().IsItem)
         {
             var tile1 = TileManager.Get(in go);
-            tile1?.ProcessDrop(go, null, silent: true);
+            tile1?.ProcessDrop(go, null, smokeCloud: false);
         }
         else
         {

@@ -11,7 +11,7 @@ public static class SerializationExt
         if (list != null)
         {
             List<string> stringList = null;
-            SerializationUtil.GameObjectListToString(list, out stringList);
+            SerializationUtil.GameObjectListToString(list, ref stringList);
             return stringList;
         }
 

@@ -1,10 +1,6 @@
 using System;
 using System.Collections;
 using System.Linq;
-using Assets.Map.Dimensions;
-using Assets.Simulation.Settlements.Trains;
-using Assets.Utils;
-using Base.Utils.GameObjects;
 using JetBrains.Annotations;
 using NUnit.Framework;
 using UnityEngine;

@@ -6,9 +6,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(fromWhat = Bind.From.New,
-      toWhat = Bind.As.Single,
-      copyIntoAllSubContainers = true)]
+[Bind(Bind.From.New, Bind.As.Single)]
 public class TransportJobFactory
 {
     [Inject] [NotNull] TileEnumerator tileEnumerator;
@@ -54,7 +52,7 @@ public class TransportJobFactory
             throw new ArgumentNullException(nameof(item));
         }
 
-        Tile? nearby = targettile ?? tileEnumerator.NearestAccessibleFreeSolidUnreservedTile(actor, range: 30);
+        Tile? nearby = targettile ?? tileEnumerator.NearestAccessibleFreeSolidUnreservedTile(actor, maxrange: 30);
 
         if (nearby == null)
         {

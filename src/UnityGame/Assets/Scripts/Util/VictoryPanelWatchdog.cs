@@ -5,10 +5,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using Zenject;
 
-[Bind(fromWhat = Bind.From.New,
-      toWhat = Bind.As.Single,
-      copyIntoAllSubContainers = false,
-      lazyness = Lazyness.DUE_TO_REFACTORING)]
+[Bind(Bind.From.New, Bind.As.Single)]
 public class VictoryPanelWatchdog
 {
     [Inject]

@@ -39,7 +39,7 @@ namespace Tests {
 
         [UnityTest]
         public IEnumerator BasicSetup() {
-            DepotStorageCC depot = Make<DepotStorageCC>("Depot5x5");
+            DepotStorageCC depot = Make<DepotStorageCC>("Depot5x5", 5, 5);
             AssertNotNull(depot);
             GameObject entry = objectFactory.Create("DepotEntry", 3, 3);
             GameObject exit = objectFactory.Create("DepotExit", 7, 7);
@@ -63,7 +63,7 @@ namespace Tests {
         [UnityTest]
         public IEnumerator CarryTest() {
             yield return SetupSettler();
-            DepotStorageCC depot = Make<DepotStorageCC>("Depot5x5");
+            DepotStorageCC depot = Make<DepotStorageCC>("Depot5x5", 5, 5);
             AssertNotNull(depot);
             depot.typeFilter.AddType(objectTypeRepo.Get("log"));
             GameObject log = Make("Log", 2, 2);
@@ -75,7 +75,7 @@ namespace Tests {
         [UnityTest]
         public IEnumerator CarryTestNotWhenUnderConstruction() {
             yield return SetupSettler();
-            DepotStorageCC depot = Make<DepotStorageCC>("Depot5x5");
+            DepotStorageCC depot = Make<DepotStorageCC>("Depot5x5", 5, 5);
             AssertNotNull(depot);
             depot.typeFilter.AddType(objectTypeRepo.Get("log"));
             AddConstructionJob(depot.gameObject);
@@ -89,7 +89,7 @@ namespace Tests {
         public IEnumerator Logi() {
             yield return SetupSettler();
             Make("outpostbonfire", 10, 10, 0, Faction.Player);
-            DepotStorageCC depot = Make<DepotStorageCC>("Depot5x5");
+            DepotStorageCC depot = Make<DepotStorageCC>("Depot5x5", 5, 5);
             AssertNotNull(depot);
             depot.typeFilter.AddType(objectTypeRepo.Get("log"));
             StockpileZoneCC zone = zoneManager.Create<StockpileZoneCC>(Tile(2,2));
@@ -104,7 +104,7 @@ namespace Tests {
         public IEnumerator LogiNotWhenUnderConstruction() {
             yield return SetupSettler();
             Make("outpostbonfire", 10, 10, 0, Faction.Player);
-            DepotStorageCC depot = Make<DepotStorageCC>("Depot5x5");
+            DepotStorageCC depot = Make<DepotStorageCC>("Depot5x5", 5, 5);
             AssertNotNull(depot);
             depot.typeFilter.AddType(objectTypeRepo.Get("log"));
             AddConstructionJob(depot.gameObject);
@@ -318,7 +318,7 @@ namespace Tests {
         [UnityTest]
         public IEnumerator NoStealingFromDepot() {
             Make("SettlerMale", 5, 5, 0, Faction.Player);
-            var depot = Make<DepotStorageCC>("Depot5x5");
+            var depot = Make<DepotStorageCC>("Depot5x5", 5, 5);
             depot.typeFilter.AddType(objectTypeRepo.Get("Log"));
             Make("DepotEntry", 3, 3);
             Make("Bonfire", 2, 2, 0, Faction.Player);

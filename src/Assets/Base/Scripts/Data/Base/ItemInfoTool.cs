@@ -56,7 +56,7 @@ public class ItemInfoTool {
     bool _IsProduced([NotNull] ObjectType objectType) {
         return objectTypeRepo.All
             .Select(e => e.manualWorkshopInfo != null
-                ? e.manualWorkshopInfo
+                ? (AbstractWorkshopInfo) e.manualWorkshopInfo
                 : e.automaticWorkshopInfo)
             .Where(e => e != null)
             .SelectMany(e => e.recipes)

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.AI;
-using VoxelStuff;
 using Zenject;
 using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;

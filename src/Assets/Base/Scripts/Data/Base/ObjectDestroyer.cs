@@ -4,7 +4,6 @@ using System.Linq;
 using JetBrains.Annotations;
 using Pathfinding;
 using UnityEngine;
-using VoxelStuff;
 using Zenject;
 using Object = UnityEngine.Object;
 

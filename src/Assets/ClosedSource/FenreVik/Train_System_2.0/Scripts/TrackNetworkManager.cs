@@ -6,7 +6,7 @@ using Signal;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, false)]
+[Bind(Bind.From.New, Bind.As.Single, false, scene: 9)]
 public class TrackNetworkManager : DijkstraSolver<TrackNode>
 {
     [NotNull]

@@ -135,7 +135,7 @@ public class ConstructionJobCC : WorldObjectController<BuildingRecipeInfo>, IDec
     [CanBeNull]
     public ObjectType MissingIngredient()
     {
-        return recipieUtil.MissingIngredient(recipieUtil.BuiltFrom(type));
+        return recipieUtil.MissingIngredient(recipieUtil.BuiltFrom(type), null);
     }
 
     [CanBeNull]
@@ -208,7 +208,7 @@ public class ConstructionJobCC : WorldObjectController<BuildingRecipeInfo>, IDec
     {
         if (this == null) throw new NullReferenceException("this");
         if (gameObject == null) throw new NullReferenceException("gameObject");
-        smokeCloudEvent.Fire(gameObject.SafePosition());
+        smokeCloudEvent.Fire(gameObject.SafePosition(), 0f, null);
         voxelModel.SetBuildProgress(1, gameObject.Meta().prefabNum);
         
         if (gameObject.GetComponent<IDontTouchTransparencyOnBuild>() == null)
@@ -223,7 +223,7 @@ public class ConstructionJobCC : WorldObjectController<BuildingRecipeInfo>, IDec
         buildFinalizer.Process(target);
     }
 
-    public (bool flag, string text) Warning()
+    public (bool warning, string warningReason) Warning()
     {
         if (!ConstructionWorkerExists()) return (true, localization.Get("UI.Build.NoWorker"));
         if (InProgress()) return (false, localization.Get("UI.Build.InProgress"));

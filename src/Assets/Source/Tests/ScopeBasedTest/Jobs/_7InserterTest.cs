@@ -1,12 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Base;
-using Bang.StateMachines;
-using Graphing;
 using JetBrains.Annotations;
 using NUnit.Framework;
-using Shared;
 using UnityEngine;
 using UnityEngine.TestTools;
 using Zenject;
@@ -207,7 +203,7 @@ namespace Tests
             
             Make("conveyorBeltStraight", 4, 4);
             Make("conveyorBeltStraight", 4, 6);
-            var conv_go = objectFactory.Create("conveyorBeltStraight", 4, 5, null, isAutoPlacement: true);
+            var conv_go = objectFactory.Create("conveyorBeltStraight", 4, 5, null, addedSpawns: true);
             var conv = conv_go.GetComponent<ConveyorBeltCC>();
             var ins = ins_go.GetComponent<InserterCC>();
             
@@ -249,7 +245,7 @@ namespace Tests
             Make("log", 6, 5);
             var l1 = Make("log", 4, 3);
             var l2 = Make("log", 4, 4);
-            var conv_go = objectFactory.Create("conveyorBeltStraight", 4, 5, null, isAutoPlacement: true);
+            var conv_go = objectFactory.Create("conveyorBeltStraight", 4, 5, null, addedSpawns: true);
             Make("conveyorBeltStraight", 4, 6);
             var conv = conv_go.GetComponent<ConveyorBeltCC>();
             
@@ -425,7 +421,7 @@ namespace Tests
             Lef.workSystem.preference.SetTaskGroup("Construction");
             
             yield return WaitUntilWithTimeout(
-                predicate: () => inserter_go == null, s: "deconstruct", t: 45);
+                predicate: () => inserter_go == null, _caller: "deconstruct", timeout: 45);
             
             AssertThat(tagRepo.Items.Contains(log1));
             AssertThat(tagRepo.Items.Contains(log2));

@@ -1,8 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Base;
-using Bang.StateMachines;
-using Shared;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.TestTools;

@@ -1,4 +1,3 @@
-using Assets.Scripts.Objects.Spawnable.Buildings;
 using JetBrains.Annotations;
 using System;
 using System.Collections.Generic;

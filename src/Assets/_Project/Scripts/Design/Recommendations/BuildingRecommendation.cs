@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ColonyGame.Base;
 using JetBrains.Annotations;
 using Pathfinding;
-using Rooms;
 using UI.BuildingEvaluators;
 using UnityEngine;
 using Zenject;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using ColonyGame.Base;
 using JetBrains.Annotations;
 using Pathfinding;
 using UI.BuildingEvaluators;

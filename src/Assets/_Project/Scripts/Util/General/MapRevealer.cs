@@ -1,7 +1,7 @@
 using System;
 using Zenject;
 
-[Bind(Bind.From.New, 1, true)]
+[Bind(Bind.From.New, scene: 1)]
 public class MapRevealer
 {
 	[Inject]

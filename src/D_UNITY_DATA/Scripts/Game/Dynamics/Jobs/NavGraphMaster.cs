@@ -1,16 +1,14 @@
 using System;
 using System.Linq;
-using Core;
-using GameRenderer.Installer;
+using JetBrains.Annotations;
 using Pathfinding;
 using UnityEngine;
-using Util;
 using Zenject;
 using Object = UnityEngine.Object;
 
 [Bind(
-    fromType: Bind.From.NewComponentOnNewGameObject,
-    asType: Bind.As.Single)]
+    bindFrom: Bind.From.NewComponentOnNewGameObject,
+    bindAs: Bind.As.Single)]
 public class NavGraphMaster : MonoBehaviour
 {
     [Inject, NotNull] private MapSizeInfo mapSizeInfo;

@@ -1,6 +1,6 @@
 using System;
+using JetBrains.Annotations;
 using UnityEngine;
-using Util;
 using Random = UnityEngine.Random;
 
 public class NumRange

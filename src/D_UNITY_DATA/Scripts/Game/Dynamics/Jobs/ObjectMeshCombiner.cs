@@ -2,10 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using GameRenderer.Installer;
+using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Rendering;
-using Util;
 using Zenject;
 using Object = UnityEngine.Object;
 
@@ -47,7 +46,7 @@ public class ObjectMeshCombiner : MonoBehaviour
         if (this == null) throw new NullReferenceException("this");
         if (gameObject == null) throw new NullReferenceException("gameObject");
 
-        var type = objectTypeRepo.Get(name: gameObject.name);
+        var type = objectTypeRepo.Get(gameObject.name);
         var oldmodels = new List<GameObject>();
         foreach (Transform child in gameObject.transform.NN("?"))
         {

@@ -1,11 +1,11 @@
 using System;
+using JetBrains.Annotations;
 using Signal;
 using UnityEngine;
-using Util;
 using Zenject;
 using Object = UnityEngine.Object;
 
-[Bind(fromType: Bind.From.NewComponentOnNewGameObject, asType: Bind.As.Single)]
+[Bind(bindFrom: Bind.From.NewComponentOnNewGameObject, bindAs: Bind.As.Single)]
 public class ParticleSpawner : MonoBehaviour
 {
     [Inject, NotNull] private ParticleColorEvent particleColorEvent;

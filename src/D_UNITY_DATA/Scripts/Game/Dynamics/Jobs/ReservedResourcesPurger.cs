@@ -1,9 +1,9 @@
 using System;
+using JetBrains.Annotations;
 using Signal;
-using Util;
 using Zenject;
 
-[Bind(asType: Bind.As.Single, fromType: Bind.From.New)]
+[Bind(bindAs: Bind.As.Single, bindFrom: Bind.From.New, lazy: false)]
 public class ReservedResourcesPurger
 {
     [Inject]

@@ -149,7 +149,7 @@ public class EnemyClaimIPC : AbstractIPC
 				selectedClaim.Attack();
 			}
 			
-			soundEvent.Fire("PlaceZone");
+			soundEvent.Fire("PlaceZone", null);
 		}
 	}
 

@@ -39,7 +39,7 @@ namespace BuildTools{
         public override void Activate() {
             base.Activate();
             
-            if (buildableOverlay != null) buildableOverlay.Activate(CanBuild);
+            if (buildableOverlay != null) buildableOverlay.Activate(CanBuild, null);
         }
 
         public virtual bool MakeTransparent => true;
@@ -98,7 +98,7 @@ namespace BuildTools{
         
         #region Aktion ausführen
         /// <summary>Aktion ausführen</summary>
-        public override void OnSelect(GameObject _go,[CanBeNull] IEnumerable<Tile> tiles) {
+        public override void OnSelect(GameObject _go = null,[CanBeNull] IEnumerable<Tile> tiles = null) {
             if (targetTile != null && start != null) {
 
                 if (previewgo != null) ClearBlueprint(previewgo);

@@ -49,7 +49,7 @@ namespace BuildTools{
         public override void Activate() {
             base.Activate();
 
-            if (buildableOverlay != null) buildableOverlay.Activate(CanBuild);
+            if (buildableOverlay != null) buildableOverlay.Activate(CanBuild, null);
         }
         public virtual bool AllowSimpleMultiBuild() => false;
 

@@ -2,12 +2,12 @@ using System;
 using JetBrains.Annotations;
 using UnityEngine;
 
-[Documentation(DocumentationAttribute.EInfoType.Building, "A railway crossing. Closes when a train passes.")]
+[Documentation("A railway crossing. Closes when a train passes.", DocumentationAttribute.EInfoType.Building)]
 public class RailwayCrossingInfo : BuildingInfo {
-    [Documentation(DocumentationAttribute.EInfoType.Unspecified, "Type to use as gate.")]
+    [Documentation("Type to use as gate.", DocumentationAttribute.EInfoType.Unspecified)]
     public string GateType;
 
-    [Documentation(DocumentationAttribute.EInfoType.Unspecified, "Relative position of gate.")]
+    [Documentation("Relative position of gate.", DocumentationAttribute.EInfoType.Unspecified)]
     public Vector3 GatePosition;
 
     public override Type InstantiationType => typeof(RailwayCrossingCC);

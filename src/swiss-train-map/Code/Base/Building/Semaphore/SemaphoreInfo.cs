@@ -2,16 +2,16 @@ using System;
 using JetBrains.Annotations;
 using UnityEngine;
 
-[Documentation(DocumentationAttribute.EInfoType.Building, "A semaphore for train tracks.")]
+[Documentation("A semaphore for train tracks.", DocumentationAttribute.EInfoType.Building)]
 public class SemaphoreInfo : BuildingInfo {
-    [Documentation(DocumentationAttribute.EInfoType.Unspecified, "Type to use as gate.")]
+    [Documentation("Type to use as gate.", DocumentationAttribute.EInfoType.Unspecified)]
     public string GateType;
 
-    [Documentation(DocumentationAttribute.EInfoType.Unspecified, "Relative position of gate.")]
+    [Documentation("Relative position of gate.", DocumentationAttribute.EInfoType.Unspecified)]
     public Vector3 GatePosition;
 
     public override Type InstantiationType => typeof(SemaphoreCC);
 
-    [Documentation(DocumentationAttribute.EInfoType.Unspecified, "How many segments to look ahead (used for pre-signals).")]
+    [Documentation("How many segments to look ahead (used for pre-signals).", DocumentationAttribute.EInfoType.Unspecified)]
     public int LookAhead = 1;
 }

@@ -18,19 +18,19 @@ public class _7Train2SegmentTest : AbstractMapBasedTest {
 
 	[NotNull]
 	TrackCC GetTrack(int x, int y)
-		=> NN(tracks.Single(t => t != null && t.GetTile() == TileManager.Get(x, y)));
+		=> ExtGameObjectComponents.NN(tracks.Single(t => t != null && t.GetTile() == TileManager.Get(x, y)));
 
 	[UnityTest]
 	public IEnumerator _1TracksStraight() {
 		// ┅ ← east dir
-		Make("TracksStraight", x: 3f, y: 3f, Dgr: 90);
-		Make("TracksStraight", x: 4f, y: 3f, Dgr: 90);
-		Make("TracksStraight", x: 5f, y: 3f, Dgr: 90);
+		Make("TracksStraight", x: 3f, y: 3f, rot: 90);
+		Make("TracksStraight", x: 4f, y: 3f, rot: 90);
+		Make("TracksStraight", x: 5f, y: 3f, rot: 90);
 
-		Make("TracksStraight", x: 6f, y: 3f, Dgr: 90);
-		Make("TracksStraight", x: 7f, y: 3f, Dgr: 90);
-		Make("TracksStraight", x: 8f, y: 3f, Dgr: 90);
-		Make("TracksStraight", x: 9f, y: 3f, Dgr: 90);
+		Make("TracksStraight", x: 6f, y: 3f, rot: 90);
+		Make("TracksStraight", x: 7f, y: 3f, rot: 90);
+		Make("TracksStraight", x: 8f, y: 3f, rot: 90);
+		Make("TracksStraight", x: 9f, y: 3f, rot: 90);
 
 		yield return null;
 		yield return null;
@@ -45,21 +45,21 @@ public class _7Train2SegmentTest : AbstractMapBasedTest {
 	[UnityTest]
 	public IEnumerator _2TracksSplit() {
 		// ┅ ← east dir
-		Make("TracksStraight", x: 3f, y: 3f, Dgr: 90);
-		Make("TracksStraight", x: 4f, y: 3f, Dgr: 90);
-		Make("TracksStraight", x: 5f, y: 3f, Dgr: 90);
+		Make("TracksStraight", x: 3f, y: 3f, rot: 90);
+		Make("TracksStraight", x: 4f, y: 3f, rot: 90);
+		Make("TracksStraight", x: 5f, y: 3f, rot: 90);
 
-		var t1 = Make<TrackCC>("TracksStraight", x: 6f, y: 3f, Dgr: 90);
-		Make("TracksStraight", x: 7f, y: 3f, Dgr: 90);
-		Make("TracksStraight", x: 8f, y: 3f, Dgr: 90);
-		Make("TracksStraight", x: 9f, y: 3f, Dgr: 90);
+		var t1 = Make<TrackCC>("TracksStraight", x: 6f, y: 3f, rot: 90);
+		Make("TracksStraight", x: 7f, y: 3f, rot: 90);
+		Make("TracksStraight", x: 8f, y: 3f, rot: 90);
+		Make("TracksStraight", x: 9f, y: 3f, rot: 90);
 
-		Make("TracksStraight", x: 3f, y: 4f, Dgr: 90);
-		Make("TracksStraight", x: 4f, y: 4f, Dgr: 90);
-		Make("TracksStraight", x: 5f, y: 4f, Dgr: 90);
+		Make("TracksStraight", x: 3f, y: 4f, rot: 90);
+		Make("TracksStraight", x: 4f, y: 4f, rot: 90);
+		Make("TracksStraight", x: 5f, y: 4f, rot: 90);
 
-		Make("TracksCurve", x: 6f, y: 4f, Dgr: 90);
-		Make("TracksCurve", x: 6f, y: 3f, Dgr: 270);
+		Make("TracksCurve", x: 6f, y: 4f, rot: 90);
+		Make("TracksCurve", x: 6f, y: 3f, rot: 270);
 
 		yield return null;
 		yield return null;
@@ -72,11 +72,11 @@ public class _7Train2SegmentTest : AbstractMapBasedTest {
 		AssertEq(segmentManager.GetTrackSegments(), 1);
 
 		// switch дорожки
-		Make("TracksSemaphore", x: 5f, y: 4f, Dgr: 90);
-		Make("TracksSemaphore", x: 5f, y: 4f, Dgr: 270);
+		Make("TracksSemaphore", x: 5f, y: 4f, rot: 90);
+		Make("TracksSemaphore", x: 5f, y: 4f, rot: 270);
 
-		Make("TracksSemaphore", x: 5f, y: 3f, Dgr: 90);
-		Make("TracksSemaphore", x: 5f, y: 3f, Dgr: 270);
+		Make("TracksSemaphore", x: 5f, y: 3f, rot: 90);
+		Make("TracksSemaphore", x: 5f, y: 3f, rot: 270);
 		AssertThat(segmentManager.IsJunctionPoint(Tile(5, 4).SubTileLow));
 		AssertThat(segmentManager.IsJunctionPoint(Tile(5, 3).SubTileLow));
 
@@ -86,54 +86,54 @@ public class _7Train2SegmentTest : AbstractMapBasedTest {
 
 		AssertEq(segmentManager.GetTrackSegments(), 3);
 
-		AssertEq(segmentManager.ConnectedSegments(NN(segmentManager.GetSegment(t1))), 2);
+		AssertEq(segmentManager.ConnectedSegments(ExtGameObjectComponents.NN(segmentManager.GetSegment(t1))), 2);
 	}
 
 	[UnityTest]
 	public IEnumerator _3DoubleTracks() {
 		// ┅ ← east dir
 		for (int a = 2; a <= 17; a++) {
-			Make("TracksStraight", x: a, y: 3f, Dgr: 90);
-			Make("TracksStraight", x: a, y: 4f, Dgr: 90);
+			Make("TracksStraight", x: a, y: 3f, rot: 90);
+			Make("TracksStraight", x: a, y: 4f, rot: 90);
 		}
 
 		// ┘
-		Make("TracksCurve", x: 6f, y: 4f, Dgr: 90);
-		Make("TracksCurve", x: 6f, y: 3f, Dgr: 270);
+		Make("TracksCurve", x: 6f, y: 4f, rot: 90);
+		Make("TracksCurve", x: 6f, y: 3f, rot: 270);
 
 		// ┐
-		Make("TracksCurve", x: 6f, y: 4f, Dgr: 000);
-		Make("TracksCurve", x: 6f, y: 3f, Dgr: 180);
+		Make("TracksCurve", x: 6f, y: 4f, rot: 000);
+		Make("TracksCurve", x: 6f, y: 3f, rot: 180);
 
 		// ┌
-		Make("TracksCurve", x: 12f, y: 4f, Dgr: 90);
-		Make("TracksCurve", x: 12f, y: 3f, Dgr: 270);
+		Make("TracksCurve", x: 12f, y: 4f, rot: 90);
+		Make("TracksCurve", x: 12f, y: 3f, rot: 270);
 
 		// └
-		Make("TracksCurve", x: 12f, y: 4f, Dgr: 000);
-		Make("TracksCurve", x: 12f, y: 3f, Dgr: 180);
+		Make("TracksCurve", x: 12f, y: 4f, rot: 000);
+		Make("TracksCurve", x: 12f, y: 3f, rot: 180);
 
 		// ⊣ ⊢ (x = 5)
-		Make("TracksSemaphore", x: 5f, y: 4f, Dgr: 90);
-		Make("TracksSemaphore", x: 5f, y: 4f, Dgr: 270);
+		Make("TracksSemaphore", x: 5f, y: 4f, rot: 90);
+		Make("TracksSemaphore", x: 5f, y: 4f, rot: 270);
 
-		Make("TracksSemaphore", x: 5f, y: 3f, Dgr: 90);
-		Make("TracksSemaphore", x: 5f, y: 3f, Dgr: 270);
+		Make("TracksSemaphore", x: 5f, y: 3f, rot: 90);
+		Make("TracksSemaphore", x: 5f, y: 3f, rot: 270);
 
 		// ⊣ ⊢ (x = 7)
-		Make("TracksSemaphore", x: 7f, y: 3f, Dgr: 90);
-		Make("TracksSemaphore", x: 7f, y: 4f, Dgr: 270);
+		Make("TracksSemaphore", x: 7f, y: 3f, rot: 90);
+		Make("TracksSemaphore", x: 7f, y: 4f, rot: 270);
 
 		// ⊣ ⊢ (x = 11)
-		Make("TracksSemaphore", x: 11f, y: 3f, Dgr: 90);
-		Make("TracksSemaphore", x: 11f, y: 4f, Dgr: 270);
+		Make("TracksSemaphore", x: 11f, y: 3f, rot: 90);
+		Make("TracksSemaphore", x: 11f, y: 4f, rot: 270);
 
 		// ⊣ ⊢ (x = 13)
-		Make("TracksSemaphore", x: 13f, y: 4f, Dgr: 90);
-		Make("TracksSemaphore", x: 13f, y: 4f, Dgr: 270);
+		Make("TracksSemaphore", x: 13f, y: 4f, rot: 90);
+		Make("TracksSemaphore", x: 13f, y: 4f, rot: 270);
 
-		Make("TracksSemaphore", x: 13f, y: 3f, Dgr: 90);
-		Make("TracksSemaphore", x: 13f, y: 3f, Dgr: 270);
+		Make("TracksSemaphore", x: 13f, y: 3f, rot: 90);
+		Make("TracksSemaphore", x: 13f, y: 3f, rot: 270);
 
 		yield return null;
 		yield return null;
@@ -154,14 +154,14 @@ public class _7Train2SegmentTest : AbstractMapBasedTest {
 	[UnityTest]
 	public IEnumerator _4TrackRemoval() {
 		// ┅ ← east dir
-		Make("TracksStraight", x: 3f, y: 3f, Dgr: 90);
-		Make("TracksStraight", x: 4f, y: 3f, Dgr: 90);
-		Make("TracksStraight", x: 5f, y: 3f, Dgr: 90);
+		Make("TracksStraight", x: 3f, y: 3f, rot: 90);
+		Make("TracksStraight", x: 4f, y: 3f, rot: 90);
+		Make("TracksStraight", x: 5f, y: 3f, rot: 90);
 
-		var t6 = Make("TracksStraight", x: 6f, y: 3f, Dgr: 90);
-		Make("TracksStraight", x: 7f, y: 3f, Dgr: 90);
-		Make("TracksStraight", x: 8f, y: 3f, Dgr: 90);
-		Make("TracksStraight", x: 9f, y: 3f, Dgr: 90);
+		var t6 = Make("TracksStraight", x: 6f, y: 3f, rot: 90);
+		Make("TracksStraight", x: 7f, y: 3f, rot: 90);
+		Make("TracksStraight", x: 8f, y: 3f, rot: 90);
+		Make("TracksStraight", x: 9f, y: 3f, rot: 90);
 
 		yield return null;
 		yield return null;
@@ -200,7 +200,7 @@ public class _7Train2SegmentTest : AbstractMapBasedTest {
 
 		RunGeneralConsistencyTests();
 
-		t6 = Make("TracksStraight", x: 6f, y: 3f, Dgr: 90);
+		t6 = Make("TracksStraight", x: 6f, y: 3f, rot: 90);
 
 		yield return null;
 		yield return null;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Base.Feature.TaskGroup.Tasks;
 using JetBrains.Annotations;
 
 public static class ActorExt {

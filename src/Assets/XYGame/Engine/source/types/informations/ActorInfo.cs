@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Base.Feature.TaskGroup;
 using JetBrains.Annotations;
 using UnityEngine;
 

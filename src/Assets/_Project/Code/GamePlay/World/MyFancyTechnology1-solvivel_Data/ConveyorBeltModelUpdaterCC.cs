@@ -1,9 +1,5 @@
 using System;
 using System.Linq;
-using Base;
-using Base.ColorByStress;
-using Base.SimpleCache;
-using Implementations;
 using JetBrains.Annotations;
 using UnityEngine;
 

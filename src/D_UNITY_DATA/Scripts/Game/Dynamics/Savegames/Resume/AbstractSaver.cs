@@ -1,10 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using GameRenderer.Installer;
+using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Util;
 using Zenject;
 using Debug = UnityEngine.Debug;
 

@@ -1,10 +1,10 @@
 using System;
+using JetBrains.Annotations;
 using Signal;
 using UnityEngine;
-using Util;
 using Zenject;
 
-[Bind(asType: Bind.As.Single, fromType: Bind.From.New)]
+[Bind(bindAs: Bind.As.Single, bindFrom: Bind.From.New, lazy: false, scene: Bind.SceneMain)]
 public class AutoSaver : AbstractSaver
 {
     [Inject, NotNull] private PlayerSettings settings;

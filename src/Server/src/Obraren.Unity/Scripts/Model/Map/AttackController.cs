@@ -67,6 +67,10 @@ public partial class BorderController
         => tile.Dist2(claimCc) <= claimCc.type.ClaimRange * claimCc.type.ClaimRange;
     
     int ClaimPriority([NotNull] ClaimCC arg) => arg.type.ClaimPriority;
+
+    [CanBeNull]
+    ClaimCC GetClaimOfTile([NotNull] Tile tile, [NotNull] [ItemNotNull] IEnumerable<ClaimCC> claims)
+        => claims.Where(c => TileInRangeOfClaim(tile, c)).OrderBy(ClaimPriority).ThenBy(c => tile.Dist2(c)).FirstOrDefault();
     
     void UpdateFactionControl(
         [NotNull] IEnumerable<Tile> tiles, 
@@ -81,7 +85,7 @@ public partial class BorderController
             tile.claim.Set(in claim);
         }
         
-        var diff = tiles.Where(t => t is { faction: Faction.None } && !factionTiles.Contains(t));
+        var diff = tiles.Where(t => t is { faction: Faction.Player } && !factionTiles.Contains(t));
         CreateExpansionParticles(center, diff);
         
         CreateExpansionMessage(diff); 
@@ -107,6 +111,13 @@ public partial class BorderController
         });
     }
 
+    void _CreateExpansionParticles([CanBeNull] ClaimCC center, [NotNull] IEnumerable<Tile> diff)
+    {
+        if (center == null) return;
+        foreach (var tile in diff)
+            particleEvent.Fire("ExpansionParticles", (Vector3) tile, Quaternion.identity, center.GetObjectType());
+    }
+
     bool OnBorder(int x, int y, [CanBeNull] ref ClaimCC claim)
     {
         var onBorder = TileManager.Get(x - 1, y)?.faction != TileManager.Get(x + 1, y)?.faction ||
@@ -125,7 +136,7 @@ public partial class BorderController
             claim = (ClaimCC) TileManager.Get(x, y - 1)?.claim;
 
         var tile = TileManager.Get(x, y);
-        return tile == null || tile.faction != Faction.None;
+        return tile == null || tile.faction != Faction.Player;
     }
 
     void CreateMarkers()
@@ -144,7 +155,7 @@ public partial class BorderController
             if (tile == null)
                 continue;
 
-            var go = simpleObjectCreator.Create(objectType, x, y, tile.hasMountain ? 2 : tile.type.ChildHeight);
+            var go = simpleObjectCreator.Create(objectType, x, y, tile.hasMountain ? 2 : tile.type.ChildHeight, 0);
             tile.marker = go;
             if (!tile.visible)
             {

@@ -38,7 +38,7 @@ public class MineableIPC : AbstractIPC
                 for (var i = 0; i < 5; i++)
                 {
                         var helper = i;
-                        repo.ButtonIcon()
+                        uiRepo.ButtonIcon(repo)
                             .UIIconTex(() => Icon(helper), infoPanelNewSelection, miningTaskExecuted)
                             .UIText(() => Count(helper),   infoPanelNewSelection, miningTaskExecuted)
                             .UITooltip(() => ToolTipGen(helper), TooltipPosition, TooltipPivot, TooltipAnchor)

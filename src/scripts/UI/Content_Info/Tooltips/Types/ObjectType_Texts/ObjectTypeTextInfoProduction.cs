@@ -5,7 +5,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, copyIntoAllSubContainers: true, condition: null, identifier: null, priority: 63)]
+[Bind(Bind.From.New, Bind.As.Single)]
 public class ObjectTypeTextInfoProduction
 {
     [Inject]

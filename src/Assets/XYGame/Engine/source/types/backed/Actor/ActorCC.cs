@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ArrowRenderer;
-using Base.Feature.TaskGroup;
-using Base.Feature.TaskGroup.Tasks;
 using JetBrains.Annotations;
 using Pathfinding;
-using Patterns.RequestState;
 using UnityEngine;
 using Zenject;
 using Debug = UnityEngine.Debug;
@@ -21,7 +17,7 @@ public class ActorCC : WorldObjectController<ActorInfo>, IArrowCreator, INameOwn
     public bool Activated;
     [NonSerialized]
     [NotNull]
-    private List<ArrowRenderer.ArrowRenderer> arrows = new List<ArrowRenderer.ArrowRenderer>();
+    private List<ArrowRenderer> arrows = new List<ArrowRenderer>();
     public float speedFactor = 1;
 
     public float needFactor = 1;
@@ -118,7 +114,7 @@ public class ActorCC : WorldObjectController<ActorInfo>, IArrowCreator, INameOwn
         modelInfo = injectionFastPath.ModelInfo(this);
     }
 
-    public List<ArrowRenderer.ArrowRenderer> GetArrowList() {
+    public List<ArrowRenderer> GetArrowList() {
         return arrows;
     }
 
@@ -226,7 +222,7 @@ public class ActorCC : WorldObjectController<ActorInfo>, IArrowCreator, INameOwn
 
     private void UpdateArrows() {
         if (this != null && transform != null) {
-            foreach (ArrowRenderer.ArrowRenderer arrowRenderer in arrows) {
+            foreach (ArrowRenderer arrowRenderer in arrows) {
                 if (arrowRenderer != null && arrowRenderer.gameObject != null) {
                     arrowRenderer.start = transform.position + Vector3.up;
                     arrowRenderer.gameObject.SetActive((arrowRenderer.start - arrowRenderer.end).sqrMagnitude > 9);

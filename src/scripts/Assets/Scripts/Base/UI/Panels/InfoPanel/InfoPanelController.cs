@@ -206,7 +206,7 @@ public class InfoPanelController : MonoBehaviour
             CheckCreate<CargoShipCC,   CargoShipIPC>  (go);
             CheckCreate<TrainFactoryCC, TrainFactoryIPC>(go);
             var actor = go.GetComponent<ActorCC>();
-            if (actor != null && actor.faction == CCFaction.Player)
+            if (actor != null && actor.faction == Faction.Player)
             {
                   if (!go.HasComponent<RobotCC>())
                         GetAndActivatePanel<ToolAndTaskAndWorkshopPriorityIPC>(go.GetComponent<ActorCC>());

@@ -1,0 +1,296 @@
+// Stand-in for UnityEngine.Transform: the hierarchy (parent, children, sibling order, Find), local and world
+// position, rotation and scale, and the point/direction conversions between local and world space.
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum Space { World, Self }
+
+    public class Transform : Component, IEnumerable
+    {
+        internal Vector3 m_LocalPosition;
+        internal Quaternion m_LocalRotation = Quaternion.identity;
+        internal Vector3 m_LocalScale = Vector3.one;
+        internal Transform m_Parent;
+        internal readonly List<Transform> m_Children = new List<Transform>();
+
+        public Vector3 localPosition
+        {
+            get => m_LocalPosition;
+            set => m_LocalPosition = value;
+        }
+
+        public Quaternion localRotation
+        {
+            get => m_LocalRotation;
+            set => m_LocalRotation = value;
+        }
+
+        public Vector3 localScale
+        {
+            get => m_LocalScale;
+            set => m_LocalScale = value;
+        }
+
+        public Vector3 position
+        {
+            get => m_Parent == null ? m_LocalPosition : m_Parent.TransformPoint(m_LocalPosition);
+            set => m_LocalPosition = m_Parent == null ? value : m_Parent.InverseTransformPoint(value);
+        }
+
+        public Quaternion rotation
+        {
+            get => m_Parent == null ? m_LocalRotation : m_Parent.rotation * m_LocalRotation;
+            set => m_LocalRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value;
+        }
+
+        public Vector3 eulerAngles
+        {
+            get => rotation.eulerAngles;
+            set => rotation = Quaternion.Euler(value);
+        }
+
+        public Vector3 localEulerAngles
+        {
+            get => m_LocalRotation.eulerAngles;
+            set => m_LocalRotation = Quaternion.Euler(value);
+        }
+
+        public Vector3 lossyScale => m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
+
+        public Vector3 forward
+        {
+            get => rotation * Vector3.forward;
+            set => rotation = Quaternion.LookRotation(value);
+        }
+
+        public Vector3 right
+        {
+            get => rotation * Vector3.right;
+            set => rotation = Quaternion.FromToRotation(Vector3.right, value);
+        }
+
+        public Vector3 up
+        {
+            get => rotation * Vector3.up;
+            set => rotation = Quaternion.FromToRotation(Vector3.up, value);
+        }
+
+        public Matrix4x4 localToWorldMatrix
+        {
+            get
+            {
+                Matrix4x4 local = Matrix4x4.TRS(m_LocalPosition, m_LocalRotation, m_LocalScale);
+                return m_Parent == null ? local : m_Parent.localToWorldMatrix * local;
+            }
+        }
+
+        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
+
+        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
+        {
+            this.position = position;
+            this.rotation = rotation;
+        }
+
+        public Vector3 TransformPoint(Vector3 point)
+        {
+            Vector3 p = m_LocalPosition + m_LocalRotation * Vector3.Scale(m_LocalScale, point);
+            return m_Parent == null ? p : m_Parent.TransformPoint(p);
+        }
+
+        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
+
+        public Vector3 InverseTransformPoint(Vector3 point)
+        {
+            Vector3 p = m_Parent == null ? point : m_Parent.InverseTransformPoint(point);
+            return DivideScale(Quaternion.Inverse(m_LocalRotation) * (p - m_LocalPosition));
+        }
+
+        public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
+
+        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
+
+        public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
+
+        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
+
+        public Vector3 InverseTransformDirection(float x, float y, float z) => InverseTransformDirection(new Vector3(x, y, z));
+
+        public Vector3 TransformVector(Vector3 vector)
+        {
+            Vector3 v = m_LocalRotation * Vector3.Scale(m_LocalScale, vector);
+            return m_Parent == null ? v : m_Parent.TransformVector(v);
+        }
+
+        public Vector3 InverseTransformVector(Vector3 vector)
+        {
+            Vector3 v = m_Parent == null ? vector : m_Parent.InverseTransformVector(vector);
+            return DivideScale(Quaternion.Inverse(m_LocalRotation) * v);
+        }
+
+        private Vector3 DivideScale(Vector3 v) => new Vector3(
+            m_LocalScale.x == 0f ? 0f : v.x / m_LocalScale.x,
+            m_LocalScale.y == 0f ? 0f : v.y / m_LocalScale.y,
+            m_LocalScale.z == 0f ? 0f : v.z / m_LocalScale.z);
+
+        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
+
+        public void Translate(Vector3 translation, Space relativeTo) =>
+            position += relativeTo == Space.World ? translation : TransformDirection(translation);
+
+        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z), Space.Self);
+
+        public void Translate(float x, float y, float z, Space relativeTo) => Translate(new Vector3(x, y, z), relativeTo);
+
+        public void Translate(Vector3 translation, Transform relativeTo) =>
+            position += relativeTo == null ? translation : relativeTo.TransformDirection(translation);
+
+        public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
+
+        public void Rotate(Vector3 eulers, Space relativeTo)
+        {
+            Quaternion q = Quaternion.Euler(eulers);
+            if (relativeTo == Space.Self) m_LocalRotation = m_LocalRotation * q;
+            else rotation = q * rotation;
+        }
+
+        public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
+
+        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo) =>
+            Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
+
+        public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
+
+        public void Rotate(Vector3 axis, float angle, Space relativeTo)
+        {
+            if (relativeTo == Space.Self) m_LocalRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
+            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
+        }
+
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
+            Quaternion q = Quaternion.AngleAxis(angle, axis);
+            position = point + q * (position - point);
+            rotation = q * rotation;
+        }
+
+        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
+
+        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
+
+        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
+
+        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+        {
+            Vector3 direction = worldPosition - position;
+            if (direction.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(direction, worldUp);
+        }
+
+        public Transform parent
+        {
+            get => m_Parent;
+            set => SetParent(value, true);
+        }
+
+        public void SetParent(Transform parent) => SetParent(parent, true);
+
+        public void SetParent(Transform parent, bool worldPositionStays)
+        {
+            if (parent == m_Parent) return;
+            Vector3 worldPosition = default, worldScale = default;
+            Quaternion worldRotation = default;
+            if (worldPositionStays)
+            {
+                worldPosition = position;
+                worldRotation = rotation;
+                worldScale = lossyScale;
+            }
+            bool wasActive = m_GameObject.activeInHierarchy;
+            m_Parent?.m_Children.Remove(this);
+            m_Parent = parent;
+            if (parent != null)
+            {
+                parent.m_Children.Add(this);
+                if (parent.m_GameObject.m_Scene != m_GameObject.m_Scene) EngineLoop.MoveToScene(m_GameObject, parent.m_GameObject.m_Scene);
+            }
+            if (worldPositionStays)
+            {
+                rotation = worldRotation;
+                position = worldPosition;
+                Vector3 parentScale = parent == null ? Vector3.one : parent.lossyScale;
+                m_LocalScale = new Vector3(
+                    parentScale.x == 0f ? worldScale.x : worldScale.x / parentScale.x,
+                    parentScale.y == 0f ? worldScale.y : worldScale.y / parentScale.y,
+                    parentScale.z == 0f ? worldScale.z : worldScale.z / parentScale.z);
+            }
+            if (wasActive != m_GameObject.activeInHierarchy) EngineLoop.UpdateActivation(m_GameObject);
+        }
+
+        public Transform root
+        {
+            get
+            {
+                Transform t = this;
+                while (t.m_Parent != null) t = t.m_Parent;
+                return t;
+            }
+        }
+
+        public int childCount => m_Children.Count;
+
+        public Transform GetChild(int index) => m_Children[index];
+
+        public int GetSiblingIndex() => m_Parent == null ? 0 : m_Parent.m_Children.IndexOf(this);
+
+        public void SetSiblingIndex(int index)
+        {
+            if (m_Parent == null) return;
+            List<Transform> siblings = m_Parent.m_Children;
+            siblings.Remove(this);
+            siblings.Insert(Mathf.Clamp(index, 0, siblings.Count), this);
+        }
+
+        public void SetAsFirstSibling() => SetSiblingIndex(0);
+
+        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
+
+        public void DetachChildren()
+        {
+            for (int i = m_Children.Count - 1; i >= 0; i--) m_Children[i].SetParent(null, true);
+        }
+
+        public bool IsChildOf(Transform parent)
+        {
+            for (Transform t = this; t != null; t = t.m_Parent)
+                if (t == parent) return true;
+            return false;
+        }
+
+        // Finds a child by name, or a descendant by a path of names ("Panel/Button"); inactive children included.
+        public Transform Find(string n)
+        {
+            Transform current = this;
+            foreach (string part in n.Split('/'))
+            {
+                if (part.Length == 0) continue;
+                Transform next = null;
+                foreach (Transform child in current.m_Children)
+                {
+                    if (child.name != part) continue;
+                    next = child;
+                    break;
+                }
+                if (next == null) return null;
+                current = next;
+            }
+            return current;
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            for (int i = 0; i < m_Children.Count; i++) yield return m_Children[i];
+        }
+    }
+}

@@ -1,0 +1,29 @@
+// Stand-in for Zenject's ZenjectSceneLoader: loads a scene through the engine's SceneManager and hands the
+// extraBindings callback to the SceneContext of the scene being loaded, which calls it before its installers.
+using System;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Zenject
+{
+    public class ZenjectSceneLoader
+    {
+        internal ZenjectSceneLoader()
+        {
+        }
+
+        public void LoadScene(string sceneName, LoadSceneMode loadMode = LoadSceneMode.Single,
+            Action<DiContainer> extraBindings = null)
+        {
+            SceneContext.PendingExtraBindings = extraBindings;
+            SceneManager.LoadScene(sceneName, loadMode);
+        }
+
+        public AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode loadMode = LoadSceneMode.Single,
+            Action<DiContainer> extraBindings = null)
+        {
+            SceneContext.PendingExtraBindings = extraBindings;
+            return SceneManager.LoadSceneAsync(sceneName, loadMode);
+        }
+    }
+}
