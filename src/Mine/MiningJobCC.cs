@@ -6,7 +6,7 @@ using UnityEngine;
 using Zenject;
 
 [Serializable]
-public class MiningJobCC : WorldObjectController<MineableInfo>
+public class MiningJobCC : WorldObjectController<MineableInfo>, ICancelableByUI
 {   
     [NonSerialized] public GameObject mark;
 
@@ -69,6 +69,12 @@ public class MiningJobCC : WorldObjectController<MineableInfo>
             return null;
         }
         return miningExecutor.Mine(gameObject, originaltask, actor, stockpiletile, null, critical, !gameObject.Meta().randomMineableContent);
+    }
+
+    /// <summary>Cancels the mining order.</summary>
+    public void Cancel()
+    {
+        Destroy(this);
     }
 
     public IEnumerator HitAnimation()

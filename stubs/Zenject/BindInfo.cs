@@ -2,6 +2,7 @@
 // from (new object, instance, method, new component, scene component, prefab or ScriptableObject resource),
 // its scope (transient, single per container and concrete type, cached per binding) and its condition.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Zenject
@@ -99,7 +100,7 @@ namespace Zenject
                     var gameObject = EngineBridge.NewInactiveGameObject(GameObjectName ?? ConcreteType.Name);
                     var component = EngineBridge.AddComponent(gameObject, ConcreteType);
                     onCreated?.Invoke(component);
-                    Container.InjectMembers(component, Arguments == null ? null : new System.Collections.Generic.List<object>(Arguments), context);
+                    Container.InjectMembers(component, Arguments == null ? null : new List<object>(Arguments), context);
                     EngineBridge.SetActive(gameObject, true);
                     return component;
                 }

@@ -13,6 +13,9 @@ namespace Zenject
 {
     public class DiContainer
     {
+        const int MaxResolveDepth = 200;
+        static int resolveDepth;
+
         readonly DiContainer parent;
         readonly Dictionary<Type, List<BindInfo>> bindings = new Dictionary<Type, List<BindInfo>>();
         readonly Dictionary<(BindKind, Type, string), object> singletons = new Dictionary<(BindKind, Type, string), object>();
@@ -135,7 +138,24 @@ namespace Zenject
             {
                 match = c.FindSingleMatch(context);
             }
-            if (match != null) return match.GetInstance(context);
+            if (match != null)
+            {
+                // A dependency cycle through constructors or transient bindings would recurse without end.
+                if (++resolveDepth > MaxResolveDepth)
+                {
+                    resolveDepth = 0;
+                    throw new InvalidOperationException($"Circular dependency while resolving {context.Describe()}"
+                                                        + ParentChain(context));
+                }
+                try
+                {
+                    return match.GetInstance(context);
+                }
+                finally
+                {
+                    if (resolveDepth > 0) resolveDepth--;
+                }
+            }
 
             if (type.IsGenericType)
             {

@@ -46,7 +46,5 @@ namespace Zenject
         }
 
         public Type Type { get; }
-
-        public override string ToString() => Type.ToString();
     }
 }

@@ -87,11 +87,11 @@ public abstract class PickerCC<T> : BuildingCC<T>, IFinalizationCallbackReceiver
 
     foreach(var goinstorage in storage.StoredItems().AvailableElements()) {
       var h = hoppers.ExitHoppers.FirstOrDefault(h1 => h1 != null &&
-                                                      h1.GetNotNull().itemsOnTile.Count() == 0 &&
+                                                      h1.GetTileNotNull().itemsOnTile.Count() == 0 &&
                                                       h1.typeFilter.AcceptsItem(goinstorage)
       );
       if(h != null) {
-        var inTile = h.GetNotNull();
+        var inTile = h.GetTileNotNull();
         if(inTile.Available())
           return new DepotCraneTransportJob(crane, goinstorage, inTile, startbias: startbias, endbias: endbias);
       }
@@ -121,7 +121,7 @@ public abstract class PickerCC<T> : BuildingCC<T>, IFinalizationCallbackReceiver
     if(hoppers.EntryHoppers == null) throw new NullReferenceException("hoppers.EntryHoppers");
     return hoppers.EntryHoppers
                   .Where(e => e != null)
-                  .SelectMany(h => h.GetNotNull().itemsOnTile);
+                  .SelectMany(h => h.GetTileNotNull().itemsOnTile);
   }
 
   public override void OnBeforeSerialize() {

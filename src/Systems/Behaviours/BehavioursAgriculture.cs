@@ -127,7 +127,10 @@ public class BehavioursAgriculture
             var plants = from tile in zone.ToHarvest() select tile.plant into plant where plant != null && plant.IsGrown select plant.gameObject;
             foreach (var element in plants.Where(actor.CanAccess).AvailableElements())
             {
-                return taskFactory.Task().Init(taskFactory.Goto().Init(element), taskFactory.Harvest()).SetTexts(zone.planttype?.localizedName).SetExperienceFactorTier(zone.planttype?.baseInfo.Tier ?? 1);
+                var yieldName = element.AccessMineableContent().FirstOrDefault();
+                var stockpiletile = yieldName != null ? zone.outputStockpiles.FreeTile(objectTypeRepo.Get(yieldName)) : null;
+                if (stockpiletile == null) continue;
+                return taskFactory.Task().Init(taskFactory.Goto().Init(element), taskFactory.Harvest().Init(element, stockpiletile)).SetTexts(zone.planttype?.localizedName).SetExperienceFactorTier(zone.planttype?.baseInfo.Tier ?? 1);
             }
         }
 

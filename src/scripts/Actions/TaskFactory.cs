@@ -247,5 +247,13 @@ public class TaskFactory
         return res;
     }
 
+    [NotNull]
+    public Harvest Harvest()
+    {
+        var res = new Harvest();
+        res.InjectFrom(injectionFastPath);
+        return res;
+    }
+
     #endregion
 }

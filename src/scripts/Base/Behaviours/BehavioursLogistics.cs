@@ -234,4 +234,74 @@ public class BehavioursLogistics
 
 		return null;
 	}
+
+	/// <summary>
+	/// Carries an imported item from the storage of a harbour to one of its output stockpiles.
+	/// </summary>
+	[CanBeNull]
+	public Task Import([NotNull] ActorCC actor)
+	{
+		if (actor.faction != Faction.Player)
+			return null;
+		foreach (HarbourCC harbour in this.harbours.Where(h => h != null && h.enabled))
+		{
+			foreach (GameObject item in harbour.storage.StoredItems().NotNull().Except(harbour.ItemsForExport()).Where(actor.CanAccess).AvailableElements())
+			{
+				(ObjectType type, int quality) = item.GetTypeAndQuality();
+				if (type == null)
+					continue;
+				Tile to = harbour.outputStockpiles.FreeTile(type, Array.Empty<Tile>(), quality);
+				if (to != null)
+					return taskFactory.Task()
+						.Init(taskFactory.Goto().Init(item),
+							taskFactory.Pickup().Init(item),
+							taskFactory.Goto().Init(to),
+							taskFactory.Drop().Init(to, item)
+						).SetTexts(type.localizedName);
+			}
+		}
+
+		return null;
+	}
+
+	/// <summary>
+	/// Carries a loose item to a stockpile zone or depot that wants it and has room for it.
+	/// </summary>
+	[CanBeNull]
+	public Task Stockpile([NotNull] ActorCC actor)
+	{
+		if (actor.faction != Faction.Player)
+			return null;
+		List<IGoodContainer> containers = this.stockpileZones
+			.Concat<IGoodContainer>(this.storageCcs.Where(d => d != null && d.enabled))
+			.Where(c => c != null)
+			.OrderBy(Util.Priority)
+			.ToList();
+		if (containers.Count == 0)
+			return null;
+		List<GameObject> cargoOnTrains = this.locomotives
+			.Where(l => l != null && l.train != null)
+			.SelectMany(l => l.train.Cargo)
+			.ToList();
+
+		foreach (GameObject item in this.tagRepo.Items.NotNull().Where(i => this.AccessibleForActor(actor, i, cargoOnTrains)).OrderByDistanceTo(actor))
+		{
+			(ObjectType type, int quality) = item.GetTypeAndQuality();
+			if (type == null)
+				continue;
+			foreach (IGoodContainer container in containers.Where(c => c.WantsToHave(type, quality, false)))
+			{
+				Tile to = container.GetFreeTiles(type, quality).FirstOrDefault(actor.CanAccess);
+				if (to != null)
+					return taskFactory.Task()
+						.Init(taskFactory.Goto().Init(item),
+							taskFactory.Pickup().Init(item),
+							taskFactory.Goto().Init(to),
+							taskFactory.Drop().Init(to, item)
+						).SetTexts(type.localizedName);
+			}
+		}
+
+		return null;
+	}
 }

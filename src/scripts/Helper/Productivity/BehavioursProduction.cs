@@ -154,6 +154,62 @@ public class BehavioursProduction
         return res;
     }
 
+    /// <summary>
+    /// crafts a recipe at a manual workshop: bring the ingredients to its input spots, produce,
+    /// and reserve the output places (tiles of the output stockpiles, or the workshop's own output spots
+    /// if it does not require output stockpiles)
+    /// </summary>
+    [CanBeNull]
+    public Task Produce([NotNull] ActorCC actor)
+    {
+        if (actor.faction != Faction.Player) return null;
+
+        var workshops = manualWorkshops
+                       .AvailableElements()
+                       .Where(w => w.enabled && actor.CanAccess(w) && actor.workSystem.preference.GetWorkshopPriority(w.type.name))
+                       .OrderByDistanceTo(actor)
+                       .OrderBy(Util.Priority)
+                       ;
+
+        foreach (var workshop in workshops)
+        {
+            if (workshop == null) continue;
+            if (workshop.gameObject == null) continue;
+
+            foreach (var job in workshop.ActiveJobs().OrderBy(j => WorkshopJobOrder(workshop, j)))
+            {
+                var outputplaces = workshop.outputStockpiles.FreeTiles(job.outputs);
+                if (outputplaces == null)
+                {
+                    if (!(workshop.type is ManualWorkshopInfo mwi) || mwi.RequireOutputStockpiles) continue;
+
+                    var outputSpots = workshop.OutputSpots();
+                    outputplaces = job.outputs
+                                      .Select((o, i) => TileManager.GetNotNull(outputSpots[i % outputSpots.Length]))
+                                      .ToList();
+                }
+
+                var ingredients = recipieUtil.FetchIngredients(job.inputs, actor, workshop.inputStockpiles, false, actor, workshop);
+                if (ingredients == null) continue;
+
+                var res = CreateProductionTask(workshop, job, outputplaces, ingredients);
+                if (res == null) continue;
+
+                // the output places are freed by the production itself
+                for (var i = 0; i < outputplaces.Count; i++)
+                {
+                    outputplaces[i].reservationCount++;
+                    outputplaces[i].incomingObjectType = job.outputs[i];
+                }
+
+                return res.SetTexts(job.outputs[0].localizedName)
+                          .SetExperienceFactorTier(job.outputs[0].baseInfo.Tier);
+            }
+        }
+
+        return null;
+    }
+
     [CanBeNull]
     public Task Power([NotNull] ActorCC actor)
     {
@@ -209,6 +265,57 @@ public class BehavioursProduction
                        
                        .SetExperienceFactorTier(recipieToRecycle.Item1.GetObjectType().baseInfo.Tier)
                        ;
+        }
+
+        return null;
+    }
+
+    /// <summary>
+    /// merges two equal tools into one of the next quality at an upgrade workshop,
+    /// if an output stockpile accepts that quality
+    /// </summary>
+    [CanBeNull]
+    public Task Upgrade([NotNull] ActorCC actor)
+    {
+        if (actor.faction != Faction.Player) return null;
+
+        var workshops = upgradeWorkshops
+                       .AvailableElements()
+                       .Where(w => w.enabled && actor.CanAccess(w) && actor.workSystem.preference.GetWorkshopPriority(w.type.name))
+                       .OrderByDistanceTo(actor)
+                       ;
+
+        foreach (var workshop in workshops)
+        {
+            if (workshop == null) continue;
+            if (workshop.gameObject == null) continue;
+
+            foreach (var pair in workshop.GetItemsToUpgrade())
+            {
+                var itema = pair[0];
+                var itemb = pair[1];
+                if (!itema.Available() || !itemb.Available()) continue;
+                if (!actor.CanAccess(itema) || !actor.CanAccess(itemb)) continue;
+
+                var (type, quality) = itema.GetTypeAndQuality();
+                var spot = workshop.outputStockpiles.FreeTile(type, new List<Tile>(), quality + 1);
+                if (spot == null) continue;
+
+                return taskFactory.Task().Init(
+                                 taskFactory.Goto().Init(itema),
+                                 taskFactory.Pickup().Init(itema),
+                                 taskFactory.Goto().Init(workshop.gameObject),
+                                 taskFactory.Drop().Init(TileManager.GetNotNull(workshop), itema),
+                                 taskFactory.Goto().Init(itemb),
+                                 taskFactory.Pickup().Init(itemb),
+                                 taskFactory.Goto().Init(workshop.gameObject),
+                                 taskFactory.Drop().Init(TileManager.GetNotNull(workshop), itemb),
+                                 taskFactory.Upgrade().Init(workshop, itema, itemb, spot)
+                                                     )
+                                  .SetTexts(type.localizedName)
+                                  .SetExperienceFactorTier(type.baseInfo.Tier)
+                                  ;
+            }
         }
 
         return null;

@@ -150,6 +150,35 @@ public partial class BehavioursIdle
     }
 
     [CanBeNull]
+    private Task WanderToHerd([NotNull] ActorCC actor)
+    {
+        // by chance (HerdingBehavior) move next to another actor of the same type
+        if (Random.value < actor.type.HerdingBehavior)
+        {
+            var herdMember = factionUtil
+                             .All(actor.faction)
+                             .Where(a => a != null && a != actor && a.objectType == actor.objectType)
+                             .RandomOrDefault();
+
+            if (herdMember != null && herdMember.gameObject != null)
+            {
+                var tile = tileEnumerator.RandomTileAroundWhere(herdMember.gameObject, TileExt.IsWanderable, maxrange: 2);
+                if (tile != null)
+                {
+                    var task = taskFactory
+                               .Task()
+                               .Init(taskFactory.Wander().Init(tile, _AllowedTargetDistance: 0.9f))
+                               .GivesNoXP()
+                        ;
+                    return task;
+                }
+            }
+        }
+
+        return null;
+    }
+
+    [CanBeNull]
     private Task WanderRandomly([NotNull] ActorCC actor)
     {
         // random chance to move to another tile

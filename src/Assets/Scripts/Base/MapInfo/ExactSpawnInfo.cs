@@ -6,7 +6,7 @@ using JetBrains.Annotations;
 public class ExactSpawnInfo : ComponentInfo
 {
     [NotNull]
-    [Documentation("Object type to spawn.")]
+    [Documentation("Object type to spawn, or a zone type (StockpileZoneCC, FarmZoneCC, GroveZoneCC, PastureZoneCC).")]
     public string ObjectType = "";
 
     [Documentation("Tile x coordinate.")]
@@ -14,6 +14,12 @@ public class ExactSpawnInfo : ComponentInfo
 
     [Documentation("Tile y coordinate.")]
     public int Y;
+
+    [Documentation("Zones only: width of the zone in tiles (x direction), starting at X.")]
+    public int Width = 1;
+
+    [Documentation("Zones only: height of the zone in tiles (y direction), starting at Y.")]
+    public int Height = 1;
 
     [Documentation("Rotation around the vertical axis in degrees.")]
     public float Rotation;

@@ -11,7 +11,7 @@ using Vector3 = UnityEngine.Vector3;
 
 [Serializable]
 [DefaultExecutionOrder(-1000)]
-public class ConstructionJobCC : WorldObjectController<BuildingRecipeInfo>, IDeconstructable, IWarningFlagTarget
+public class ConstructionJobCC : WorldObjectController<BuildingRecipeInfo>, IDeconstructable, IWarningFlagTarget, ICancelableByUI
 {
     [NotNull] private VoxelModel voxelModel;
     [NotNull] private ObjectDestroyer objectDestroyer;
@@ -68,6 +68,12 @@ public class ConstructionJobCC : WorldObjectController<BuildingRecipeInfo>, IDec
 
     public void BeginDeconstruction()
     {
+    }
+
+    /// <summary>Cancels the construction: the unfinished building is removed.</summary>
+    public void Cancel()
+    {
+        objectDestroyer.Destroy(gameObject);
     }
 
     public virtual void Start()

@@ -7,7 +7,7 @@ using Zenject;
 using Vector3 = UnityEngine.Vector3;
 
 [Serializable]
-public class DeconstructCC : MonoBehaviour, ISerializeComponent, IDynamicRepo
+public class DeconstructCC : MonoBehaviour, ISerializeComponent, IDynamicRepo, ICancelableByUI
 {
     public float recoveryChance = 1;
     [NonSerialized] public GameObject mark;
@@ -33,6 +33,12 @@ public class DeconstructCC : MonoBehaviour, ISerializeComponent, IDynamicRepo
     {
         if (mark != null) objectDestroyer.Destroy(mark);
         deconstructionJobs.Remove(this);
+        Destroy(this);
+    }
+
+    /// <summary>Cancels the deconstruction order.</summary>
+    public void Cancel()
+    {
         Destroy(this);
     }
 

@@ -13,5 +13,8 @@ public class ConveyorBeltInfo : BuildingInfo
     [Documentation("Items on the belt are registered to its tile (no for belts raised above the ground).")]
     public bool CanRegisterToTile = true;
 
+    [Documentation("Takes items from every neighbouring belt leading into it and hands them in turn to every other neighbouring belt, instead of passing them straight on.")]
+    public bool Distributor;
+
     public override Type InstantiationType => typeof(ConveyorBeltCC);
 }

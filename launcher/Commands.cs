@@ -1,0 +1,214 @@
+// The player's commands (listed in Program.cs): input for the engine's Input and the UI, frames, and what the
+// scene shows.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Launcher
+{
+    internal sealed class Commands
+    {
+        public void Execute(string line)
+        {
+            string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            string rest = words.Length > 1 ? line.Substring(line.IndexOf(words[1], words[0].Length, StringComparison.Ordinal)) : "";
+            switch (words[0].ToLowerInvariant())
+            {
+                case "press":
+                    Press(Need(rest, "press NAME"), true);
+                    break;
+                case "release":
+                    Press(Need(rest, "release NAME"), false);
+                    break;
+                case "mouse":
+                    Input.SetMousePosition(new Vector3(Number(words, 1), Number(words, 2), 0f));
+                    break;
+                case "tile":
+                    Tile((int)Number(words, 1), (int)Number(words, 2));
+                    break;
+                case "click":
+                    Click(words.Length > 1 ? words[1] : "left");
+                    break;
+                case "button":
+                    Button(Need(rest, "button NAME"));
+                    break;
+                case "type":
+                    TypeInto(words.Length > 1 ? words[1] : "", words.Length > 2 ? rest.Substring(rest.IndexOf(words[2], words[1].Length, StringComparison.Ordinal)) : "");
+                    break;
+                case "run":
+                    EngineLoop.RunFrames(words.Length > 1 ? (int)Number(words, 1) : 1);
+                    break;
+                case "texts":
+                    foreach (var (name, text) in UIHost.Texts())
+                        if (!string.IsNullOrEmpty(text)) Console.WriteLine($"  {name}: {OneLine(text)}");
+                    break;
+                case "objects":
+                    Objects(rest);
+                    break;
+                case "quit":
+                    Application.Quit();
+                    break;
+                default:
+                    throw new ArgumentException("unknown command '" + words[0] + "'");
+            }
+        }
+
+        private static string Need(string value, string usage) =>
+            value.Length > 0 ? value : throw new ArgumentException("usage: " + usage);
+
+        private static float Number(string[] words, int index)
+        {
+            if (index >= words.Length) throw new ArgumentException("a number is missing");
+            return float.Parse(words[index], CultureInfo.InvariantCulture);
+        }
+
+        // A named button of the Input Manager and, when the name is a key's, that key too.
+        private static void Press(string name, bool down)
+        {
+            Input.SetButton(name, down);
+            string key = name.Replace(" ", "");
+            if (key.Length == 1 && char.IsDigit(key[0])) key = "Alpha" + key;
+            if (Enum.TryParse(key, true, out KeyCode code) && !int.TryParse(key, out _)) Input.SetKey(code, down);
+        }
+
+        // The tile's ground point as the main camera shows it on the screen.
+        private static void Tile(int x, int y)
+        {
+            Camera camera = Camera.main;
+            if (camera == null) throw new ArgumentException("the scene has no main camera");
+            Vector3 screen = camera.WorldToScreenPoint(new Vector3(x, 0.1f, y));
+            Input.SetMousePosition(new Vector3(screen.x, screen.y, 0f));
+            Console.WriteLine($"  mouse at ({screen.x:0}, {screen.y:0})");
+        }
+
+        private static void Click(string which)
+        {
+            int button = which.ToLowerInvariant() switch
+            {
+                "left" => 0,
+                "right" => 1,
+                "middle" => 2,
+                _ => throw new ArgumentException("click left|right|middle")
+            };
+            Input.SetMouseButton(button, true);
+            EngineLoop.RunFrame();
+            Input.SetMouseButton(button, false);
+            EngineLoop.RunFrame();
+        }
+
+        private static void Button(string name)
+        {
+            GameObject go = UIHost.Find(name) ?? ButtonByLabel(name);
+            if (go == null) throw new ArgumentException($"no active button '{name}'");
+            if (!UIHost.Click(go)) Console.WriteLine($"  '{name}' took no click");
+        }
+
+        // The active clickable object whose own label reads the text.
+        private static GameObject ButtonByLabel(string label)
+        {
+            foreach (var text in UnityEngine.Object.FindObjectsOfType<TMP_Text>())
+            {
+                if (!text.IsActive() || !string.Equals(text.text?.Trim(), label, StringComparison.OrdinalIgnoreCase)) continue;
+                for (Transform t = text.transform; t != null; t = t.parent)
+                    if (t.GetComponent<WelmeraButton>() != null || t.GetComponent<Selectable>() != null)
+                        return t.gameObject;
+            }
+            return null;
+        }
+
+        private static void TypeInto(string name, string text)
+        {
+            GameObject go = UIHost.Find(name);
+            if (go == null) throw new ArgumentException($"no active input field '{name}'");
+            if (!UIHost.Type(go, text)) Console.WriteLine($"  '{name}' takes no text");
+        }
+
+        private static void Objects(string filter)
+        {
+            Scene scene = SceneManager.GetActiveScene();
+            Console.WriteLine($"  scene {scene.name}, frame {Time.frameCount}, time {Time.time:0.0} s");
+            IEnumerable<GameObject> objects;
+            if (filter.Length == 0)
+            {
+                objects = scene.GetRootGameObjects();
+            }
+            else
+            {
+                objects = UnityEngine.Object.FindObjectsOfType<Transform>()
+                    .Select(t => t.gameObject)
+                    .Where(go => go.name.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0);
+            }
+            foreach (GameObject go in objects)
+            {
+                Vector3 p = go.transform.position;
+                Component main = MainComponent(go);
+                string state = main == null ? "" : "  " + main.GetType().Name + State(main);
+                Console.WriteLine($"  {go.name}{(go.activeInHierarchy ? "" : " (inactive)")} ({p.x:0.##}, {p.y:0.##}, {p.z:0.##}){state}");
+            }
+        }
+
+        // The game's own component that the object is about: a CC when it has one, else the first of the game's.
+        private static Component MainComponent(GameObject go)
+        {
+            Component[] components = go.GetComponents<Component>().Where(c => !(c is Transform)).ToArray();
+            Assembly game = typeof(WelmeraButton).Assembly;
+            return components.FirstOrDefault(c => c.GetType().Assembly == game && c.GetType().Name.EndsWith("CC"))
+                   ?? components.FirstOrDefault(c => c.GetType().Assembly == game)
+                   ?? components.FirstOrDefault();
+        }
+
+        // Its public fields with plain values, and the values one level down that describe themselves.
+        private static string State(Component component)
+        {
+            var parts = new List<string>();
+            foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                object value;
+                try { value = field.GetValue(component); }
+                catch (Exception) { continue; }
+                if (Plain(value)) parts.Add(field.Name + "=" + OneLine(value.ToString()));
+                else if (Describes(value)) parts.Add(field.Name + "=" + OneLine(value.ToString()));
+                else if (value != null && !(value is UnityEngine.Object) && !(value is IEnumerable))
+                {
+                    foreach (FieldInfo inner in value.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+                    {
+                        object innerValue;
+                        try { innerValue = inner.GetValue(value); }
+                        catch (Exception) { continue; }
+                        if (Describes(innerValue)) parts.Add(field.Name + "." + inner.Name + "=" + OneLine(innerValue.ToString()));
+                    }
+                }
+                if (parts.Count >= 8) break;
+            }
+            string text = parts.Count == 0 ? "" : " " + string.Join(" ", parts);
+            return text.Length > 240 ? text.Substring(0, 240) + "..." : text;
+        }
+
+        private static bool Plain(object value) =>
+            value != null && (value.GetType().IsPrimitive || value is string || value is Enum);
+
+        private static bool Describes(object value)
+        {
+            if (value == null || Plain(value) || value is UnityEngine.Object) return false;
+            MethodInfo toString = value.GetType().GetMethod("ToString", Type.EmptyTypes);
+            return toString != null && toString.DeclaringType != typeof(object) && toString.DeclaringType != typeof(ValueType);
+        }
+
+        private static string OneLine(string text)
+        {
+            var sb = new StringBuilder(text.Length);
+            foreach (char c in text) sb.Append(c == '\n' || c == '\r' ? ' ' : c);
+            string s = sb.ToString().Trim();
+            return s.Length > 120 ? s.Substring(0, 120) + "..." : s;
+        }
+    }
+}
