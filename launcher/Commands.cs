@@ -48,8 +48,7 @@ namespace Launcher
                     EngineLoop.RunFrames(words.Length > 1 ? (int)Number(words, 1) : 1);
                     break;
                 case "texts":
-                    foreach (var (name, text) in UIHost.Texts())
-                        if (!string.IsNullOrEmpty(text)) Console.WriteLine($"  {name}: {OneLine(text)}");
+                    Texts();
                     break;
                 case "objects":
                     Objects(rest);
@@ -132,6 +131,17 @@ namespace Launcher
             if (!UIHost.Type(go, text)) Console.WriteLine($"  '{name}' takes no text");
         }
 
+        // The active texts that show: not on a panel shrunk to nothing (the info panel hides its pages so).
+        private static void Texts()
+        {
+            foreach (var (name, text, graphic) in UnityEngine.Object.FindObjectsOfType<TMP_Text>().Select(t => (t.name, t.text, (Graphic)t))
+                         .Concat(UnityEngine.Object.FindObjectsOfType<Text>().Select(t => (t.name, t.text, (Graphic)t))))
+            {
+                if (!graphic.IsActive() || string.IsNullOrEmpty(text) || graphic.transform.lossyScale == Vector3.zero) continue;
+                Console.WriteLine($"  {name}: {OneLine(text)}");
+            }
+        }
+
         private static void Objects(string filter)
         {
             Scene scene = SceneManager.GetActiveScene();
@@ -175,8 +185,7 @@ namespace Launcher
                 object value;
                 try { value = field.GetValue(component); }
                 catch (Exception) { continue; }
-                if (Plain(value)) parts.Add(field.Name + "=" + OneLine(value.ToString()));
-                else if (Describes(value)) parts.Add(field.Name + "=" + OneLine(value.ToString()));
+                if (Plain(value) || Describes(value)) parts.Add(field.Name + "=" + Short(value));
                 else if (value != null && !(value is UnityEngine.Object) && !(value is IEnumerable))
                 {
                     foreach (FieldInfo inner in value.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
@@ -184,13 +193,18 @@ namespace Launcher
                         object innerValue;
                         try { innerValue = inner.GetValue(value); }
                         catch (Exception) { continue; }
-                        if (Describes(innerValue)) parts.Add(field.Name + "." + inner.Name + "=" + OneLine(innerValue.ToString()));
+                        if (Describes(innerValue)) parts.Add(field.Name + "." + inner.Name + "=" + Short(innerValue));
                     }
                 }
-                if (parts.Count >= 8) break;
+                if (parts.Count >= 10) break;
             }
-            string text = parts.Count == 0 ? "" : " " + string.Join(" ", parts);
-            return text.Length > 240 ? text.Substring(0, 240) + "..." : text;
+            return parts.Count == 0 ? "" : " " + string.Join(" ", parts);
+        }
+
+        private static string Short(object value)
+        {
+            string s = OneLine(value.ToString());
+            return s.Length > 40 ? s.Substring(0, 40) + "..." : s;
         }
 
         private static bool Plain(object value) =>

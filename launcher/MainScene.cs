@@ -1,5 +1,6 @@
 // The island scene (SceneNames.MainScene): its SceneContext with SceneInstaller (whose non-lazy MouseController
-// brings WorldController, which builds the island), the camera rig looking down on the island, the sun with the
+// brings WorldController, which builds the island), the navigation graph, the camera rig looking down on the island,
+// the sun with the
 // day and night cycle, the weather, the selection box, and on the canvas the HUD (build menu, tools, speed, game
 // menu), the info panel, messages, objectives, the colonist, inventory, production, save and settings screens, the
 // victory screen, the confirmation dialog and the loading screen.
@@ -23,6 +24,7 @@ namespace Launcher
             var centre = new Vector3(MapSize / 2f, 0f, MapSize / 2f);
             var camera = Screens.CameraRig(centre + new Vector3(0f, MapSize, -MapSize / 2f), centre);
             var fog = camera.Add<VolumetricFog>();
+            Object("A*").Add<NavGraphMaster>();
             Object("ScreenPositions").Add<ScreenPositionManager>();
             Object("UserReporting").Add<UserReportingScript>();
             Object("ColonistAmbience").Add<AudioSource>().gameObject.Add<ColonistAmbienceWatcher>();
@@ -71,7 +73,7 @@ namespace Launcher
             fade.alpha = 0f;
             fade.gameObject.Inactive();
             var menu = GameMenu(canvas, fade, saves, settings);
-            Victory(canvas, fade);
+            Victory(canvas, hud, fade);
 
             var tips = Panel("TipOfTheDay", canvas);
             var tipDisplay = tips.Add<TipOfTheDayDisplay>();
@@ -248,12 +250,13 @@ namespace Launcher
             return menu;
         }
 
-        static void Victory(Transform canvas, CanvasGroup fade)
+        // The victory dialog, and the list of the victories won so far, which grows while the dialog is closed.
+        static void Victory(Transform canvas, Transform hud, CanvasGroup fade)
         {
             var go = Panel("Victory", canvas);
             var victory = go.Add<VictoryScreenController>();
             victory.fadeOutScreen = fade;
-            victory.victoryPanel = Panel("VictoryPanel", go.transform);
+            victory.victoryPanel = Panel("VictoryPanel", hud);
             victory.buttonPanel = Panel("ButtonPanel", go.transform, false);
             go.Inactive();
         }

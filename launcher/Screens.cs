@@ -65,7 +65,7 @@ namespace Launcher
             screen.Line2 = Rect("Line2", go.transform);
             screen.pageSelectionController = Pages("Pages", go.transform);
             Button("ButtonClose", go.transform, "Close", screen.Deactivate);
-            go.Inactive();
+            // Open while the world loads: its colonist lines are made then (CreateUI), on active objects only.
             return screen;
         }
 

@@ -7,7 +7,7 @@ using JetBrains.Annotations;
 /// <summary>
 /// Moves between specified camera positions.
 /// </summary>
-[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single)]
+[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, scene: Bind.SceneMain)]
 public class CinematicCameraController : MonoBehaviour
 {
     [Inject, NotNull]

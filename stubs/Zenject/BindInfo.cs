@@ -112,7 +112,8 @@ namespace Zenject
                     if (component == null && !context.Optional)
                     {
                         throw new InvalidOperationException(
-                            $"Unable to resolve {context.Describe()}: no '{ConcreteType}' in the scene");
+                            $"Unable to resolve {context.Describe()}: no '{ConcreteType}' in the scene"
+                            + DiContainer.ParentChain(context));
                     }
                     onCreated?.Invoke(component);
                     return component;

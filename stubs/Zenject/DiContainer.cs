@@ -184,7 +184,7 @@ namespace Zenject
                                                 + ParentChain(context));
         }
 
-        static string ParentChain(InjectContext context)
+        internal static string ParentChain(InjectContext context)
         {
             var chain = "";
             for (var p = context.ParentContext; p != null; p = p.ParentContext)

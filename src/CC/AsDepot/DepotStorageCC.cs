@@ -57,6 +57,8 @@ public class DepotStorageCC : PickerCC<DepotInfo>, IDepot, IGoodContainer {
     foreach(var h in hoppers.ExitHoppers.Where(h => h != null)) depotStorage.allTiles.Remove(h.GetTile());
   }
 
+  // Hides PickerCC's OnDestroy (only the most derived one is called), so it removes the crane as that one does,
+  // and cancels the logistics jobs that pass through this depot.
   private void OnDestroy() {
     if(crane != null) crane.Destroy();
     logisticsJobManager.ProcessDestruction(this);

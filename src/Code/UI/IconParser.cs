@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using JetBrains.Annotations;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, true)]
+[Bind(Bind.From.New, Bind.As.Single, true, scene: Bind.NoTestScene)]
 public class IconParser
 {
     [NotNull]

@@ -125,7 +125,7 @@ public partial class Tile
 
     private void ProcessDropOnGround([NotNull] in GameObject go, in Vector3? exactPosition, bool smokeCloud)
     {
-        go.SetParent(gameObjectManager.GetParentFor(go.GetObjectType()));
+        go.SetParent(go.HasMeta() ? gameObjectManager.GetParentFor(go.GetObjectType()) : null);
         RegisterDrop(go);
         positionManager.UpdateHeightAndPosition(this, go, exactPosition);
         if (smokeCloud) smokeCloudEvent.Fire(go.SafePosition(), 0f, "SmokeCloud");

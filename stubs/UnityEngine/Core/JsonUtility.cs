@@ -2,7 +2,8 @@
 // non-public fields (base class fields first), no properties, no dictionaries, no polymorphism, only fields of
 // serializable types; ISerializationCallbackReceiver is called; the engine's structs (Vector3, Color...) are written as
 // their fields; a UnityEngine.Object reference is written as {"instanceID": id}. As in Unity, null strings, arrays,
-// lists and [Serializable] objects are written as empty ones.
+// lists and [Serializable] objects are written as empty ones, and reading into a field that holds a [Serializable]
+// object fills that object.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -137,6 +138,10 @@ namespace UnityEngine
                     property.ItemConverter = ObjectReferenceConverter.Instance;
                 if (type == typeof(string) || element != null || !type.IsValueType && !typeof(Object).IsAssignableFrom(type))
                     property.ValueProvider = new NoNullValueProvider(property.ValueProvider, type);
+                // As in Unity, a [Serializable] object that a field already holds is read into, not replaced (its
+                // non-serialized and injected fields stay); strings, arrays and lists are replaced.
+                if (type != typeof(string) && element == null && !type.IsArray && !type.IsValueType && !typeof(Object).IsAssignableFrom(type))
+                    property.ObjectCreationHandling = ObjectCreationHandling.Reuse;
                 return property;
             }
 

@@ -14,12 +14,16 @@ public class MapInfoDispatcher
 	[Inject, NotNull] private Zenject.Lazy<MapModifierRepo> mapModifierRepo;
 	[Inject, NotNull] private Zenject.Lazy<ScenarioRepo> scenarioRepo;
 	[Inject, NotNull] private Zenject.Lazy<ScenarioCreator> scenarioCreator;
+	[Inject, NotNull] private Zenject.Lazy<MapSizeInfo> mapSizeInfo;
 
-	/// <summary>A map without modifiers (main menu, tests).</summary>
+	/// <summary>A map without modifiers (main menu, tests): a plain terrain and the scene's map size.</summary>
 	[NotNull]
 	public MapInfo CreateEmptyMap()
 	{
-		return new MapInfo("<empty>", "<empty>");
+		var map = new MapInfo("<empty>", "<empty>");
+		map.Add(new TerrainInfo());
+		map.Add(mapSizeInfo.Value);
+		return map;
 	}
 
 	/// <summary>All elements of the scenario's map modifiers, with its seed (a random one if it leaves it at 0 and randomSeed is set).</summary>
