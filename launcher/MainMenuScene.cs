@@ -13,7 +13,7 @@ namespace Launcher
             Context<MainMenuSceneInstaller>();
             EventSystem();
 
-            var camera = Object("Main Camera", new Vector3(4f, 6f, -4f));
+            var camera = Object("Main Camera");
             camera.tag = "MainCamera";
             camera.Add<Camera>();
             var diorama = camera.Add<DioramaCameraController>();
@@ -125,7 +125,7 @@ namespace Launcher
             var go = Panel("Credits", canvas);
             var screen = go.Add<CreditsScreenController>();
             screen.creditsFile = new TextAsset("Credits\n\nBackers: BACKERS");
-            screen.backerNames = Resources.Load<TextAsset>("backerdata/nametable");
+            screen.backerNames = new TextAsset("");
             screen.textMesh = Text("CreditsText", go.transform);
             var scroller = screen.textMesh.gameObject.Add<CreditsAutoScroller>();
             scroller.startY = -600f;

@@ -28,6 +28,9 @@ namespace UnityEngine
             FloatParseHandling = FloatParseHandling.Double
         });
 
+        // Above 0 while ToJson writes (on this thread): only then does a null field read as an empty one.
+        [ThreadStatic] private static int s_Writing;
+
         public static string ToJson(object obj) => ToJson(obj, false);
 
         public static string ToJson(object obj, bool prettyPrint)
@@ -38,7 +41,15 @@ namespace UnityEngine
             {
                 writer.Formatting = prettyPrint ? Formatting.Indented : Formatting.None;
                 writer.Indentation = 4;
-                s_Serializer.Serialize(writer, obj);
+                s_Writing++;
+                try
+                {
+                    s_Serializer.Serialize(writer, obj);
+                }
+                finally
+                {
+                    s_Writing--;
+                }
             }
             return text.ToString();
         }
@@ -163,7 +174,7 @@ namespace UnityEngine
                 public object GetValue(object target)
                 {
                     object value = m_Inner.GetValue(target);
-                    if (value != null) return value;
+                    if (value != null || s_Writing == 0) return value;
                     if (m_Type == typeof(string)) return "";
                     if (m_Type.IsArray) return Array.CreateInstance(m_Type.GetElementType(), 0);
                     if (SerializedFields.ElementType(m_Type) != null || s_Depth < 10) return Cloner.Construct(m_Type);

@@ -83,7 +83,7 @@ namespace UI.BuildingEvaluators
                 return t.ContainsBuilding<DepotStorageCC>() &&
                        t.stuffOnTile.Count() == 1; // must contain a depot entry
             
-            var c2 = t.faction == Faction.Neutral || (type.recipeInfo?.CanBuildOutsideTerritory ?? false);
+            var c2 = t.faction == Faction.Player || (type.recipeInfo?.CanBuildOutsideTerritory ?? false);
 
             //if there is something, other then required ground, on this tile, don't build
             if (requiredground != null && requiredground.Any())
@@ -169,7 +169,7 @@ namespace UI.BuildingEvaluators
             if (!t.IsBuildable)
                 return false;
             if (t.zone != null ||
-                t.faction != Faction.Neutral)
+                t.faction != Faction.Player)
                 return false;
             return true;
         }
@@ -177,7 +177,7 @@ namespace UI.BuildingEvaluators
         public bool CanBuildStockpile([NotNull] Tile t)
         {
             return t.type.Walkable && t.IsBuildable
-                && t.faction == Faction.Neutral && t.CanPlaceZone;
+                && t.faction == Faction.Player && t.CanPlaceZone;
         }
     }
 }
