@@ -124,6 +124,7 @@ namespace UnityEngine
             Resources.ClearCache();
             Time.ResetTime();
             Input.ResetState();
+            Random.InitState(0);
         }
 
         // ---- registration and activation ----

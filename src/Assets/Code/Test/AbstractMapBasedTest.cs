@@ -167,11 +167,21 @@ namespace Tests
         [TearDown]
         public void TearDownWorld()
         {
-            RunGeneralConsistencyTests();
+            try
+            {
+                RunGeneralConsistencyTests();
 
-            clearWorld.Fire();
-            metaRepositoryRegistrationService.AssertEmpty();
-            MetaRepository.Clear();
+                clearWorld.Fire();
+                metaRepositoryRegistrationService.AssertEmpty();
+            }
+            finally
+            {
+                // Also after a failed SetUp or a test that stopped inside SerializeAndDeserialize: the next test
+                // starts from a clean world.
+                MetaRepository.Clear();
+                GenericRepeatManager.active = true;
+                SerializableRepresentationOfGameState.loading = false;
+            }
             LogTestComplete();
         }
 

@@ -93,7 +93,7 @@ public class SerializedZones
                     {
                         throw new Exception($"Duplicate tile {t}");
                     }
-                    zc.AddTiles(new[] {t});
+                    zc.AddTiles(new[] {t}, false);
                 }
 
                 zc.requireUpdate = true;
