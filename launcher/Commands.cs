@@ -162,18 +162,28 @@ namespace Launcher
                 Vector3 p = go.transform.position;
                 Component main = MainComponent(go);
                 string state = main == null ? "" : "  " + main.GetType().Name + State(main);
-                Console.WriteLine($"  {go.name}{(go.activeInHierarchy ? "" : " (inactive)")} ({p.x:0.##}, {p.y:0.##}, {p.z:0.##}){state}");
+                string others = string.Join(" ", OtherControllers(go, main).Select(c => "+" + c.GetType().Name));
+                Console.WriteLine($"  {go.name}{(go.activeInHierarchy ? "" : " (inactive)")} ({p.x:0.##}, {p.y:0.##}, {p.z:0.##}){state}{(others.Length == 0 ? "" : "  " + others)}");
             }
         }
 
-        // The game's own component that the object is about: a CC when it has one, else the first of the game's.
+        // The game's own component that the object is about: a settler's or an animal's ActorCC (with its task), else a
+        // CC when it has one, else the first of the game's.
         private static Component MainComponent(GameObject go)
         {
             Component[] components = go.GetComponents<Component>().Where(c => !(c is Transform)).ToArray();
             Assembly game = typeof(WelmeraButton).Assembly;
-            return components.FirstOrDefault(c => c.GetType().Assembly == game && c.GetType().Name.EndsWith("CC"))
+            return components.FirstOrDefault(c => c is ActorCC)
+                   ?? components.FirstOrDefault(c => c.GetType().Assembly == game && c.GetType().Name.EndsWith("CC"))
                    ?? components.FirstOrDefault(c => c.GetType().Assembly == game)
                    ?? components.FirstOrDefault();
+        }
+
+        // The object's other CCs of the game: a construction site shows its ConstructionJobCC until it is built.
+        private static IEnumerable<Component> OtherControllers(GameObject go, Component main)
+        {
+            Assembly game = typeof(WelmeraButton).Assembly;
+            return go.GetComponents<Component>().Where(c => c != main && c.GetType().Assembly == game && c.GetType().Name.EndsWith("CC"));
         }
 
         // Its public fields with plain values, and the values one level down that describe themselves.

@@ -18,7 +18,8 @@
 //   run N               run N frames (a frame is 1/30 s of game time at speed 1)
 //   texts               show the active UI texts
 //   objects [FILTER]    show the scene's objects: without FILTER its root objects, else every active object whose
-//                       name holds FILTER; each with its position and its main component's state
+//                       name holds FILTER; each with its position, its main component's state (a settler's or an
+//                       animal's ActorCC shows its task) and its other CCs (+ConstructionJobCC: a construction site)
 //   quit                quit
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.NewComponentOnNewGameObject)]
+[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, false)]
 public class AutoConstructionJobSystem : MonoBehaviour
 {
     [NotNull] [ItemNotNull] [Inject] private List<AutoConstructionJobCC> autoConstructionJobs;

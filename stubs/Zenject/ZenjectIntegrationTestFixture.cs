@@ -1,6 +1,7 @@
 // Stand-in for Zenject's ZenjectIntegrationTestFixture (NUnit): PreInstall starts a fresh engine world with a
 // fresh scene container, the test binds what it needs, PostInstall resolves the NonLazy bindings and injects the
-// fixture itself and every MonoBehaviour of the scene; after the test's own TearDown the world is destroyed.
+// fixture itself and every MonoBehaviour of the scene; after the test's own TearDown the world is destroyed (what its
+// objects log as they go is not held against the test).
 using NUnit.Framework;
 using UnityEngine;
 
@@ -29,7 +30,7 @@ namespace Zenject
         {
             SceneContext.PendingExtraBindings = null;
             Container = null;
-            EngineLoop.Reset();
+            UnityEngine.TestTools.UnityTestAttribute.RunAfterTest(EngineLoop.Reset);
         }
     }
 }

@@ -5,7 +5,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind]
+[Bind(scene: Bind.ScenesWithObjects)]
 public class ProductionTargetTracker
 {
     [Inject] [NotNull] private TagRepo tagRepo;

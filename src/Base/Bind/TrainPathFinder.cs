@@ -7,7 +7,7 @@ using UnityEngine;
 using Zenject;
 using Object = System.Object;
 
-[Bind(Bind.From.New, Bind.As.Single, true)]
+[Bind(Bind.From.New, Bind.As.Single, true, scene: 9)]
 public class TrainPathFinder
 {
 	[Inject, NotNull]

@@ -139,7 +139,9 @@ public class DepotStorageCC : PickerCC<DepotInfo>, IDepot, IGoodContainer {
     if(!enabled) return null;
 
     var (otype, quality) = go.GetTypeAndQuality();
-    var candidates = storage.AvailableTiles(otype, quality).AvailableElements().ToList();
+    // Several carriers may bring goods to the same tile at once: the incoming goods count against its stack
+    // (reservationCount), so a tile fills up before the next one is used.
+    var candidates = storage.AvailableTiles(otype, quality).ToList();
 
     // A tile already holding goods for the same target.
     var tile = candidates.FirstOrDefault(t => t.logisticsTarget != null && t.logisticsTarget == target);
@@ -152,7 +154,10 @@ public class DepotStorageCC : PickerCC<DepotInfo>, IDepot, IGoodContainer {
 
   public bool WantsToHaveAnything() => typeFilter.acceptedtypes.Count > 0;
 
-  public virtual bool WantsToHave(ObjectType _type, int quality, bool logisticsSystem) => enabled && typeFilter.AcceptsType(_type, quality);
+  // Also what its exit hoppers hand on: the crane passes those goods from the storage to them.
+  public virtual bool WantsToHave(ObjectType _type, int quality, bool logisticsSystem) =>
+    enabled && (typeFilter.AcceptsType(_type, quality)
+                || hoppers.ExitHoppers.Any(h => h != null && h.typeFilter.AcceptsType(_type, quality)));
 
   public IEnumerable<(ObjectType type, int quality)> RequestedTypes() => typeFilter.acceptedtypes;
 

@@ -5,7 +5,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.NewComponentOnNewGameObject)]
+[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, true, null, null, Bind.ScenesWithObjects)]
 public class InputManager : MonoBehaviour
 {
     public static bool UIActive = true;

@@ -9,7 +9,7 @@ using Zenject;
 /// <summary>
 /// Makes sure it's not possible to hamper text inputs by pressing WASD.
 /// </summary>
-[Bind(Bind.From.NewComponentOnNewGameObject)]
+[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, true, null, null, Bind.ScenesWithObjects)]
 public class KeyLockManager : MonoBehaviour {
 
     public bool keysLocked = false;

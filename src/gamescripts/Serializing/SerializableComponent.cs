@@ -31,7 +31,9 @@ public class SerializableComponent
             return;
         }
         
-        var component = (ISerializeComponent)(go.GetComponent(type1) ?? diContainer.InstantiateComponent(type1, go));
+        // a component that the object factory added is injected already: inject only one added here
+        var existing = go.GetComponent(type1);
+        var component = (ISerializeComponent)(existing ?? diContainer.InstantiateComponent(type1, go));
         if (component == null)
         {
             throw new NullReferenceException(nameof(component));
@@ -41,7 +43,10 @@ public class SerializableComponent
         var ofWorldObjectController = component as MetaWorldObjectController;
         if (ofWorldObjectController != null)
         {
-            ofWorldObjectController.InjectFrom(injectionFastPath);
+            if (existing == null)
+            {
+                ofWorldObjectController.InjectFrom(injectionFastPath);
+            }
             ofWorldObjectController.InitType(go.GetObjectType());
         }
 

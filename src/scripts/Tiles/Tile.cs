@@ -125,7 +125,9 @@ public partial class Tile
 
     private void ProcessDropOnGround([NotNull] in GameObject go, in Vector3? exactPosition, bool smokeCloud)
     {
-        go.SetParent(go.HasMeta() ? gameObjectManager.GetParentFor(go.GetObjectType()) : null);
+        // an object that has already left the world (its carrier is destroyed with the world) is not put down
+        if (!go.HasMeta()) return;
+        go.SetParent(gameObjectManager.GetParentFor(go.GetObjectType()));
         RegisterDrop(go);
         positionManager.UpdateHeightAndPosition(this, go, exactPosition);
         if (smokeCloud) smokeCloudEvent.Fire(go.SafePosition(), 0f, "SmokeCloud");

@@ -1,5 +1,6 @@
 // Part of the UnityEngine stand-in: the message methods (Awake, Start, Update...) that a component class declares,
-// found by reflection on the class and its bases (any access level) and cached per class as delegates.
+// found by reflection on the class and its bases (any access level) and cached per class as delegates, and the
+// class's [DefaultExecutionOrder]: as in Unity, only the class's own one counts (a subclass does not inherit it).
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
@@ -27,7 +28,7 @@ namespace UnityEngine
             OnDestroy = Find(type, nameof(OnDestroy));
             OnApplicationQuit = Find(type, nameof(OnApplicationQuit));
             HasFrameMessages = Update != null || LateUpdate != null || FixedUpdate != null;
-            ExecutionOrder = type.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+            ExecutionOrder = type.GetCustomAttribute<DefaultExecutionOrder>(false)?.order ?? 0;
         }
 
         public static MessageTable For(Type type)

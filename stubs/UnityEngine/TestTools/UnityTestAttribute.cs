@@ -2,10 +2,12 @@
 // A [UnityTest] method returns IEnumerator; its test runs the fixture's SetUp, then drives the enumerator as a
 // coroutine through EngineLoop.RunUntilDone (one frame per `yield return null`, other yield instructions honoured
 // by the engine's loop), then TearDown. As in Unity, an error, exception or assert message logged from SetUp to
-// TearDown fails the test with that message. A [Timeout(ms)] on a UnityTest (the game's tests' TimeoutAttribute, or
-// NUnit's) bounds the wall-clock time of its run (SetUp and the enumerator), checked before each step of the
-// enumerator and its nested enumerators, on the test's own thread (NUnit's own timeout, which would move the test to
-// another thread, is switched off for it).
+// TearDown fails the test with that message; what the scene's objects log while the test fixture destroys the scene
+// after the test (RunAfterTest) does not: the game's tests end with objects in the middle of their work (an inserter
+// or a crane holding an item), whose last messages drop that item on a world that is already cleared. A [Timeout(ms)]
+// on a UnityTest (the game's tests' TimeoutAttribute, or NUnit's) bounds the wall-clock time of its run (SetUp and
+// the enumerator), checked before each step of the enumerator and its nested enumerators, on the test's own thread
+// (NUnit's own timeout, which would move the test to another thread, is switched off for it).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -46,6 +48,26 @@ namespace UnityEngine.TestTools
             command is TestMethodCommand
                 ? new EnumeratorCommand((TestMethod)command.Test)
                 : new LogCheckCommand(command);
+
+        /// <summary>
+        /// Runs the clean-up that destroys the test's scene after the test and its own TearDown: what is logged
+        /// meanwhile (the objects' OnDisable and OnDestroy) does not fail the test.
+        /// </summary>
+        internal static void RunAfterTest(Action cleanUp)
+        {
+            Run run = Run.Current;
+            if (run != null)
+                Application.logMessageReceived -= run.OnLog;
+            try
+            {
+                cleanUp();
+            }
+            finally
+            {
+                if (run != null)
+                    Application.logMessageReceived += run.OnLog;
+            }
+        }
 
         /// <summary>The state of the UnityTest being run: the unexpected messages logged so far and its deadline.</summary>
         private sealed class Run

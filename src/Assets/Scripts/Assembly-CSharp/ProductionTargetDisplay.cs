@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Zenject;
 using Object = UnityEngine.Object;
 
-[Bind(Bind.From.New, Bind.As.Single)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, 1)]
 public class ProductionTargetDisplay
 {
     public GameObject Container;

@@ -181,9 +181,12 @@ public class
 
     public void ReserveSegments(int segmentsAhead = 0)
     {
+        // Finding the segments may rebuild them, and a rebuild lets every train reserve again (this one too):
+        // so the segments are found first and the reservations made so far are released after that.
+        var nextSegments = NextSegments(segmentsAhead + 1, 1).ToList();
         UnreserveSegments();
 
-        reservedSegments = NextSegments(segmentsAhead + 1, 1).ToList();
+        reservedSegments = nextSegments;
         foreach (TrackSegment b in reservedSegments)
         {
             b.GetReservingTrains().Add(train);

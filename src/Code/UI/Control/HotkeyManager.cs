@@ -5,7 +5,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, true)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.ScenesWithObjects)]
 public class HotkeyManager
 {
     [NotNull]

@@ -15,7 +15,14 @@ using Zenject;
 public class TrainStationCC : DepotStorageCC
 {
     [NonSerialized] [CanBeNull] [ItemNotNull]
-    public List<TrainStationPlatformInfo> platforms;
+    private List<TrainStationPlatformInfo> builtPlatforms;
+
+    /// <summary>
+    /// The platforms, those where no wagon stands first: a train heads for a free platform if it can reach one.
+    /// </summary>
+    [CanBeNull, ItemNotNull]
+    public List<TrainStationPlatformInfo> platforms =>
+        builtPlatforms?.OrderBy(p => p.tracks.Any(t => t.WagonOnTrack() != null)).ToList();
 
     [NonSerialized] [NotNull] [ItemNotNull]
     public readonly List<Train> registeredTrains = new List<Train>();
@@ -43,7 +50,7 @@ public class TrainStationCC : DepotStorageCC
     private void BuildPlatforms()
     {
         if (this == null) return;
-        platforms = platformInfoBuilder.Build(gameObject, (TrainStationInfo) type);
+        builtPlatforms = platformInfoBuilder.Build(gameObject, (TrainStationInfo) type);
     }
 
     [NotNull, ItemNotNull]
@@ -186,10 +193,15 @@ public class TrainStationCC : DepotStorageCC
             var targetTile = segment.targettile;
             if (targetTile == null) throw new NullReferenceException(nameof(targetTile));
             segment.job.Free(item);
-            segment.reserved = true;
-            targetTile.reservationCount++;
             this.Reserve(wagon);
-            return new DepotCraneTransportJob(crane, item, wagon.GetTileNotNull(), OnFinish: () => this.Free(wagon));
+            // The segment is taken once the item lies in the wagon: a crane job is not kept over saving and loading,
+            // so until then the segment stays open for the station to load it again.
+            return new DepotCraneTransportJob(crane, item, wagon.GetTileNotNull(), OnFinish: () =>
+            {
+                this.Free(wagon);
+                segment.reserved = true;
+                targetTile.reservationCount++;
+            });
         }
 
         return null;

@@ -17,6 +17,7 @@ public class ExactSpawner
     [Inject, NotNull] private ObjectBuildFinalizer objectBuildFinalizer;
     [Inject, NotNull] private BuildUtil buildUtil;
     [Inject, NotNull] private ZoneManager zoneManager;
+    [Inject, NotNull, ItemNotNull] private List<EnemyClaimCC> enemyClaims;
 
     [NotNull] public readonly Dictionary<string, GameObject> namedObjects = new Dictionary<string, GameObject>();
 
@@ -71,7 +72,29 @@ public class ExactSpawner
         }
 
         objectBuildFinalizer.Process(go);
+        JoinEnemyCamp(go);
         return go;
+    }
+
+    /// <summary>
+    ///     An enemy placed within the range of an enemy camp defends that camp (as the enemies spawned with a camp do).
+    /// </summary>
+    private void JoinEnemyCamp([NotNull] GameObject go)
+    {
+        var actor = go.GetComponent<ActorCC>();
+        if (actor == null || actor.faction != Faction.Enemy) return;
+
+        var tile = go.GetTile();
+        if (tile == null) return;
+
+        var camp = enemyClaims
+            .Where(c => c != null && tile.Dist2(c) <= c.type.ClaimRange * c.type.ClaimRange)
+            .OrderBy(c => tile.Dist2(c))
+            .FirstOrDefault();
+        if (camp != null && !camp.enemiesToDefeat.Contains(actor))
+        {
+            camp.enemiesToDefeat.Add(actor);
+        }
     }
 
     [CanBeNull]

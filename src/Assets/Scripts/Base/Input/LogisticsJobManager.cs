@@ -104,7 +104,8 @@ public class LogisticsJobManager : MonoBehaviour {
 	[CanBeNull]
 	[Pure]
 	public LogisticsJob GetActiveJob([NotNull] GameObject item) {
-		return logisticsJobsForItems.SafeGetByKey(item);
+		// the jobs restored from a save are in ActivatedJobs only
+		return logisticsJobsForItems.SafeGetByKey(item) ?? GetJobForItem(item);
 	}
 
 	[NotNull]

@@ -4,7 +4,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind]
+[Bind(scene: Bind.NoTestScene)]
 public class WelmeraButtonLockerHighlighter
 {
 

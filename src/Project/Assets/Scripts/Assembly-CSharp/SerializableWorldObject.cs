@@ -97,7 +97,7 @@ public class SerializableWorldObject
                 position.x, position.z, 
             null, 0,
             rotation.eulerAngles.y,
-            -1, faction);
+            -1, faction, addedSpawns: false); // the additional spawns are saved themselves and linked again below
 
         if (go == null)
         {

@@ -290,7 +290,9 @@ public class InGameIconGenerator : MonoBehaviour
             imageOverview.SetPixels32(p);
             imageOverview.Apply(true, false);
 
-            Assign(currentToDo.type, currentToDo.template, imageOverview);
+            // The icon belongs to the last model of its variation, where a cached icon goes and where it is read.
+            var variation = currentToDo.type.modelInfo.Prefabs.FirstOrDefault(p => p.Contains(currentToDo.template));
+            Assign(currentToDo.type, variation?.Last() ?? currentToDo.template, imageOverview);
             TextureImporterExporter.Save(currentToDo.cachefilename, imageOverview);
 
 #if DEBUG

@@ -4,7 +4,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.PrefabInstance, Bind.As.Single, false, "ui/DecorationColorOverlay")]
+[Bind(Bind.From.PrefabInstance, Bind.As.Single, false, "ui/DecorationColorOverlay", null, Bind.ScenesWithObjects)]
 public class DecorationColorOverlay : AbstractOverlay
 {
     [Inject, NotNull]

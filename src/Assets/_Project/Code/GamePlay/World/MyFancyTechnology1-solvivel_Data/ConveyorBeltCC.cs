@@ -64,6 +64,12 @@ public class ConveyorBeltCC : BuildingCC<ConveyorBeltInfo>
     {
         base.Init(__type, __objectType);
         tile = TileManager.GetNotNull(this);
+
+        // A belt joins the belts around it as soon as it is placed, also while it is still being built: a belt that
+        // is laid across it right after sees where its items go (and becomes a distributor there).
+        UpdateConnections();
+        foreach (var b in belts.Where(b => b != null && b != this && ExtGameObject.Dist2(b, this) < 5f).ToList())
+            b.UpdateConnections(this);
     }
 
     private void Start()
@@ -244,13 +250,17 @@ public class ConveyorBeltCC : BuildingCC<ConveyorBeltInfo>
 
     #region Connections
 
-    private void UpdateConnections()
+    private void UpdateConnections() => UpdateConnections(null);
+
+    /// <param name="placed">A belt being placed, not yet among the belts.</param>
+    private void UpdateConnections([CanBeNull] ConveyorBeltCC placed)
     {
         if (this == null)
             return;
 
-        var previousBelts = belts.Where(b => b != null && b != this && HandsOnTo(b, this)).ToList();
-        var nextBelts = belts.Where(b => b != null && b != this && HandsOnTo(this, b)).ToList();
+        var candidates = placed != null && !belts.Contains(placed) ? belts.Append(placed) : belts;
+        var previousBelts = candidates.Where(b => b != null && b != this && HandsOnTo(b, this)).ToList();
+        var nextBelts = candidates.Where(b => b != null && b != this && HandsOnTo(this, b)).ToList();
 
         foreach (var partIn in ins.Where(i => !previousBelts.Contains(i.previousBelt)).ToList())
         {

@@ -1,0 +1,89 @@
+using System.Collections;
+using System.Linq;
+using NUnit.Framework;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.TestTools;
+
+namespace Tests
+{
+    /// <summary>
+    /// The main menu (J1) and the games that it starts: a skirmish on a new island (J2, J9), a campaign on the world
+    /// map (J4, J10) and sailing to one of its islands (J11), a tutorial (J3).
+    /// </summary>
+    public class MainMenuTest : AbstractMenuSceneTest
+    {
+        [UnityTest]
+        public IEnumerator MenuLoadsDataDioramaAndMusic()
+        {
+            yield return MenuLoaded();
+            Assert.Greater(Object.FindObjectsOfType<MetaWorldObjectController>().Length, 0, "the diorama's objects");
+            Assert.IsNotNull(TileManager.tiles, "the diorama's tiles");
+            AudioSource music = Object.FindObjectOfType<MusicPlayer>().GetComponent<AudioSource>();
+            Assert.IsTrue(music.isPlaying && music.clip != null, "music");
+            Assert.IsTrue(UIHost.Find("ButtonSkirmish") != null, "the menu's buttons");
+        }
+
+        [UnityTest]
+        public IEnumerator SkirmishStartsAnIsland()
+        {
+            yield return MenuLoaded();
+            Click("ButtonSkirmish");
+            yield return null;
+            ClickLabel("UI.Start");
+            yield return IslandLoaded();
+            Assert.AreEqual(System.IO.Path.GetFileName(SceneNames.MainScene), SceneManager.GetActiveScene().name);
+            ActorCC[] colonists = Object.FindObjectsOfType<ActorCC>().Where(a => a.faction == Faction.Player && a.type.Colonist).ToArray();
+            Assert.AreEqual(8, colonists.Length, "the default loadout's settlers");
+        }
+
+        [UnityTest]
+        public IEnumerator CampaignSailsFromTheWorldMapToAnIsland()
+        {
+            yield return MenuLoaded();
+            Click("ButtonCampaign");
+            yield return null;
+            ClickLabel("UI.Start");
+            yield return Until(() => SceneManager.GetActiveScene().name == System.IO.Path.GetFileName(SceneNames.WorldMap), "the world map");
+            GlobalInfo globalInfo = (GlobalInfo)ExtInjection.activeContainer.Resolve(typeof(GlobalInfo));
+            yield return Until(() => Object.FindObjectsOfType<IslandMouseSelector>().Length == globalInfo.IslandCount, "the islands");
+            yield return Until(() => Object.FindObjectOfType<LoadingScreenController>() == null, "the loading screen's fade-out");
+
+            // The mouse over an island that can be reached, and a click.
+            IslandMouseSelector target = Object.FindObjectsOfType<IslandMouseSelector>().First(s => s.island.CanBeReached());
+            Vector3 screen = Camera.main.WorldToScreenPoint(target.transform.position);
+            Input.SetMousePosition(new Vector3(screen.x, screen.y, 0));
+            yield return null;
+            yield return null;
+            Input.SetMouseButton(0, true);
+            yield return null;
+            Input.SetMouseButton(0, false);
+            Assert.IsTrue(target.island.visited, "sailing there");
+            yield return Until(() => SceneManager.GetActiveScene().name == System.IO.Path.GetFileName(SceneNames.MainScene), "the island's scene");
+            Assert.AreEqual(GlobalInfo.GameType.Campaign, globalInfo.gameType);
+            Assert.IsNotNull(globalInfo.MapToLoad, "the island's map");
+        }
+
+        [UnityTest]
+        public IEnumerator TutorialListStartsTheChosenTutorial()
+        {
+            yield return MenuLoaded();
+            Click("ButtonTutorial");
+            yield return null;
+            ScenarioRepo scenarios = (ScenarioRepo)ExtInjection.activeContainer.Resolve(typeof(ScenarioRepo));
+            ScenarioInfo second = scenarios.GetTutorials().OrderBy(t => t.Number).ElementAt(1);
+            TMPro.TMP_Text entry = Object.FindObjectsOfType<TMPro.TMP_Text>()
+                .FirstOrDefault(t => t.gameObject.activeInHierarchy && t.text != null && t.text.StartsWith(second.Number + ". "));
+            Assert.IsNotNull(entry, "listed");
+            Transform button = entry.transform;
+            while (button.GetComponent<WelmeraButton>() == null) button = button.parent;
+            Assert.IsTrue(UIHost.Click(button.gameObject));
+
+            GlobalInfo globalInfo = (GlobalInfo)ExtInjection.activeContainer.Resolve(typeof(GlobalInfo));
+            Assert.AreEqual(GlobalInfo.GameType.Tutorial, globalInfo.gameType);
+            Assert.AreEqual(second.Number, globalInfo.tutorialNum);
+            yield return Until(() => SceneManager.GetActiveScene().name == System.IO.Path.GetFileName(SceneNames.MainScene), "the tutorial's island");
+        }
+    }
+}
