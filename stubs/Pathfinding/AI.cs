@@ -14,7 +14,6 @@ namespace Pathfinding
         bool isStopped { get; set; }
         bool hasPath { get; }
         bool reachedEndOfPath { get; }
-        float remainingDistance { get; }
     }
 
     public class AIPath : MonoBehaviour, IAstarAI
@@ -89,7 +88,6 @@ namespace Pathfinding
         public bool isStopped { get; set; }
         public bool hasPath => follower.hasPath;
         public bool reachedEndOfPath => follower.hasPath && follower.RemainingDistance(transform.position) <= 0f;
-        public float remainingDistance => follower.RemainingDistance(transform.position);
 
         void OnEnable()
         {

@@ -10,9 +10,8 @@ public class Seeker : MonoBehaviour
     // Called with every path of this seeker once it is computed (or has failed).
     public OnPathDelegate pathCallback;
 
-    // The latest request, and the latest path handed back.
+    // The latest request.
     Path path;
-    Path claimedPath;
 
     // Requests a path; any earlier request still pending is cancelled. The path is computed in the next Update of AstarPath.
     public Path StartPath(Vector3 start, Vector3 end)
@@ -37,17 +36,15 @@ public class Seeker : MonoBehaviour
         if (path != null && !path.IsDone()) path.Fail("Cancelled by script");
     }
 
-    // Lets go of the latest path handed back.
+    // Lets go of the latest path handed back: paths are not pooled here, so there is nothing to give back.
     public void ReleaseClaimedPath()
     {
-        claimedPath = null;
     }
 
     internal void OnPathComplete(Path p)
     {
         if (p != path) return;
         if (!p.error) startEndModifier.Apply(p);
-        claimedPath = p;
         pathCallback?.Invoke(p);
     }
 

@@ -24,10 +24,8 @@ namespace UnityEngine.Rendering.PostProcessing
     public enum AmbientOcclusionQuality
     {
         Lowest,
-        Low,
         Medium,
         High,
-        Ultra,
     }
 
     [Serializable]

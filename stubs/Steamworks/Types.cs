@@ -28,7 +28,6 @@ namespace Steamworks
 
     public struct PublishedFileId_t
     {
-        public static readonly PublishedFileId_t Invalid = new PublishedFileId_t(0);
         public ulong m_PublishedFileId;
 
         public PublishedFileId_t(ulong value) => m_PublishedFileId = value;
@@ -63,7 +62,5 @@ namespace Steamworks
     public struct SubmitItemUpdateResult_t
     {
         public EResult m_eResult;
-        public bool m_bUserNeedsToAcceptWorkshopLegalAgreement;
-        public PublishedFileId_t m_nPublishedFileId;
     }
 }

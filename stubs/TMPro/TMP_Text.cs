@@ -1,5 +1,5 @@
 // Stand-in for TextMesh Pro's TMP_Text and TextMeshProUGUI: they keep their text and settings and
-// draw nothing. preferredWidth and preferredHeight are estimated: rich-text tags are left out, a
+// draw nothing. preferredHeight is estimated: rich-text tags are left out, a
 // character is half the font size wide, a line 1.2 font sizes high, and with word wrapping a line
 // breaks at the width of the rect (less the margins).
 using UnityEngine;
@@ -38,12 +38,6 @@ namespace TMPro
             }
         }
 
-        public float fontSize
-        {
-            get => m_fontSize;
-            set => m_fontSize = value;
-        }
-
         // Left, top, right, bottom.
         public virtual Vector4 margin
         {
@@ -73,16 +67,6 @@ namespace TMPro
         {
             get => m_spriteAsset;
             set => m_spriteAsset = value;
-        }
-
-        public float preferredWidth
-        {
-            get
-            {
-                var longest = 0;
-                foreach (var line in VisibleLines()) longest = Mathf.Max(longest, line);
-                return longest * m_fontSize * CharacterWidth + m_margin.x + m_margin.z;
-            }
         }
 
         public float preferredHeight

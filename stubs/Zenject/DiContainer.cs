@@ -1,6 +1,6 @@
 // Stand-in for Zenject's DiContainer: a reflection container. It holds bindings (contract type -> how to make
 // the instance, with a scope and an optional condition), resolves them (and List<T>, Lazy<T>, DiContainer),
-// creates objects with constructor, field, property and method injection, and falls back to a parent container.
+// creates objects with constructor, field, property and method injection.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,17 +16,11 @@ namespace Zenject
         const int MaxResolveDepth = 200;
         static int resolveDepth;
 
-        readonly DiContainer parent;
         readonly Dictionary<Type, List<BindInfo>> bindings = new Dictionary<Type, List<BindInfo>>();
         readonly Dictionary<(BindKind, Type, string), object> singletons = new Dictionary<(BindKind, Type, string), object>();
         readonly List<BindInfo> nonLazy = new List<BindInfo>();
         // Components this container has injected, so that the scene-wide pass does not inject them twice.
         readonly ConditionalWeakTable<object, object> injected = new ConditionalWeakTable<object, object>();
-
-        public DiContainer(DiContainer parent = null)
-        {
-            this.parent = parent;
-        }
 
         // The GameObject of the SceneContext that owns this container (null for a container without one): its
         // scene is where FromComponentInHierarchy looks.
@@ -95,16 +89,7 @@ namespace Zenject
             nonLazy.Clear();
         }
 
-        public bool HasBinding<TContract>() => HasBinding(typeof(TContract));
-
-        public bool HasBinding(Type contractType)
-        {
-            for (var c = this; c != null; c = c.parent)
-            {
-                if (c.bindings.ContainsKey(contractType)) return true;
-            }
-            return false;
-        }
+        public bool HasBinding(Type contractType) => bindings.ContainsKey(contractType);
 
         // Resolving
 
@@ -122,22 +107,12 @@ namespace Zenject
             return Resolve(new InjectContext(this, contractType, "", null, null, true, null));
         }
 
-        public List<TContract> ResolveAll<TContract>()
-        {
-            var context = new InjectContext(this, typeof(TContract), "", null, null, true, null);
-            return ResolveAllObjects(context).Cast<TContract>().ToList();
-        }
-
         internal object Resolve(InjectContext context)
         {
             var type = context.MemberType;
             if (type == typeof(DiContainer)) return this;
 
-            BindInfo match = null;
-            for (var c = this; c != null && match == null; c = c.parent)
-            {
-                match = c.FindSingleMatch(context);
-            }
+            BindInfo match = FindSingleMatch(context);
             if (match != null)
             {
                 // A dependency cycle through constructors or transient bindings would recurse without end.
@@ -215,15 +190,12 @@ namespace Zenject
         List<object> ResolveAllObjects(InjectContext context)
         {
             var result = new List<object>();
-            for (var c = this; c != null; c = c.parent)
+            if (!bindings.TryGetValue(context.MemberType, out var list)) return result;
+            for (int i = 0; i < list.Count; i++)
             {
-                if (!c.bindings.TryGetValue(context.MemberType, out var list)) continue;
-                for (int i = 0; i < list.Count; i++)
-                {
-                    var info = list[i];
-                    if (info.Condition != null && !info.Condition(context)) continue;
-                    result.Add(info.GetInstance(context));
-                }
+                var info = list[i];
+                if (info.Condition != null && !info.Condition(context)) continue;
+                result.Add(info.GetInstance(context));
             }
             return result;
         }

@@ -7,7 +7,6 @@ namespace Zenject
 {
     public interface ISignal
     {
-        void Fire();
         void Listen(Action listener);
         void Unlisten(Action listener);
     }
@@ -78,8 +77,6 @@ namespace Zenject
         public void Listen(Action<TParam1, TParam2> listener) =>
             listeners = Listeners.Add(listeners, listener, GetType());
 
-        public void Unlisten(Action<TParam1, TParam2> listener) => listeners = Listeners.Remove(listeners, listener);
-
         public void Fire(TParam1 p1, TParam2 p2)
         {
             var current = listeners;
@@ -94,9 +91,6 @@ namespace Zenject
         public void Listen(Action<TParam1, TParam2, TParam3> listener) =>
             listeners = Listeners.Add(listeners, listener, GetType());
 
-        public void Unlisten(Action<TParam1, TParam2, TParam3> listener) =>
-            listeners = Listeners.Remove(listeners, listener);
-
         public void Fire(TParam1 p1, TParam2 p2, TParam3 p3)
         {
             var current = listeners;
@@ -110,9 +104,6 @@ namespace Zenject
 
         public void Listen(Action<TParam1, TParam2, TParam3, TParam4> listener) =>
             listeners = Listeners.Add(listeners, listener, GetType());
-
-        public void Unlisten(Action<TParam1, TParam2, TParam3, TParam4> listener) =>
-            listeners = Listeners.Remove(listeners, listener);
 
         public void Fire(TParam1 p1, TParam2 p2, TParam3 p3, TParam4 p4)
         {

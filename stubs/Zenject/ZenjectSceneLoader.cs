@@ -18,13 +18,6 @@ namespace Zenject
         {
         }
 
-        public void LoadScene(string sceneName, LoadSceneMode loadMode = LoadSceneMode.Single,
-            Action<DiContainer> extraBindings = null)
-        {
-            SceneContext.PendingExtraBindings = extraBindings;
-            SceneManager.LoadScene(sceneName, loadMode);
-        }
-
         public AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode loadMode = LoadSceneMode.Single,
             Action<DiContainer> extraBindings = null, LoadSceneRelationship containerMode = LoadSceneRelationship.None)
         {

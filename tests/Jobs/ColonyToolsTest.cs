@@ -32,6 +32,8 @@ namespace Tests
         {
             base.SetupMap();
             Container.Bind<InventoryTracker>().AsSingle();
+            // The island scene makes the cloner at its start (its [Bind]: non-lazy, mask 1).
+            Container.Bind<BuildingCloner>().AsSingle().NonLazy();
         }
 
         /// <summary>The island's WorldController once the island is built (inactive: the test map is built already).</summary>
@@ -51,7 +53,6 @@ namespace Tests
             ManualWorkshopCC original = Make<ManualWorkshopCC>("BasicWorkplace", 3, 3, 0, Faction.Player);
             original.jobs.Clear();
             original.ToggleRecipe(original.type.recipes.Last());
-            Container.Resolve<BuildingCloner>();
 
             Input.SetKey(KeyCode.LeftAlt, true);
             selectionController.SelectObject(original.gameObject);

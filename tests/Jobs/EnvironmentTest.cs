@@ -89,8 +89,9 @@ namespace Tests
         [UnityTest]
         public IEnumerator NewTerritoryShowsExpansionParticles()
         {
-            // The menu scene binds the spawner non-lazily; in the island scene it is made on first use.
-            ParticleSpawner spawner = Container.Resolve<ParticleSpawner>();
+            // The island and test scenes make the spawner at their start.
+            ParticleSpawner spawner = Object.FindObjectOfType<ParticleSpawner>();
+            Assert.IsNotNull(spawner, "spawner");
             yield return null;
             yield return CreateBonfire();
             yield return null;

@@ -41,7 +41,7 @@ namespace Tests
             canvas.gameObject.AddComponent<UnityEngine.UI.CanvasScaler>();
             Container.Bind<Canvas>().FromInstance(canvas).AsSingle();
             // The HUD buttons that the panels and tools highlight.
-            foreach (string id in new[] { "Build", "Farm" })
+            foreach (string id in new[] { "Build", "Farm", "MessageLog" })
                 Rect("Button" + id, canvas.transform).AddComponent<WelmeraButton>().Identifier = id;
             Container.Bind<WelmeraButtonLockerHighlighter>().AsSingle();
             Container.Bind<IconParser>().AsSingle();
@@ -306,6 +306,32 @@ namespace Tests
             eventHappened.Fire(new MessageInfo("Log arrived", null, null, Tile(3, 3)));
             yield return null;
             Assert.AreEqual("Log arrived", messages.GetComponentInChildren<TextMeshProUGUI>()?.text);
+        }
+
+        [UnityTest]
+        public IEnumerator MessageLogKeepsPastMessages()
+        {
+            GameObject prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            GameObject message = Rect("Message", prefabs.transform);
+            Rect("Text", message.transform).AddComponent<TextMeshProUGUI>();
+            message.AddComponent<MessagePanelController>();
+            MessageLogController log = Panel<MessageLogController>("MessageLog");
+            log.prefab = message;
+            log.mainPanel = Rect("MainPanel", log.transform);
+            PageSelectionController pager = Rect("Pages", log.transform).AddComponent<PageSelectionController>();
+            pager.LeftButton = Rect("Left", pager.transform).AddComponent<WelmeraButton>();
+            pager.RightButton = Rect("Right", pager.transform).AddComponent<WelmeraButton>();
+            pager.Text = Rect("Page", pager.transform).AddComponent<TextMeshProUGUI>();
+            log.pageSelectionController = pager;
+            Container.Inject(pager);
+            Container.Inject(log);
+
+            eventHappened.Fire(new MessageInfo("Log arrived", null, null, Tile(3, 3)));
+            yield return null;
+            log.ActivatePanel();
+            yield return null;
+            CollectionAssert.Contains(Texts(log.mainPanel), "Log arrived");
         }
 
         [UnityTest]

@@ -84,8 +84,6 @@ namespace Tests
         }
 
         [UnityTest]
-        [Ignore("J7: pointing at a mod builds its tooltip, whose optional ProductionTargetTracker is bound in the menu " +
-                "(scene mask 1|2|8) while its CampaignProgress is not (13): the resolution throws")]
         public IEnumerator SubmittingAModReportsNoSteam()
         {
             return WithOwnMod(Check);

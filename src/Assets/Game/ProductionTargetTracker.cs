@@ -5,7 +5,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(scene: Bind.ScenesWithObjects)]
+[Bind(scene: Bind.SceneMain | Bind.SceneTest)]
 public class ProductionTargetTracker
 {
     [Inject] [NotNull] private TagRepo tagRepo;

@@ -52,7 +52,11 @@ public abstract class PickerCC<T> : BuildingCC<T>, IFinalizationCallbackReceiver
   public virtual void OnFinalize() {
     if(this == null) throw new NullReferenceException("this");
     if(crane == null && type.SpawnCrane) crane = diContainer.InstantiateParams<DepotCrane>(gameObject, type);
-    if(crane != null && currentJob != null) currentJob.crane = crane;
+    if(crane != null && currentJob != null) {
+      // a job restored from a save goes on with the new crane, which first has to move to where the job is
+      currentJob.crane = crane;
+      crane.MoveToTarget(currentJob.GetTarget(), 90);
+    }
     if(crane != null) crane.arrange = type.ArrangeOnPickup;
     foreach(var r in GetComponentsInChildren<MeshRenderer>().NN()) r.enabled = true;
     built = true;

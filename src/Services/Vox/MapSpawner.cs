@@ -113,7 +113,7 @@ public class MapSpawner {
 
     public bool isPositionValid(int x, int y, int size, [NotNull] SpawnerInfo type) {
         if(type == null) throw new ArgumentNullException(nameof(type));
-        foreach(var tile in tileEnumerator.TilesAround(x, y, size - 1)) {
+        foreach(var tile in tileEnumerator.TilesAround(x, y, size - 1, true)) {
             if(tile == null) return false;
             if(actors.Any(a => tileUtil.OnTile(tile, a))) return false;
             if(!type.CanSpawnOnOtherItems && !tile.Free()) return false;

@@ -1,15 +1,9 @@
-// Stand-in for UnityEngine.AI.NavMeshAgent and NavMeshObstacle: they keep what the game sets; no navigation mesh is built.
+// Stand-in for UnityEngine.AI.NavMeshAgent and NavMeshObstacle: the obstacle keeps what the game sets; no navigation
+// mesh is built and no agent moves.
 namespace UnityEngine.AI
 {
     public class NavMeshAgent : Behaviour
     {
-        public Vector3 destination { get; set; }
-
-        public bool SetDestination(Vector3 target)
-        {
-            destination = target;
-            return true;
-        }
     }
 
     public class NavMeshObstacle : Behaviour

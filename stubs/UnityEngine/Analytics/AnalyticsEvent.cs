@@ -12,7 +12,6 @@ namespace UnityEngine.Analytics
     public enum StoreType
     {
         Soft,
-        Premium,
     }
 
     public static class AnalyticsEvent

@@ -2,7 +2,6 @@
 // the GetComponent family, enabled with OnEnable/OnDisable, and coroutines.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -21,12 +20,6 @@ namespace UnityEngine
 
         public Transform transform => m_GameObject?.m_Transform;
 
-        public string tag
-        {
-            get => m_GameObject.tag;
-            set => m_GameObject.tag = value;
-        }
-
         public bool CompareTag(string tag) => m_GameObject.CompareTag(tag);
 
         internal virtual bool IsEnabled => true;
@@ -37,35 +30,11 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
 
-        public void GetComponents<T>(List<T> results) => m_GameObject.GetComponents(results);
-
-        public Component[] GetComponents(Type type) => m_GameObject.GetComponents(type);
-
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>(false);
-
-        public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
-
-        public Component GetComponentInChildren(Type type) => m_GameObject.GetComponentInChildren(type, false);
-
-        public Component GetComponentInChildren(Type type, bool includeInactive) => m_GameObject.GetComponentInChildren(type, includeInactive);
 
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>(false);
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
-
-        public void GetComponentsInChildren<T>(List<T> results) => m_GameObject.GetComponentsInChildren(false, results);
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => m_GameObject.GetComponentsInChildren(includeInactive, results);
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => m_GameObject.GetComponentsInChildren(type, includeInactive);
-
-        public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>(false);
-
-        public T GetComponentInParent<T>(bool includeInactive) => m_GameObject.GetComponentInParent<T>(includeInactive);
-
-        public Component GetComponentInParent(Type type) => m_GameObject.GetComponentInParent(type);
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentsInParent<T>(includeInactive);
     }
 
     public class Behaviour : Component
@@ -102,16 +71,5 @@ namespace UnityEngine
             }
             return EngineLoop.StartCoroutine(this, routine);
         }
-
-        public void StopCoroutine(IEnumerator routine) => EngineLoop.StopCoroutines(this, routine, null);
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null) EngineLoop.StopCoroutines(this, null, routine);
-        }
-
-        public void StopAllCoroutines() => EngineLoop.StopCoroutines(this, null, null);
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

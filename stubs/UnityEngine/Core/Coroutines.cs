@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's coroutines and yield instructions: Coroutine, YieldInstruction, WaitForSeconds,
-// WaitForSecondsRealtime, WaitForEndOfFrame, WaitUntil, WaitWhile, CustomYieldInstruction, AsyncOperation.
+// WaitForEndOfFrame, WaitUntil, CustomYieldInstruction, AsyncOperation.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -47,54 +47,15 @@ namespace UnityEngine
         public override bool keepWaiting => !m_Predicate();
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            m_Predicate = predicate;
-        }
-
-        public override bool keepWaiting => m_Predicate();
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        private readonly double m_Until;
-
-        public WaitForSecondsRealtime(float time)
-        {
-            m_Until = Time.s_UnscaledTime + time;
-        }
-
-        public override bool keepWaiting => Time.s_UnscaledTime < m_Until;
-    }
-
     // An operation that finishes in a later frame (scene loads, web requests).
     public class AsyncOperation : YieldInstruction
     {
-        private Action<AsyncOperation> m_Completed;
-
         public bool isDone { get; private set; }
-
-        public float progress => isDone ? 1f : 0f;
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (isDone) value?.Invoke(this);
-                else m_Completed += value;
-            }
-            remove => m_Completed -= value;
-        }
 
         internal void Complete()
         {
             if (isDone) return;
             isDone = true;
-            m_Completed?.Invoke(this);
         }
     }
 
@@ -104,7 +65,6 @@ namespace UnityEngine
         private enum Wait { NextFrame, Seconds, EndOfFrame, Custom, Coroutine, Operation }
 
         internal readonly MonoBehaviour m_Owner;
-        internal readonly IEnumerator m_Routine;
         internal bool m_Done;
         internal Exception m_Error;
         private readonly List<IEnumerator> m_Stack = new List<IEnumerator>(2);
@@ -118,7 +78,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             m_Owner = owner;
-            m_Routine = routine;
             m_Stack.Add(routine);
         }
 

@@ -1,15 +1,12 @@
-// Stand-in for UnityEngine.Cursor: the cursor texture is kept; nothing is shown.
+// Stand-in for UnityEngine.Cursor: there is no cursor to show here, so setting its texture changes nothing.
 namespace UnityEngine
 {
-    public enum CursorMode { Auto, ForceSoftware }
+    public enum CursorMode { Auto }
 
     public static class Cursor
     {
-        internal static Texture2D s_Texture;
-
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode)
         {
-            s_Texture = texture;
         }
     }
 }

@@ -78,24 +78,13 @@ namespace UnityEngine
             for (int i = 0; i < n; i++) RunFrame();
         }
 
-        public static bool RunUntilDone(IEnumerator routine, int maxFrames = int.MaxValue)
+        public static void RunUntilDone(IEnumerator routine)
         {
             var co = new Coroutine(null, routine);
             s_Coroutines.Add(co);
             co.Step();
-            int frames = 0;
-            while (!co.m_Done)
-            {
-                if (frames >= maxFrames)
-                {
-                    co.Finish();
-                    return false;
-                }
-                RunFrame();
-                frames++;
-            }
+            while (!co.m_Done) RunFrame();
             if (co.m_Error != null) ExceptionDispatchInfo.Capture(co.m_Error).Throw();
-            return true;
         }
 
         public static void Reset()
@@ -368,7 +357,7 @@ namespace UnityEngine
             DeactivateComponent(c);
             if (c.m_Awoken) Call(c.m_Messages.OnDestroy, c);
             c.m_GameObject?.m_Components.Remove(c);
-            if (c is MonoBehaviour mb) StopCoroutines(mb, null, null);
+            if (c is MonoBehaviour mb) StopCoroutines(mb);
             c.m_Destroyed = true;
             s_NeedsCompact = true;
         }
@@ -470,24 +459,20 @@ namespace UnityEngine
             return co;
         }
 
-        // Stops the owner's coroutines: all, the one running routine, or the given one.
-        internal static void StopCoroutines(MonoBehaviour owner, IEnumerator routine, Coroutine coroutine)
+        // Stops all the owner's coroutines.
+        private static void StopCoroutines(MonoBehaviour owner)
         {
             if (owner.m_RunningCoroutines == 0) return;
             foreach (Coroutine co in s_Coroutines)
-            {
-                if (co.m_Done || co.m_Owner != owner) continue;
-                if (routine != null && co.m_Routine != routine) continue;
-                if (coroutine != null && co != coroutine) continue;
-                co.Finish();
-            }
+                if (!co.m_Done && co.m_Owner == owner)
+                    co.Finish();
         }
 
         private static void StopCoroutines(GameObject go)
         {
             foreach (Component c in go.m_Components)
                 if (c is MonoBehaviour mb)
-                    StopCoroutines(mb, null, null);
+                    StopCoroutines(mb);
         }
 
         private static void ResumeCoroutines(bool endOfFrame)

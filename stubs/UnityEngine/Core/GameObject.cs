@@ -1,12 +1,12 @@
 // Stand-in for UnityEngine.GameObject: active self and in hierarchy, tag, layer, scene, components
-// (AddComponent with Awake/OnEnable at once when active, GetComponent(s) and their InChildren/InParent forms), Find.
+// (AddComponent with Awake/OnEnable at once when active, GetComponent(s) and their InChildren forms), Find.
 using System;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    public enum PrimitiveType { Sphere, Cube }
 
     public sealed class GameObject : Object
     {
@@ -20,11 +20,6 @@ namespace UnityEngine
         public GameObject() : this("New Game Object") { }
 
         public GameObject(string name) : this(name, typeof(Transform), EngineLoop.CreationScene) { }
-
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type type in components) AddComponent(type);
-        }
 
         internal GameObject(string name, Type transformType, SceneData scene)
         {
@@ -116,14 +111,6 @@ namespace UnityEngine
                 if (c is T t && !c.m_Destroyed) results.Add(t);
         }
 
-        public Component[] GetComponents(Type type)
-        {
-            var list = new List<Component>();
-            foreach (Component c in m_Components)
-                if (type.IsInstanceOfType(c) && !c.m_Destroyed) list.Add(c);
-            return list.ToArray();
-        }
-
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
         public T GetComponentInChildren<T>(bool includeInactive)
@@ -141,8 +128,6 @@ namespace UnityEngine
             return default;
         }
 
-        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
-
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             var list = new List<Component>();
@@ -158,8 +143,6 @@ namespace UnityEngine
             GetComponentsInChildren(includeInactive, list);
             return list.ToArray();
         }
-
-        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
 
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
@@ -196,45 +179,6 @@ namespace UnityEngine
                 GameObject go = child.m_GameObject;
                 if (includeInactive || go.m_ActiveSelf) go.CollectInChildren(type, includeInactive, results);
             }
-        }
-
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
-
-        public T GetComponentInParent<T>(bool includeInactive)
-        {
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                GameObject go = t.m_GameObject;
-                if (!includeInactive && !go.activeInHierarchy && go.m_Scene != null) continue;
-                T found = go.GetComponent<T>();
-                if (found != null) return found;
-            }
-            return default;
-        }
-
-        public Component GetComponentInParent(Type type)
-        {
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                GameObject go = t.m_GameObject;
-                if (!go.activeInHierarchy && go.m_Scene != null) continue;
-                Component found = go.GetComponent(type);
-                if (found != null) return found;
-            }
-            return null;
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                GameObject go = t.m_GameObject;
-                if (!includeInactive && !go.activeInHierarchy && go.m_Scene != null) continue;
-                foreach (Component c in go.m_Components)
-                    if (c is T x && !c.m_Destroyed) list.Add(x);
-            }
-            return list.ToArray();
         }
 
         // Finds an active GameObject by name, or by a path of names from a root ("Canvas/Panel").

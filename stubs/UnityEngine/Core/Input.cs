@@ -1,6 +1,6 @@
-// Stand-in for UnityEngine.Input, fed by the host: SetKey, SetMouseButton, SetMousePosition, SetMouseScrollDelta,
-// SetButton and SetAxis. A press reads as Down during the next frame's Update (or this frame's, when set before it),
-// stays held until released, and reads as Up in the frame after the release.
+// Stand-in for UnityEngine.Input, fed by the host: SetKey, SetMouseButton, SetMousePosition and SetButton. A press
+// reads as Down during the next frame's Update (or this frame's, when set before it), stays held until released, and
+// reads as Up in the frame after the release.
 // Named buttons and axes also answer to the keys bound to them in InputManager.json in the output folder:
 // { "Cancel": ["Escape"], "RotateRight": ["E"], "Horizontal": ["D", "-A"] } maps a button or axis name to KeyCode
 // names (case and spaces ignored; "1" means Alpha1); a leading '-' makes the key push an axis negative.
@@ -42,13 +42,10 @@ namespace UnityEngine
         private static readonly Press[] s_Keys = NewPresses(KeyCount);
         private static readonly Press[] s_Mouse = NewPresses(3);
         private static readonly Dictionary<string, Press> s_Buttons = new Dictionary<string, Press>();
-        private static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
         private static Dictionary<string, List<KeyValuePair<KeyCode, bool>>> s_Bindings;
         private static Vector3 s_MousePosition;
         private static Vector3 s_PreviousMousePosition;
         private static int s_MouseMoveFrame = -1;
-        private static Vector2 s_Scroll;
-        private static int s_ScrollFrame = -1;
 
         // The frame in which a change made now is first seen.
         private static int TargetFrame => EngineLoop.s_UpdateDone ? Time.s_Frame + 1 : Time.s_Frame;
@@ -84,8 +81,6 @@ namespace UnityEngine
             s_Buttons[buttonName] = p;
         }
 
-        public static void SetAxis(string axisName, float value) => s_Axes[axisName] = value;
-
         public static void SetMousePosition(Vector3 position)
         {
             if (s_MouseMoveFrame != TargetFrame)
@@ -96,40 +91,23 @@ namespace UnityEngine
             s_MousePosition = position;
         }
 
-        public static void SetMouseScrollDelta(Vector2 delta)
-        {
-            s_Scroll = delta;
-            s_ScrollFrame = TargetFrame;
-        }
-
         internal static void ResetState()
         {
             for (int i = 0; i < s_Keys.Length; i++) s_Keys[i] = new Press { down = -1, up = -1 };
             for (int i = 0; i < s_Mouse.Length; i++) s_Mouse[i] = new Press { down = -1, up = -1 };
             s_Buttons.Clear();
-            s_Axes.Clear();
             s_Bindings = null;
             s_MousePosition = s_PreviousMousePosition = Vector3.zero;
             s_MouseMoveFrame = -1;
-            s_Scroll = Vector2.zero;
-            s_ScrollFrame = -1;
         }
 
         public static Vector3 mousePosition => s_MousePosition;
-
-        public static Vector2 mouseScrollDelta => s_ScrollFrame == Time.s_Frame ? s_Scroll : Vector2.zero;
 
         public static bool GetKey(KeyCode key) => key >= KeyCode.Mouse0 && key <= KeyCode.Mouse2 ? GetMouseButton(key - KeyCode.Mouse0) : s_Keys[(int)key].held;
 
         public static bool GetKeyDown(KeyCode key) => key >= KeyCode.Mouse0 && key <= KeyCode.Mouse2 ? GetMouseButtonDown(key - KeyCode.Mouse0) : s_Keys[(int)key].down == Time.s_Frame;
 
         public static bool GetKeyUp(KeyCode key) => key >= KeyCode.Mouse0 && key <= KeyCode.Mouse2 ? GetMouseButtonUp(key - KeyCode.Mouse0) : s_Keys[(int)key].up == Time.s_Frame;
-
-        public static bool GetKey(string name) => GetKey(ParseKey(name));
-
-        public static bool GetKeyDown(string name) => GetKeyDown(ParseKey(name));
-
-        public static bool GetKeyUp(string name) => GetKeyUp(ParseKey(name));
 
         public static bool GetMouseButton(int button) => s_Mouse[button].held;
 
@@ -161,11 +139,11 @@ namespace UnityEngine
             return false;
         }
 
-        // The value set with SetAxis, else the bound keys (+1 or -1), else the mouse for "Mouse X", "Mouse Y" and
-        // "Mouse ScrollWheel".
+        // The bound keys (+1 or -1), else the mouse's move for "Mouse X" and "Mouse Y" (the host feeds no scroll
+        // wheel: "Mouse ScrollWheel" reads 0).
         public static float GetAxis(string axisName)
         {
-            if (s_Axes.TryGetValue(axisName, out float value) && value != 0f) return value;
+            float value = 0f;
             foreach (KeyValuePair<KeyCode, bool> binding in BindingsOf(axisName))
                 if (GetKey(binding.Key)) value += binding.Value ? -1f : 1f;
             if (value != 0f) return Mathf.Clamp(value, -1f, 1f);
@@ -174,25 +152,7 @@ namespace UnityEngine
             {
                 case "Mouse X": return moved ? (s_MousePosition.x - s_PreviousMousePosition.x) * 0.1f : 0f;
                 case "Mouse Y": return moved ? (s_MousePosition.y - s_PreviousMousePosition.y) * 0.1f : 0f;
-                case "Mouse ScrollWheel": return mouseScrollDelta.y * 0.1f;
                 default: return 0f;
-            }
-        }
-
-        public static float GetAxisRaw(string axisName)
-        {
-            float value = GetAxis(axisName);
-            return value > 0f ? 1f : value < 0f ? -1f : 0f;
-        }
-
-        public static bool anyKey
-        {
-            get
-            {
-                foreach (Press p in s_Keys) if (p.held) return true;
-                foreach (Press p in s_Mouse) if (p.held) return true;
-                foreach (Press p in s_Buttons.Values) if (p.held) return true;
-                return false;
             }
         }
 

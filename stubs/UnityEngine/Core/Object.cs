@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Object: names, instance ids, Unity's null semantics for destroyed objects,
-// Destroy (deferred to the end of the frame), DestroyImmediate, Instantiate, FindObjectOfType(s), DontDestroyOnLoad.
+// Destroy (deferred to the end of the frame), Instantiate, FindObjectOfType(s), DontDestroyOnLoad.
 using System;
 using System.Collections.Generic;
 
@@ -57,14 +57,6 @@ namespace UnityEngine
             EngineLoop.ScheduleDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            if (obj is null || obj.m_Destroyed) return;
-            EngineLoop.DestroyNow(obj);
-        }
-
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyImmediate(obj);
-
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -72,18 +64,7 @@ namespace UnityEngine
             EngineLoop.MoveToScene(go.transform.root.gameObject, SceneManagement.SceneManager.DontDestroyOnLoadScene);
         }
 
-        public static Object Instantiate(Object original) => Cloner.Instantiate(original, null, false, null, null);
-
         public static Object Instantiate(Object original, Transform parent) => Cloner.Instantiate(original, parent, false, null, null);
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) =>
-            Cloner.Instantiate(original, parent, instantiateInWorldSpace, null, null);
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) =>
-            Cloner.Instantiate(original, null, true, position, rotation);
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) =>
-            Cloner.Instantiate(original, parent, true, position, rotation);
 
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original, null, false, null, null);
 
@@ -92,9 +73,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
             (T)Cloner.Instantiate(original, parent, worldPositionStays, null, null);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            (T)Cloner.Instantiate(original, null, true, position, rotation);
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
             (T)Cloner.Instantiate(original, parent, true, position, rotation);
@@ -112,13 +90,6 @@ namespace UnityEngine
         {
             var list = new List<T>();
             EngineLoop.ForEachFindable(typeof(T), o => { list.Add((T)o); return true; });
-            return list.ToArray();
-        }
-
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            var list = new List<Object>();
-            EngineLoop.ForEachFindable(type, o => { list.Add(o); return true; });
             return list.ToArray();
         }
     }

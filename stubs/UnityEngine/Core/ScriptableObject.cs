@@ -39,8 +39,6 @@ namespace UnityEngine
             ? Encoding.UTF8.GetString(m_Bytes, 3, m_Bytes.Length - 3)
             : Encoding.UTF8.GetString(m_Bytes);
 
-        public byte[] bytes => m_Bytes;
-
         public override string ToString() => text;
     }
 }

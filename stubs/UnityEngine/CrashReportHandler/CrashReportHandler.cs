@@ -12,7 +12,5 @@ namespace UnityEngine.CrashReportHandler
             if (value == null) s_Metadata.Remove(key);
             else s_Metadata[key] = value;
         }
-
-        public static string GetUserMetadata(string key) => s_Metadata.TryGetValue(key, out string value) ? value : null;
     }
 }

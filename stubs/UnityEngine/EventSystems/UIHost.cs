@@ -2,9 +2,8 @@
 //   UIHost.Find(name)          the active GameObject with that name (or path, as GameObject.Find), else null.
 //   UIHost.Click(go[, button]) moves the pointer over go (enter events) and presses and releases the
 //                              button on it: pointer down, up and click handlers on go or its nearest
-//                              parent that handles them, as the EventSystem delivers them (so a Button
-//                              runs onClick and a Toggle toggles when interactable). True when some
-//                              handler took the press or the click; false when none did, or go is
+//                              parent that handles them, as the EventSystem delivers them. True when
+//                              some handler took the press or the click; false when none did, or go is
 //                              missing, inactive, or under a CanvasGroup that blocks raycasts.
 //   UIHost.Hover(go)           pointer enter events on go and its parents (exit events on those left);
 //                              EventSystem.IsPointerOverGameObject() is then true while go stays active
@@ -13,11 +12,9 @@
 //   UIHost.Type(go, text)      selects the TMP_InputField in go (or its children), sets its text
 //                              (onValueChanged) and ends the edit (onEndEdit, onDeselect). False when
 //                              there is none or it is not interactable.
-//   UIHost.Texts()             the name and text of every active text component (TextMeshPro and Text).
 using System;
 using System.Collections.Generic;
 using TMPro;
-using UnityEngine.UI;
 
 namespace UnityEngine.EventSystems
 {
@@ -94,16 +91,6 @@ namespace UnityEngine.EventSystems
             if (eventSystem != null && eventSystem.currentSelectedGameObject == field.gameObject) eventSystem.SetSelectedGameObject(null);
             else field.OnDeselect(new BaseEventData(eventSystem));
             return true;
-        }
-
-        public static List<(string name, string text)> Texts()
-        {
-            var texts = new List<(string, string)>();
-            foreach (var text in Object.FindObjectsOfType<TMP_Text>())
-                if (text.IsActive()) texts.Add((text.name, text.text));
-            foreach (var text in Object.FindObjectsOfType<Text>())
-                if (text.IsActive()) texts.Add((text.name, text.text));
-            return texts;
         }
 
         internal static bool PointerOverUI => hovered != null && hovered.activeInHierarchy && Input.mousePosition == hoverMouse;

@@ -30,12 +30,6 @@ namespace UnityEngine.Events
             if (listeners.RemoveAll(l => l.Equals(listener)) > 0) snapshot = null;
         }
 
-        public void RemoveAllListeners()
-        {
-            listeners?.Clear();
-            snapshot = null;
-        }
-
         // The listeners as they are at the start of an Invoke; rebuilt only after a change.
         protected Delegate[] Listeners()
         {
@@ -48,8 +42,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => AddDelegate(call);
-
-        public void RemoveListener(UnityAction call) => RemoveDelegate(call);
 
         public void Invoke()
         {

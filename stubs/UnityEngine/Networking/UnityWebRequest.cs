@@ -2,7 +2,6 @@
 // any other address reports a network error, since no network is used.
 using System;
 using System.IO;
-using System.Text;
 
 namespace UnityEngine.Networking
 {
@@ -11,26 +10,15 @@ namespace UnityEngine.Networking
         public UnityWebRequest(string url, string method)
         {
             this.url = url;
-            this.method = method;
         }
 
         public string url { get; set; }
 
-        public string method { get; set; }
-
         public DownloadHandler downloadHandler { get; set; }
-
-        public bool isDone { get; private set; }
 
         public bool isNetworkError { get; private set; }
 
-        public bool isHttpError => false;
-
         public string error { get; private set; }
-
-        public long responseCode { get; private set; }
-
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
 
         public AsyncOperation Send() => SendWebRequest();
 
@@ -44,7 +32,6 @@ namespace UnityEngine.Networking
 
         private void Perform()
         {
-            isDone = true;
             if (!url.StartsWith("file:", StringComparison.OrdinalIgnoreCase))
             {
                 Fail("Cannot resolve destination host");
@@ -57,7 +44,6 @@ namespace UnityEngine.Networking
                 Fail("Cannot connect to destination host");
                 return;
             }
-            responseCode = 200;
             downloadHandler?.Receive(File.ReadAllBytes(path), path);
         }
 
@@ -83,22 +69,10 @@ namespace UnityEngine.Networking
         public UnityWebRequest webRequest { get; }
     }
 
-    public class DownloadHandler : IDisposable
+    public abstract class DownloadHandler : IDisposable
     {
-        private byte[] m_Data;
-
-        public byte[] data => m_Data;
-
-        public string text => m_Data == null ? null : Encoding.UTF8.GetString(m_Data);
-
-        public bool isDone => m_Data != null;
-
-        internal virtual void Receive(byte[] bytes, string path) => m_Data = bytes;
+        internal abstract void Receive(byte[] bytes, string path);
 
         public void Dispose() { }
-    }
-
-    public sealed class DownloadHandlerBuffer : DownloadHandler
-    {
     }
 }

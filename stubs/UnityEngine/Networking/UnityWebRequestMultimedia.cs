@@ -8,8 +8,6 @@ namespace UnityEngine
     public enum AudioType
     {
         UNKNOWN = 0,
-        MPEG = 13,
-        OGGVORBIS = 14,
         WAV = 20
     }
 }
@@ -38,7 +36,6 @@ namespace UnityEngine.Networking
 
         internal override void Receive(byte[] bytes, string path)
         {
-            base.Receive(bytes, path);
             string name = Path.GetFileNameWithoutExtension(path);
             if (m_AudioType == AudioType.WAV && TryReadWavHeader(bytes, out int samples, out int channels, out int frequency))
                 m_Clip = AudioClip.Create(name, samples, channels, frequency, false);

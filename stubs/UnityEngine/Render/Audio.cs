@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.AudioSource, AudioClip and AudioListener: sources keep their settings and play state
-// (playing from Play until Stop; nothing is heard); clips are sample counts at a frequency, with their samples kept.
+// (playing from Play until Stop; nothing is heard); clips are sample counts at a frequency (no samples are held).
 using System;
 
 namespace UnityEngine
@@ -8,13 +8,10 @@ namespace UnityEngine
     {
         Logarithmic = 0,
         Linear = 1,
-        Custom = 2,
     }
 
     public sealed class AudioClip : Object
     {
-        private float[] m_Data = new float[0];
-
         internal AudioClip() { name = ""; }
 
         public int samples { get; private set; }
@@ -31,41 +28,24 @@ namespace UnityEngine
                 samples = lengthSamples,
                 channels = channels,
                 frequency = frequency,
-                m_Data = new float[lengthSamples * channels],
             };
         }
 
-        // The samples are always in memory.
+        // There are no samples to load.
         public bool LoadAudioData() => true;
-
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            int start = offsetSamples * channels;
-            for (int i = 0; i < data.Length && start + i < m_Data.Length; i++) data[i] = m_Data[start + i];
-            return true;
-        }
-
-        public bool SetData(float[] data, int offsetSamples)
-        {
-            int start = offsetSamples * channels;
-            for (int i = 0; i < data.Length && start + i < m_Data.Length; i++) m_Data[start + i] = data[i];
-            return true;
-        }
     }
 
     public class AudioSource : Behaviour
     {
         private float m_Volume = 1f;
-        private bool m_Playing, m_Paused;
+        private bool m_Playing;
 
         public AudioClip clip { get; set; }
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public int priority { get; set; } = 128;
         public float spatialBlend { get; set; }
-        public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
         public AudioRolloffMode rolloffMode { get; set; }
         public float time { get; set; }
@@ -76,7 +56,7 @@ namespace UnityEngine
             set => m_Volume = Mathf.Clamp01(value);
         }
 
-        public bool isPlaying => m_Playing && !m_Paused;
+        public bool isPlaying => m_Playing;
 
         private void OnEnable()
         {
@@ -89,30 +69,17 @@ namespace UnityEngine
         {
             if (!isActiveAndEnabled) return;
             m_Playing = true;
-            m_Paused = false;
             time = 0f;
         }
 
         public void Stop()
         {
             m_Playing = false;
-            m_Paused = false;
             time = 0f;
         }
-
-        public void Pause() => m_Paused = true;
-
-        public void UnPause() => m_Paused = false;
-
-        // One-shots do not change the source's play state.
-        public void PlayOneShot(AudioClip clip) { }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 
     public class AudioListener : Behaviour
     {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Camera, Screen and ScreenCapture: real projection maths (perspective or orthographic, OpenGL-style
-// matrices, screen and viewport conversions, rays) on a fixed 1920x1080 screen. Nothing is drawn; the render pass
+// Stand-in for UnityEngine.Camera, Screen and ScreenCapture: real projection maths (perspective or orthographic,
+// world, viewport and screen conversions, rays) on a fixed 1920x1080 screen. Nothing is drawn; the render pass
 // only sends OnPreRender/OnPostRender to the enabled cameras' scripts.
 using System;
 using System.Collections.Generic;
@@ -13,25 +13,6 @@ namespace UnityEngine
         UsePlayerSettings = -1,
         VertexLit = 0,
         Forward = 1,
-        DeferredLighting = 2,
-        DeferredShading = 3,
-    }
-
-    public enum CameraClearFlags
-    {
-        Skybox = 1,
-        SolidColor = 2,
-        Depth = 3,
-        Nothing = 4,
-    }
-
-    public struct Resolution
-    {
-        public int width { get; set; }
-        public int height { get; set; }
-        public int refreshRate { get; set; }
-
-        public override string ToString() => width + " x " + height + " @ " + refreshRate + "Hz";
     }
 
     public static class Screen
@@ -40,18 +21,7 @@ namespace UnityEngine
 
         public static int width => s_Width;
         public static int height => s_Height;
-        public static float dpi => 96f;
         public static bool fullScreen { get; set; } = true;
-
-        public static Resolution currentResolution => new Resolution { width = s_Width, height = s_Height, refreshRate = 60 };
-        public static Resolution[] resolutions => new[] { currentResolution };
-
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            s_Width = width;
-            s_Height = height;
-            fullScreen = fullscreen;
-        }
     }
 
     public static class ScreenCapture
@@ -79,15 +49,9 @@ namespace UnityEngine
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
         public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
         public RenderTexture targetTexture { get; set; }
-        public bool allowHDR { get; set; } = true;
-        public bool allowMSAA { get; set; } = true;
 
         // The first enabled camera tagged MainCamera, else the first enabled camera.
         public static Camera main
@@ -103,9 +67,6 @@ namespace UnityEngine
         // The camera being rendered; between render passes, the main camera.
         public static Camera current => s_Rendering != null ? s_Rendering : main;
 
-        public static Camera[] allCameras => s_Active.ToArray();
-        public static int allCamerasCount => s_Active.Count;
-
         private void OnEnable() => s_Active.Add(this);
         private void OnDisable() => s_Active.Remove(this);
 
@@ -115,32 +76,8 @@ namespace UnityEngine
             set => m_Aspect = value;
         }
 
-        public void ResetAspect() => m_Aspect = -1f;
-
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
-        public Rect pixelRect => new Rect(0f, 0f, pixelWidth, pixelHeight);
-
-        public Matrix4x4 projectionMatrix
-        {
-            get
-            {
-                if (!orthographic) return Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
-                float h = orthographicSize, w = h * aspect;
-                return Matrix4x4.Ortho(-w, w, -h, h, nearClipPlane, farClipPlane);
-            }
-        }
-
-        // Camera space looks down -z (OpenGL convention), so the world-to-camera matrix flips z.
-        public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * CameraToWorldUnflipped().inverse;
-
-        public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
-
-        private Matrix4x4 CameraToWorldUnflipped()
-        {
-            Transform t = transform;
-            return t == null ? Matrix4x4.identity : Matrix4x4.TRS(t.position, t.rotation, Vector3.one);
-        }
 
         private Vector3 Position => transform != null ? transform.position : Vector3.zero;
         private Quaternion Rotation => transform != null ? transform.rotation : Quaternion.identity;
@@ -173,10 +110,6 @@ namespace UnityEngine
             return new Vector3((nx + 1f) * 0.5f, (ny + 1f) * 0.5f, depthAhead);
         }
 
-        // position.z is the distance in front of the camera.
-        public Vector3 ScreenToWorldPoint(Vector3 position) =>
-            ViewportToWorldPoint(new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z));
-
         public Vector3 ViewportToWorldPoint(Vector3 position)
         {
             float nx = position.x * 2f - 1f, ny = position.y * 2f - 1f, z = position.z;
@@ -193,9 +126,6 @@ namespace UnityEngine
             return Position + Rotation * local;
         }
 
-        public Vector3 ScreenToViewportPoint(Vector3 position) => new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
-        public Vector3 ViewportToScreenPoint(Vector3 position) => new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
-
         public Ray ScreenPointToRay(Vector3 position) =>
             ViewportPointToRay(new Vector3(position.x / pixelWidth, position.y / pixelHeight, 0f));
 
@@ -206,8 +136,6 @@ namespace UnityEngine
             Vector3 direction = orthographic ? Rotation * Vector3.forward : origin - Position;
             return new Ray(origin, direction);
         }
-
-        public void Render() { }
 
         public void RenderDontRestore() { }
 

@@ -5,21 +5,13 @@ namespace UnityEngine
     public enum ScaleMode
     {
         StretchToFill = 0,
-        ScaleAndCrop = 1,
         ScaleToFit = 2,
     }
 
     public enum EventType
     {
         MouseDown = 0,
-        MouseUp = 1,
-        MouseMove = 2,
-        MouseDrag = 3,
-        KeyDown = 4,
-        KeyUp = 5,
-        ScrollWheel = 6,
         Repaint = 7,
-        Layout = 8,
     }
 
     public sealed class Event

@@ -9,7 +9,6 @@ namespace UnityEngine
         Spot = 0,
         Directional = 1,
         Point = 2,
-        Area = 3,
     }
 
     public enum LightShadows
@@ -36,26 +35,13 @@ namespace UnityEngine
         public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
         public static float ambientIntensity { get; set; } = 1f;
         public static AmbientMode ambientMode { get; set; } = AmbientMode.Skybox;
-        public static bool fog { get; set; }
-        public static Color fogColor { get; set; } = Color.gray;
-        public static float fogDensity { get; set; } = 0.01f;
-        public static Material skybox { get; set; }
     }
 
     public static class QualitySettings
     {
-        private static int s_Level = 5;
-
-        public static string[] names => new[] { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
-        public static int vSyncCount { get; set; } = 1;
-        public static int antiAliasing { get; set; }
-        public static float shadowDistance { get; set; } = 150f;
-
-        public static int GetQualityLevel() => s_Level;
-
+        // Nothing is drawn, so no level changes anything here.
         public static void SetQualityLevel(int index, bool applyExpensiveChanges = true)
         {
-            if (index >= 0 && index < names.Length) s_Level = index;
         }
     }
 }

@@ -1,6 +1,6 @@
-// Stand-in for UnityEngine.Physics, RaycastHit, Collider, BoxCollider, SphereCollider, MeshCollider and Rigidbody:
-// ray casts against the enabled colliders on active GameObjects of the loaded scenes (boxes oriented by their
-// transform, spheres, meshes by their mesh's bounds). No bodies are simulated; rigidbodies keep their settings.
+// Stand-in for UnityEngine.Physics, RaycastHit, Collider, BoxCollider and SphereCollider: ray casts against the
+// enabled colliders on active GameObjects of the loaded scenes (boxes oriented by their transform, spheres). No bodies
+// are simulated.
 using System;
 using System.Collections.Generic;
 
@@ -9,7 +9,7 @@ namespace UnityEngine
     public struct RaycastHit
     {
         internal Collider m_Collider;
-        internal Vector3 m_Point, m_Normal;
+        internal Vector3 m_Point;
         internal float m_Distance;
 
         public Collider collider => m_Collider;
@@ -18,61 +18,19 @@ namespace UnityEngine
             get => m_Point;
             set => m_Point = value;
         }
-        public Vector3 normal
-        {
-            get => m_Normal;
-            set => m_Normal = value;
-        }
-        public float distance
-        {
-            get => m_Distance;
-            set => m_Distance = value;
-        }
-        public Transform transform => m_Collider != null ? m_Collider.transform : null;
-        public Rigidbody rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
     }
 
     public static class Physics
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
 
         private static readonly List<RaycastHit> s_Hits = new List<RaycastHit>();
         private static readonly Comparison<RaycastHit> s_ByDistance = (a, b) => a.m_Distance.CompareTo(b.m_Distance);
-
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers { get; set; } = true;
 
         // Nothing moves by physics here.
         public static void Simulate(float step) { }
-
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
-            Raycast(ray, out _, maxDistance, layerMask);
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            Cast(ray, maxDistance, layerMask);
-            hitInfo = s_Hits.Count > 0 ? s_Hits[0] : default;
-            bool hit = s_Hits.Count > 0;
-            s_Hits.Clear();
-            return hit;
-        }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
-            Raycast(new Ray(origin, direction), out _, maxDistance, layerMask);
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers) =>
-            Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
-
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            Cast(ray, maxDistance, layerMask);
-            RaycastHit[] result = s_Hits.ToArray();
-            s_Hits.Clear();
-            return result;
-        }
 
         // Fills results with the nearest hits first; returns how many were stored.
         public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
@@ -116,8 +74,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
 
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
-
         // World-space box around the collider.
         public Bounds bounds
         {
@@ -150,7 +106,6 @@ namespace UnityEngine
             Vector3 lo = local.min, hi = local.max;
             float tMin = float.NegativeInfinity, tMax = float.PositiveInfinity;
             int axis = -1;
-            float sign = 0f;
             for (int i = 0; i < 3; i++)
             {
                 if (Math.Abs(d[i]) < 1e-12f)
@@ -159,28 +114,19 @@ namespace UnityEngine
                     continue;
                 }
                 float t1 = (lo[i] - o[i]) / d[i], t2 = (hi[i] - o[i]) / d[i];
-                float s = -1f;
-                if (t1 > t2)
-                {
-                    (t1, t2) = (t2, t1);
-                    s = 1f;
-                }
+                if (t1 > t2) (t1, t2) = (t2, t1);
                 if (t1 > tMin)
                 {
                     tMin = t1;
                     axis = i;
-                    sign = s;
                 }
                 if (t2 < tMax) tMax = t2;
                 if (tMin > tMax) return false;
             }
             if (axis < 0 || tMin < 0f || tMin > maxDistance) return false;
-            var n = Vector3.zero;
-            n[axis] = sign;
             hitInfo.m_Collider = this;
             hitInfo.m_Distance = tMin;
             hitInfo.m_Point = ray.GetPoint(tMin);
-            hitInfo.m_Normal = inv.transpose.MultiplyVector(n).normalized;
             return true;
         }
     }
@@ -238,29 +184,7 @@ namespace UnityEngine
             hitInfo.m_Collider = this;
             hitInfo.m_Distance = t;
             hitInfo.m_Point = ray.GetPoint(t);
-            hitInfo.m_Normal = (hitInfo.m_Point - c).normalized;
             return true;
         }
-    }
-
-    public class MeshCollider : Collider
-    {
-        public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
-
-        internal override void GetShape(out Matrix4x4 localToWorld, out Bounds local)
-        {
-            base.GetShape(out localToWorld, out local);
-            if (sharedMesh != null) local = sharedMesh.bounds;
-        }
-    }
-
-    public class Rigidbody : Component
-    {
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-        public float mass { get; set; } = 1f;
-        public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Shader, Material, Renderer and MeshRenderer: shaders are named placeholders, materials keep
-// their properties and keywords, renderers keep their materials and settings and report their mesh's world bounds.
+// their properties (colours, textures, numbers; keywords and texture offsets change nothing since nothing is drawn),
+// renderers keep their materials and settings and report their mesh's world bounds.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;
@@ -44,9 +45,6 @@ namespace UnityEngine
         private static readonly int ColorId = Shader.PropertyToID("_Color");
 
         private Dictionary<int, object> m_Properties = new Dictionary<int, object>();
-        private Dictionary<int, Vector2> m_Offsets = new Dictionary<int, Vector2>();
-        private Dictionary<int, Vector2> m_Scales = new Dictionary<int, Vector2>();
-        private HashSet<string> m_Keywords = new HashSet<string>();
         private int m_RenderQueue = -1;
         // The Renderer whose own material this is (see Renderer.material).
         internal Renderer m_Owner;
@@ -89,74 +87,24 @@ namespace UnityEngine
             set => SetTexture(MainTex, value);
         }
 
-        public Vector2 mainTextureOffset
-        {
-            get => GetTextureOffset(MainTex);
-            set => SetTextureOffset(MainTex, value);
-        }
-
-        public Vector2 mainTextureScale
-        {
-            get => GetTextureScale(MainTex);
-            set => SetTextureScale(MainTex, value);
-        }
-
-        public string[] shaderKeywords
-        {
-            get => new List<string>(m_Keywords).ToArray();
-            set => m_Keywords = new HashSet<string>(value ?? new string[0]);
-        }
-
-        public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
-
-        public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
-        public bool HasProperty(int nameID) => m_Properties.ContainsKey(nameID);
+        public void EnableKeyword(string keyword) { }
+        public void DisableKeyword(string keyword) { }
 
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => m_Properties[nameID] = value;
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => m_Properties.TryGetValue(nameID, out object v) ? Convert.ToSingle(v) : 0f;
 
         public void SetInt(string name, int value) => SetInt(Shader.PropertyToID(name), value);
         public void SetInt(int nameID, int value) => m_Properties[nameID] = (float)value;
-        public int GetInt(string name) => GetInt(Shader.PropertyToID(name));
-        public int GetInt(int nameID) => (int)GetFloat(nameID);
-
-        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => m_Properties[nameID] = value;
-        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
         public Color GetColor(int nameID) =>
             m_Properties.TryGetValue(nameID, out object v) && v is Color c ? c : v is Vector4 w ? (Color)w : nameID == ColorId ? Color.white : Color.clear;
-
-        public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
-        public void SetVector(int nameID, Vector4 value) => m_Properties[nameID] = value;
-        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID) =>
-            m_Properties.TryGetValue(nameID, out object v) ? v is Vector4 w ? w : v is Color c ? (Vector4)c : Vector4.zero : Vector4.zero;
-
-        public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) => m_Properties[nameID] = value;
-        public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
         public Texture GetTexture(int nameID) => m_Properties.TryGetValue(nameID, out object v) ? v as Texture : null;
-
-        public void SetTextureOffset(string name, Vector2 value) => SetTextureOffset(Shader.PropertyToID(name), value);
-        public void SetTextureOffset(int nameID, Vector2 value) => m_Offsets[nameID] = value;
-        public Vector2 GetTextureOffset(string name) => GetTextureOffset(Shader.PropertyToID(name));
-        public Vector2 GetTextureOffset(int nameID) => m_Offsets.TryGetValue(nameID, out Vector2 v) ? v : Vector2.zero;
-
-        public void SetTextureScale(string name, Vector2 value) => SetTextureScale(Shader.PropertyToID(name), value);
-        public void SetTextureScale(int nameID, Vector2 value) => m_Scales[nameID] = value;
-        public Vector2 GetTextureScale(string name) => GetTextureScale(Shader.PropertyToID(name));
-        public Vector2 GetTextureScale(int nameID) => m_Scales.TryGetValue(nameID, out Vector2 v) ? v : Vector2.one;
+        public void SetTextureOffset(int nameID, Vector2 value) { }
 
         public void CopyPropertiesFromMaterial(Material mat)
         {
             m_Properties = new Dictionary<int, object>(mat.m_Properties);
-            m_Offsets = new Dictionary<int, Vector2>(mat.m_Offsets);
-            m_Scales = new Dictionary<int, Vector2>(mat.m_Scales);
-            m_Keywords = new HashSet<string>(mat.m_Keywords);
             m_RenderQueue = mat.m_RenderQueue;
         }
     }
@@ -167,9 +115,6 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
-        public int sortingOrder { get; set; }
-        public bool isVisible => enabled && gameObject != null && gameObject.activeInHierarchy;
 
         public Material sharedMaterial
         {
@@ -181,12 +126,6 @@ namespace UnityEngine
             }
         }
 
-        public Material[] sharedMaterials
-        {
-            get => (Material[])m_Materials.Clone();
-            set => m_Materials = value == null ? new Material[0] : (Material[])value.Clone();
-        }
-
         // The renderer's own copies of its materials, made at the first read (a default material if it has none).
         public Material material
         {
@@ -196,16 +135,6 @@ namespace UnityEngine
                 return m_Materials[0];
             }
             set => sharedMaterial = value;
-        }
-
-        public Material[] materials
-        {
-            get
-            {
-                OwnMaterials();
-                return (Material[])m_Materials.Clone();
-            }
-            set => sharedMaterials = value;
         }
 
         private void OwnMaterials()

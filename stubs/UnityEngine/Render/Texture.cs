@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Texture, Texture2D, RenderTexture and Sprite: textures keep their size, settings and
-// (for Texture2D) their pixels, rows from the bottom up as in Unity; PNG encoding and decoding are real.
+// Stand-in for UnityEngine.Texture, Texture2D and RenderTexture: textures keep their size, settings and (for
+// Texture2D) their pixels, rows from the bottom up as in Unity; PNG encoding and decoding are real.
 using System;
 using System.Collections.Generic;
 
@@ -7,8 +7,6 @@ namespace UnityEngine
 {
     public enum TextureFormat
     {
-        Alpha8 = 1,
-        RGB24 = 3,
         RGBA32 = 4,
         ARGB32 = 5,
     }
@@ -16,7 +14,6 @@ namespace UnityEngine
     public enum RenderTextureFormat
     {
         ARGB32 = 0,
-        Depth = 1,
         Default = 7,
     }
 
@@ -31,8 +28,6 @@ namespace UnityEngine
     {
         Repeat = 0,
         Clamp = 1,
-        Mirror = 2,
-        MirrorOnce = 3,
     }
 
     public class Texture : Object
@@ -57,7 +52,6 @@ namespace UnityEngine
         public TextureWrapMode wrapMode { get; set; }
         public int anisoLevel { get; set; } = 1;
         public float mipMapBias { get; set; }
-        public virtual bool isReadable => false;
 
         internal void SetSize(int w, int h)
         {
@@ -69,7 +63,6 @@ namespace UnityEngine
     public sealed class Texture2D : Texture
     {
         private Color32[] m_Pixels;
-        private bool m_MipChain;
 
         // A blank placeholder: 1x1 white.
         internal Texture2D() : this(1, 1)
@@ -84,15 +77,9 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
         {
             if (width <= 0 || height <= 0) throw new ArgumentException("Texture2D: the width and height must be positive.");
-            format = textureFormat;
-            m_MipChain = mipChain;
             SetSize(width, height);
             m_Pixels = new Color32[width * height];
         }
-
-        public TextureFormat format { get; private set; }
-
-        public int mipmapCount => m_MipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(width, height), 2)) : 1;
 
         public override int width
         {
@@ -106,31 +93,7 @@ namespace UnityEngine
             set => throw new InvalidOperationException("Texture2D.height cannot be set; use Reinitialize.");
         }
 
-        public override bool isReadable => true;
-
-        public Color GetPixel(int x, int y)
-        {
-            x = Wrap(x, width);
-            y = Wrap(y, height);
-            return m_Pixels[y * width + x];
-        }
-
-        private int Wrap(int v, int size)
-        {
-            if (wrapMode == TextureWrapMode.Clamp) return Mathf.Clamp(v, 0, size - 1);
-            v %= size;
-            return v < 0 ? v + size : v;
-        }
-
-        public Color GetPixelBilinear(float u, float v)
-        {
-            float x = u * width - 0.5f, y = v * height - 0.5f;
-            int x0 = Mathf.FloorToInt(x), y0 = Mathf.FloorToInt(y);
-            float fx = x - x0, fy = y - y0;
-            Color a = Color.LerpUnclamped(GetPixel(x0, y0), GetPixel(x0 + 1, y0), fx);
-            Color b = Color.LerpUnclamped(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), fx);
-            return Color.LerpUnclamped(a, b, fy);
-        }
+        public bool isReadable => true;
 
         public void SetPixel(int x, int y, Color color)
         {
@@ -145,29 +108,11 @@ namespace UnityEngine
             return result;
         }
 
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            var result = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
-            for (int i = 0; i < blockWidth; i++)
-                result[j * blockWidth + i] = m_Pixels[(y + j) * width + x + i];
-            return result;
-        }
-
         public void SetPixels(Color[] colors)
         {
             if (colors == null || colors.Length != m_Pixels.Length)
                 throw new ArgumentException("Texture2D.SetPixels: the array must hold width * height colours.");
             for (int i = 0; i < colors.Length; i++) m_Pixels[i] = colors[i];
-        }
-
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            if (colors == null || colors.Length < blockWidth * blockHeight)
-                throw new ArgumentException("Texture2D.SetPixels: the array is smaller than the block.");
-            for (int j = 0; j < blockHeight; j++)
-            for (int i = 0; i < blockWidth; i++)
-                SetPixel(x + i, y + j, colors[j * blockWidth + i]);
         }
 
         public Color32[] GetPixels32() => (Color32[])m_Pixels.Clone();
@@ -181,8 +126,6 @@ namespace UnityEngine
 
         public void Apply() { }
 
-        public void Apply(bool updateMipmaps) { }
-
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
         // Resizes to the new size; the pixels become blank.
@@ -193,8 +136,6 @@ namespace UnityEngine
             m_Pixels = new Color32[width * height];
             return true;
         }
-
-        public bool Resize(int width, int height) => Reinitialize(width, height);
 
         // Copies from the active render texture; nothing is drawn here, so that is its blank (clear) content.
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
@@ -305,45 +246,10 @@ namespace UnityEngine
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
             SetSize(width, height);
-            this.depth = depth;
-            this.format = format;
         }
 
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
         public int antiAliasing { get; set; } = 1;
         public bool useMipMap { get; set; }
         public bool autoGenerateMips { get; set; } = true;
-        public bool IsCreated() => created;
-        public bool Create() => created = true;
-        public void Release() => created = false;
-        private bool created;
-    }
-
-    public sealed class Sprite : Object
-    {
-        internal Sprite() : this(new Texture2D(), new Rect(0f, 0f, 1f, 1f), new Vector2(0.5f, 0.5f), 100f) { }
-
-        private Sprite(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
-        {
-            this.texture = texture;
-            this.rect = rect;
-            this.pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height);
-            this.pixelsPerUnit = pixelsPerUnit;
-        }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-            new Sprite(texture, rect, pivot, pixelsPerUnit);
-
-        public Texture2D texture { get; }
-        public Rect rect { get; }
-        public Rect textureRect => rect;
-        public Vector2 pivot { get; }
-        public float pixelsPerUnit { get; }
-        public Bounds bounds => new Bounds(
-            new Vector3((rect.width / 2f - pivot.x) / pixelsPerUnit, (rect.height / 2f - pivot.y) / pixelsPerUnit, 0f),
-            new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f));
     }
 }

@@ -1,31 +1,26 @@
 // Stand-in for UnityEngine.SceneManagement (Scene, SceneManager, LoadSceneMode). Scenes are not assets here: the host
-// registers a builder per scene name (RegisterSceneBuilder). Loading happens at the start of the next frame: Single
-// mode destroys every object not kept by DontDestroyOnLoad, makes the new scene active, runs its builder (the objects
-// it creates belong to the scene), then calls Awake/OnEnable on the scene's objects in execution order, then
-// sceneLoaded; Start follows before their first Update.
+// registers a builder per scene name (RegisterSceneBuilder). Loading (in Single mode, the only one the game uses)
+// happens at the start of the next frame: it destroys every object not kept by DontDestroyOnLoad, makes the new scene
+// active, runs its builder (the objects it creates belong to the scene), then calls Awake/OnEnable on the scene's
+// objects in execution order, then sceneLoaded; Start follows before their first Update.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     internal sealed class SceneData
     {
         private static int s_NextHandle;
 
         public readonly string name;
-        public readonly string path;
-        public readonly int buildIndex;
         public readonly int handle = ++s_NextHandle;
-        public bool isLoaded;
 
-        public SceneData(string name, string path, int buildIndex)
+        public SceneData(string name)
         {
             this.name = name;
-            this.path = path;
-            this.buildIndex = buildIndex;
         }
     }
 
@@ -40,36 +35,16 @@ namespace UnityEngine.SceneManagement
 
         public string name => m_Data?.name;
 
-        public string path => m_Data?.path;
-
-        public int buildIndex => m_Data?.buildIndex ?? -1;
-
         public int handle => m_Data?.handle ?? 0;
-
-        public bool isLoaded => m_Data != null && m_Data.isLoaded;
-
-        public bool IsValid() => m_Data != null;
-
-        public int rootCount => EngineLoop.SceneObjects(m_Data).Count(go => go.m_Transform.m_Parent == null);
 
         public GameObject[] GetRootGameObjects() =>
             m_Data == null ? new GameObject[0] : EngineLoop.SceneObjects(m_Data).Where(go => go.m_Transform.m_Parent == null).ToArray();
-
-        public void GetRootGameObjects(List<GameObject> rootGameObjects)
-        {
-            rootGameObjects.Clear();
-            rootGameObjects.AddRange(GetRootGameObjects());
-        }
 
         public bool Equals(Scene other) => m_Data == other.m_Data;
 
         public override bool Equals(object obj) => obj is Scene other && Equals(other);
 
         public override int GetHashCode() => handle;
-
-        public static bool operator ==(Scene a, Scene b) => a.m_Data == b.m_Data;
-
-        public static bool operator !=(Scene a, Scene b) => a.m_Data != b.m_Data;
     }
 
     public static class SceneManager
@@ -101,7 +76,7 @@ namespace UnityEngine.SceneManagement
         internal static SceneData ActiveSceneData => s_Active;
 
         internal static SceneData DontDestroyOnLoadScene =>
-            s_DontDestroyOnLoad ??= new SceneData("DontDestroyOnLoad", "", -1) { isLoaded = true };
+            s_DontDestroyOnLoad ??= new SceneData("DontDestroyOnLoad");
 
         // Registers the code that creates a scene's objects, under the name that LoadScene is given
         // (e.g. "Scenes/MainMenu/MainMenu"); loading by the last part of that path ("MainMenu") works too.
@@ -111,31 +86,9 @@ namespace UnityEngine.SceneManagement
             s_Builders[name] = builder;
         }
 
-        public static int sceneCount => s_Loaded.Count;
-
-        public static int sceneCountInBuildSettings => s_BuilderNames.Count;
-
         public static Scene GetActiveScene() => new Scene(s_Active);
 
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (scene.m_Data == null || !scene.m_Data.isLoaded || scene.m_Data == s_DontDestroyOnLoad) return false;
-            SceneData previous = s_Active;
-            s_Active = scene.m_Data;
-            if (previous != s_Active) activeSceneChanged?.Invoke(new Scene(previous), scene);
-            return true;
-        }
-
-        public static Scene GetSceneAt(int index) => new Scene(s_Loaded[index]);
-
-        public static Scene GetSceneByName(string name) =>
-            new Scene(s_Loaded.FirstOrDefault(s => s.name == name || s.path == name));
-
         public static void LoadScene(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadSceneAsync(sceneName, mode);
-
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
@@ -176,27 +129,20 @@ namespace UnityEngine.SceneManagement
 
         private static void Load(PendingLoad load)
         {
-            if (load.mode == LoadSceneMode.Single)
+            foreach (GameObject go in EngineLoop.s_Objects.ToArray())
+                if (!go.m_Destroyed && go.m_Transform.m_Parent == null && go.m_Scene != s_DontDestroyOnLoad)
+                    EngineLoop.DestroyNow(go);
+            foreach (SceneData old in s_Loaded.ToArray())
             {
-                foreach (GameObject go in EngineLoop.s_Objects.ToArray())
-                    if (!go.m_Destroyed && go.m_Transform.m_Parent == null && go.m_Scene != s_DontDestroyOnLoad)
-                        EngineLoop.DestroyNow(go);
-                foreach (SceneData old in s_Loaded.ToArray())
-                {
-                    old.isLoaded = false;
-                    s_Loaded.Remove(old);
-                    sceneUnloaded?.Invoke(new Scene(old));
-                }
+                s_Loaded.Remove(old);
+                sceneUnloaded?.Invoke(new Scene(old));
             }
 
-            var scene = new SceneData(ShortName(load.registeredName), load.registeredName, s_BuilderNames.IndexOf(load.registeredName)) { isLoaded = true };
+            var scene = new SceneData(ShortName(load.registeredName));
             s_Loaded.Add(scene);
-            if (load.mode == LoadSceneMode.Single)
-            {
-                SceneData previous = s_Active;
-                s_Active = scene;
-                activeSceneChanged?.Invoke(new Scene(previous), new Scene(scene));
-            }
+            SceneData previous = s_Active;
+            s_Active = scene;
+            activeSceneChanged?.Invoke(new Scene(previous), new Scene(scene));
 
             SceneData outerLoading = EngineLoop.s_LoadingScene;
             EngineLoop.s_LoadingScene = scene;
@@ -229,11 +175,10 @@ namespace UnityEngine.SceneManagement
 
         internal static void ResetScenes()
         {
-            foreach (SceneData scene in s_Loaded) scene.isLoaded = false;
             s_Loaded.Clear();
             s_Pending.Clear();
             s_DontDestroyOnLoad = null;
-            s_Active = new SceneData("Untitled", "", -1) { isLoaded = true };
+            s_Active = new SceneData("Untitled");
             s_Loaded.Add(s_Active);
         }
     }

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Serialization.FormerlySerializedAsAttribute (an earlier name of a serialized field).
+// Stand-in for UnityEngine.Serialization: src only names the namespace; FormerlySerializedAsAttribute (an earlier
+// name of a serialized field) is its type.
 using System;
 
 namespace UnityEngine.Serialization
@@ -6,11 +7,5 @@ namespace UnityEngine.Serialization
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public class FormerlySerializedAsAttribute : Attribute
     {
-        public FormerlySerializedAsAttribute(string oldName)
-        {
-            this.oldName = oldName;
-        }
-
-        public string oldName { get; }
     }
 }

@@ -9,7 +9,6 @@ namespace UnityEngine
     public enum RenderMode
     {
         ScreenSpaceOverlay = 0,
-        ScreenSpaceCamera = 1,
         WorldSpace = 2,
     }
 
@@ -85,7 +84,6 @@ namespace UnityEngine.UI
         {
             ConstantPixelSize = 0,
             ScaleWithScreenSize = 1,
-            ConstantPhysicalSize = 2,
         }
 
         [SerializeField] private ScaleMode m_UiScaleMode;

@@ -113,6 +113,8 @@ public class BehavioursLogistics
 		{
 			if (!segment.Begin())
 			{
+				// the cancelled job no longer holds its item (it does from its previous segment on)
+				segment.job.Free(segment.job.item);
 				this.logisticsJobManager.CancelJob(segment.job);
 				return null;
 			}

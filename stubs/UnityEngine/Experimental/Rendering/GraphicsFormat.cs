@@ -4,6 +4,5 @@ namespace UnityEngine.Experimental.Rendering
     public enum GraphicsFormat
     {
         None = 0,
-        R8G8B8A8_UNorm = 8
     }
 }

@@ -5,7 +5,7 @@ using UnityEngine;
 using Zenject;
 using Object = UnityEngine.Object;
 
-[Bind(bindFrom: Bind.From.NewComponentOnNewGameObject, bindAs: Bind.As.Single)]
+[Bind(bindFrom: Bind.From.NewComponentOnNewGameObject, bindAs: Bind.As.Single, lazy: false, scene: Bind.SceneMain | Bind.SceneTest)]
 public class ParticleSpawner : MonoBehaviour
 {
     [Inject, NotNull] private ParticleColorEvent particleColorEvent;

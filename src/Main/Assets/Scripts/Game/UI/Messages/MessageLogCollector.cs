@@ -6,4 +6,10 @@ using Zenject;
 public class MessageLogCollector
 {
 	[NotNull] public readonly List<MessageInfo> events = new List<MessageInfo>();
+
+	[Inject]
+	void Init([NotNull] Signal.EventHappened eventHappened)
+	{
+		eventHappened.Listen(events.Add);
+	}
 }
