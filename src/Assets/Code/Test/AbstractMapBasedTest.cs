@@ -177,8 +177,9 @@ namespace Tests
             finally
             {
                 // Also after a failed SetUp or a test that stopped inside SerializeAndDeserialize: the next test
-                // starts from a clean world.
+                // starts from a clean world, without the coroutines (repeat managers' loops...) of this one.
                 MetaRepository.Clear();
+                WelmeraThreadDispatcher.Clear();
                 GenericRepeatManager.active = true;
                 SerializableRepresentationOfGameState.loading = false;
             }
