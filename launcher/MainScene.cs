@@ -71,7 +71,7 @@ namespace Launcher
             var fade = Group("FadeOut", canvas);
             fade.alpha = 0f;
             fade.gameObject.Inactive();
-            var menu = GameMenu(canvas, fade, saves, settings);
+            var menu = Screens.GameMenu(canvas, fade, saves, settings, true);
             Victory(canvas, hud, fade);
 
             var tips = Panel("TipOfTheDay", canvas);
@@ -229,24 +229,6 @@ namespace Launcher
             window.InputField = Rect("Search", go.transform).Add<TMPro.TMP_InputField>();
             go.Inactive();
             return window;
-        }
-
-        // The game menu: resume, save, load, settings, restart, main menu, bug report, quit.
-        static GameController GameMenu(Transform canvas, CanvasGroup fade, SaveScreenController saves, SettingsScreenController settings)
-        {
-            var go = Panel("GameMenu", canvas);
-            var menu = go.Add<GameController>();
-            menu.fadeOutScreen = fade;
-            Button("ButtonResume", go.transform, "Resume", menu.Deactivate);
-            Button("ButtonSave", go.transform, "Save", saves.ActivatePanel);
-            Button("ButtonLoad", go.transform, "Load", saves.ActivatePanel);
-            Button("ButtonSettings", go.transform, "Settings", settings.ActivatePanel);
-            Button("ButtonRestart", go.transform, "Restart", menu.RestartMap);
-            Button("ButtonMainMenu", go.transform, "Main menu", menu.GoToMainMenu);
-            Button("ButtonBugReport", go.transform, "Report a bug", menu.BugReport);
-            Button("ButtonQuit", go.transform, "Quit", menu.QuitGame);
-            go.Inactive();
-            return menu;
         }
 
         // The victory dialog, and the list of the victories won so far, which grows while the dialog is closed.

@@ -1,5 +1,6 @@
-// Screens and objects that more than one scene holds: the save/load and settings screens, the confirmation dialog,
-// the loading screen, the colonist screen, and the camera rig that the island and the world map share.
+// Screens and objects that more than one scene holds: the game menu, the save/load and settings screens, the
+// confirmation dialog, the loading screen, the colonist screen, and the camera rig that the island and the world map
+// share.
 using Cinemachine;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
@@ -34,6 +35,25 @@ namespace Launcher
             Button("ButtonClose", go.transform, "Close", screen.Deactivate);
             go.Inactive();
             return screen;
+        }
+
+        // The game menu: resume, save, load, settings, main menu, quit; on the island also restart and bug report.
+        internal static GameController GameMenu(Transform canvas, CanvasGroup fade, SaveScreenController saves,
+            SettingsScreenController settings, bool island)
+        {
+            var go = Panel("GameMenu", canvas);
+            var menu = go.Add<GameController>();
+            menu.fadeOutScreen = fade;
+            Button("ButtonResume", go.transform, "Resume", menu.Deactivate);
+            Button("ButtonSave", go.transform, "Save", saves.ActivatePanel);
+            Button("ButtonLoad", go.transform, "Load", saves.ActivatePanel);
+            Button("ButtonSettings", go.transform, "Settings", settings.ActivatePanel);
+            if (island) Button("ButtonRestart", go.transform, "Restart", menu.RestartMap);
+            Button("ButtonMainMenu", go.transform, "Main menu", menu.GoToMainMenu);
+            if (island) Button("ButtonBugReport", go.transform, "Report a bug", menu.BugReport);
+            Button("ButtonQuit", go.transform, "Quit", menu.QuitGame);
+            go.Inactive();
+            return menu;
         }
 
         internal static void Confirmation(Transform canvas)

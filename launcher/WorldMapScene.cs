@@ -36,16 +36,7 @@ namespace Launcher
             fade.alpha = 0f;
             fade.gameObject.Inactive();
 
-            var menuPanel = Panel("GameMenu", canvas);
-            var menu = menuPanel.Add<GameController>();
-            menu.fadeOutScreen = fade;
-            Button("ButtonResume", menuPanel.transform, "Resume", menu.Deactivate);
-            Button("ButtonSave", menuPanel.transform, "Save", saves.ActivatePanel);
-            Button("ButtonLoad", menuPanel.transform, "Load", saves.ActivatePanel);
-            Button("ButtonSettings", menuPanel.transform, "Settings", settings.ActivatePanel);
-            Button("ButtonMainMenu", menuPanel.transform, "Main menu", menu.GoToMainMenu);
-            Button("ButtonQuit", menuPanel.transform, "Quit", menu.QuitGame);
-            menuPanel.Inactive();
+            var menu = Screens.GameMenu(canvas, fade, saves, settings, false);
 
             var hud = Panel("HUD", canvas, false).transform;
             Button("ButtonSettlers", hud, "Settlers", settlers.ActivatePanel).Identifier = "SettlerMenu";

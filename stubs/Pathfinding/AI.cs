@@ -16,28 +16,62 @@ namespace Pathfinding
         bool reachedEndOfPath { get; }
     }
 
-    public class AIPath : MonoBehaviour, IAstarAI
+    public class AIPath : PathMover
     {
         // Within this distance of the end of its path the agent has reached it.
         const float endReachedDistance = 0.2f;
 
         public float maxSpeed = 1f;
-        public bool canMove = true;
         public float rotationSpeed = 360f;
         public float radius = 0.5f;
         public Vector3 gravity;
         public bool slowWhenNotFacingTarget = true;
         public bool constrainInsideGraph;
 
-        readonly PathFollower follower = new PathFollower(true);
+        public AIPath() : base(true) { }
+
+        protected override float Speed { get => maxSpeed; set => maxSpeed = value; }
+        public override bool reachedEndOfPath => hasPath && remainingDistance <= endReachedDistance;
+
+        protected override float Turn(float from, float to) => Mathf.MoveTowardsAngle(from, to, rotationSpeed * Time.deltaTime);
+    }
+
+    public class AILerp : PathMover
+    {
+        public float speed = 3f;
+        // How fast the agent turns: the share of the remaining turn done per second.
+        public float rotationSpeed = 10f;
+
+        public AILerp() : base(false) { }
+
+        protected override float Speed { get => speed; set => speed = value; }
+        public override bool reachedEndOfPath => hasPath && remainingDistance <= 0f;
+
+        protected override float Turn(float from, float to) => Mathf.LerpAngle(from, to, rotationSpeed * Time.deltaTime);
+    }
+
+    // What both movement scripts do: take the Seeker's paths and move along them at their speed, turning their way.
+    public abstract class PathMover : MonoBehaviour, IAstarAI
+    {
+        public bool canMove = true;
+
+        readonly PathFollower follower;
         Seeker seeker;
 
-        float IAstarAI.maxSpeed { get => maxSpeed; set => maxSpeed = value; }
+        protected PathMover(bool planar)
+        {
+            follower = new PathFollower(planar);
+        }
+
+        protected abstract float Speed { get; set; }
+        protected abstract float Turn(float from, float to);
+
+        float IAstarAI.maxSpeed { get => Speed; set => Speed = value; }
         bool IAstarAI.canMove { get => canMove; set => canMove = value; }
 
         public bool isStopped { get; set; }
         public bool hasPath => follower.hasPath;
-        public bool reachedEndOfPath => follower.hasPath && follower.RemainingDistance(transform.position) <= endReachedDistance;
+        public abstract bool reachedEndOfPath { get; }
         public float remainingDistance => follower.RemainingDistance(transform.position);
 
         void OnEnable()
@@ -61,63 +95,11 @@ namespace Pathfinding
             if (!canMove || isStopped || !follower.hasPath) return;
             var t = transform;
             var from = t.position;
-            var to = follower.Advance(from, maxSpeed * Time.deltaTime);
+            var to = follower.Advance(from, Speed * Time.deltaTime);
             t.position = to;
             float dx = to.x - from.x, dz = to.z - from.z;
             if (dx * dx + dz * dz > 1e-10f)
-            {
-                float yaw = Mathf.Atan2(dx, dz) * Mathf.Rad2Deg;
-                t.rotation = Quaternion.Euler(0f, Mathf.MoveTowardsAngle(t.rotation.eulerAngles.y, yaw, rotationSpeed * Time.deltaTime), 0f);
-            }
-        }
-    }
-
-    public class AILerp : MonoBehaviour, IAstarAI
-    {
-        public float speed = 3f;
-        public bool canMove = true;
-        // How fast the agent turns: the share of the remaining turn done per second.
-        public float rotationSpeed = 10f;
-
-        readonly PathFollower follower = new PathFollower(false);
-        Seeker seeker;
-
-        float IAstarAI.maxSpeed { get => speed; set => speed = value; }
-        bool IAstarAI.canMove { get => canMove; set => canMove = value; }
-
-        public bool isStopped { get; set; }
-        public bool hasPath => follower.hasPath;
-        public bool reachedEndOfPath => follower.hasPath && follower.RemainingDistance(transform.position) <= 0f;
-
-        void OnEnable()
-        {
-            seeker = GetComponent<Seeker>();
-            if (seeker != null) seeker.pathCallback += OnPathComplete;
-        }
-
-        void OnDisable()
-        {
-            if (seeker != null) seeker.pathCallback -= OnPathComplete;
-        }
-
-        void OnPathComplete(Path p)
-        {
-            if (!p.error) follower.SetPath(p.vectorPath);
-        }
-
-        void Update()
-        {
-            if (!canMove || isStopped || !follower.hasPath) return;
-            var t = transform;
-            var from = t.position;
-            var to = follower.Advance(from, speed * Time.deltaTime);
-            t.position = to;
-            float dx = to.x - from.x, dz = to.z - from.z;
-            if (dx * dx + dz * dz > 1e-10f)
-            {
-                float yaw = Mathf.Atan2(dx, dz) * Mathf.Rad2Deg;
-                t.rotation = Quaternion.Euler(0f, Mathf.LerpAngle(t.rotation.eulerAngles.y, yaw, rotationSpeed * Time.deltaTime), 0f);
-            }
+                t.rotation = Quaternion.Euler(0f, Turn(t.rotation.eulerAngles.y, Mathf.Atan2(dx, dz) * Mathf.Rad2Deg), 0f);
         }
     }
 

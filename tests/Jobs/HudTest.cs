@@ -81,6 +81,30 @@ namespace Tests
         private static IEnumerable<string> Texts([NotNull] GameObject go) =>
             go.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text);
 
+        /// <summary>The page buttons and page number of a list screen, injected.</summary>
+        [NotNull]
+        private PageSelectionController Pager([NotNull] Transform parent)
+        {
+            PageSelectionController pager = Rect("Pages", parent).AddComponent<PageSelectionController>();
+            pager.LeftButton = Rect("Left", pager.transform).AddComponent<WelmeraButton>();
+            pager.RightButton = Rect("Right", pager.transform).AddComponent<WelmeraButton>();
+            pager.Text = Rect("Page", pager.transform).AddComponent<TextMeshProUGUI>();
+            Container.Inject(pager);
+            return pager;
+        }
+
+        /// <summary>The message prefab, kept under an inactive parent as a prefab is.</summary>
+        [NotNull]
+        private static GameObject MessagePrefab()
+        {
+            GameObject prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            GameObject message = Rect("Message", prefabs.transform);
+            Rect("Text", message.transform).AddComponent<TextMeshProUGUI>();
+            message.AddComponent<MessagePanelController>();
+            return message;
+        }
+
         [UnityTest]
         public IEnumerator ProductionTreeShowsWhereBreadComesFrom()
         {
@@ -157,17 +181,11 @@ namespace Tests
             go.AddComponent<SaveScreenController>();
             SaveScreenController screen = go.GetComponent<SaveScreenController>();
             screen.filelist = Rect("FileList", go.transform);
-            GameObject pages = Rect("Pages", go.transform);
-            PageSelectionController pager = pages.AddComponent<PageSelectionController>();
-            pager.LeftButton = Rect("Left", pages.transform).AddComponent<WelmeraButton>();
-            pager.RightButton = Rect("Right", pages.transform).AddComponent<WelmeraButton>();
-            pager.Text = Rect("Page", pages.transform).AddComponent<TextMeshProUGUI>();
-            screen.pageSelectionController = pager;
+            screen.pageSelectionController = Pager(go.transform);
             screen.ifFilename = Rect("InputFilename", go.transform).AddComponent<TMP_InputField>();
             screen.saveButton = Rect("ButtonSave", go.transform).AddComponent<WelmeraButton>();
             screen.loadButton = Rect("ButtonLoad", go.transform).AddComponent<WelmeraButton>();
             screen.deleteButton = Rect("ButtonDelete", go.transform).AddComponent<WelmeraButton>();
-            Container.Inject(pager);
             Container.Inject(screen);
             Make("Log", 3, 3);
             yield return null;
@@ -293,11 +311,7 @@ namespace Tests
         [UnityTest]
         public IEnumerator EventShowsAMessage()
         {
-            GameObject prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            GameObject message = Rect("Message", prefabs.transform);
-            Rect("Text", message.transform).AddComponent<TextMeshProUGUI>();
-            message.AddComponent<MessagePanelController>();
+            GameObject message = MessagePrefab();
             GameObject messages = Rect("Messages", null);
             messages.AddComponent<MessageSystem>().prefab = message;
             Container.Inject(messages.GetComponent<MessageSystem>());
@@ -311,20 +325,11 @@ namespace Tests
         [UnityTest]
         public IEnumerator MessageLogKeepsPastMessages()
         {
-            GameObject prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            GameObject message = Rect("Message", prefabs.transform);
-            Rect("Text", message.transform).AddComponent<TextMeshProUGUI>();
-            message.AddComponent<MessagePanelController>();
+            GameObject message = MessagePrefab();
             MessageLogController log = Panel<MessageLogController>("MessageLog");
             log.prefab = message;
             log.mainPanel = Rect("MainPanel", log.transform);
-            PageSelectionController pager = Rect("Pages", log.transform).AddComponent<PageSelectionController>();
-            pager.LeftButton = Rect("Left", pager.transform).AddComponent<WelmeraButton>();
-            pager.RightButton = Rect("Right", pager.transform).AddComponent<WelmeraButton>();
-            pager.Text = Rect("Page", pager.transform).AddComponent<TextMeshProUGUI>();
-            log.pageSelectionController = pager;
-            Container.Inject(pager);
+            log.pageSelectionController = Pager(log.transform);
             Container.Inject(log);
 
             eventHappened.Fire(new MessageInfo("Log arrived", null, null, Tile(3, 3)));

@@ -254,12 +254,7 @@ public class BehavioursLogistics
 					continue;
 				Tile to = harbour.outputStockpiles.FreeTile(type, Array.Empty<Tile>(), quality);
 				if (to != null)
-					return taskFactory.Task()
-						.Init(taskFactory.Goto().Init(item),
-							taskFactory.Pickup().Init(item),
-							taskFactory.Goto().Init(to),
-							taskFactory.Drop().Init(to, item)
-						).SetTexts(type.localizedName);
+					return Carry(item, to, type);
 			}
 		}
 
@@ -295,15 +290,19 @@ public class BehavioursLogistics
 			{
 				Tile to = container.GetFreeTiles(type, quality).FirstOrDefault(actor.CanAccess);
 				if (to != null)
-					return taskFactory.Task()
-						.Init(taskFactory.Goto().Init(item),
-							taskFactory.Pickup().Init(item),
-							taskFactory.Goto().Init(to),
-							taskFactory.Drop().Init(to, item)
-						).SetTexts(type.localizedName);
+					return Carry(item, to, type);
 			}
 		}
 
 		return null;
 	}
+
+	[NotNull]
+	private Task Carry([NotNull] GameObject item, [NotNull] Tile to, [NotNull] ObjectType type) =>
+		taskFactory.Task()
+			.Init(taskFactory.Goto().Init(item),
+				taskFactory.Pickup().Init(item),
+				taskFactory.Goto().Init(to),
+				taskFactory.Drop().Init(to, item)
+			).SetTexts(type.localizedName);
 }
