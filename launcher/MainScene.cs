@@ -23,6 +23,7 @@ namespace Launcher
             var centre = new Vector3(MapSize / 2f, 0f, MapSize / 2f);
             var camera = Screens.CameraRig(centre + new Vector3(0f, MapSize, -MapSize / 2f), centre);
             var fog = camera.Add<VolumetricFog>();
+            camera.Add<Cinemachine.CinemachineBrain>();
             Object("A*").Add<NavGraphMaster>();
             Object("ScreenPositions").Add<ScreenPositionManager>();
             Object("UserReporting").Add<UserReportingScript>();

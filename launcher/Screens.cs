@@ -117,7 +117,7 @@ namespace Launcher
                 var cam = virtualCamera.Add<CinemachineVirtualCamera>();
                 cam.Follow = target.transform;
                 cam.LookAt = target.transform;
-                virtualCamera.Add<CinemachineOrbitalTransposer>().m_FollowOffset = new Vector3(0f, 4f + 6f * i, -4f - 6f * i);
+                virtualCamera.Add<CinemachineOrbitalTransposer>().m_FollowOffset = new Vector3(0f, 22f - 6f * i, -22f + 6f * i);
                 virtualCamera.Add<CameraRotationSync>().master = i == 0;
             }
             return go;

@@ -1,7 +1,11 @@
 // Stand-in for Cinemachine's virtual cameras (CinemachineVirtualCamera, CinemachineMixingCamera), the orbital
-// transposer pipeline component and its AxisState. They keep their settings, targets and weights; nothing is drawn
-// and the engine camera is not moved by them.
+// transposer pipeline component with its AxisState, and the brain (CinemachineBrain) on the engine camera. A virtual
+// camera's state is its Follow target's position plus the transposer's offset turned by its heading, looking at its
+// LookAt target; a mixing camera's state blends its child cameras' states by their weights. After the frame's Update
+// the brain puts its camera where the live camera (the first active one that is no other camera's child) is. Nothing
+// is drawn.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Cinemachine
@@ -33,7 +37,20 @@ namespace Cinemachine
         public AxisState m_XAxis = new AxisState { m_MaxSpeed = 300f, m_InputAxisName = "Mouse X" };
     }
 
-    public class CinemachineVirtualCamera : MonoBehaviour
+    /// <summary>A camera that the brain can put its engine camera at: the active ones are listed.</summary>
+    public abstract class CinemachineVirtualCameraBase : MonoBehaviour
+    {
+        internal static readonly List<CinemachineVirtualCameraBase> s_Active = new List<CinemachineVirtualCameraBase>();
+
+        void OnEnable() => s_Active.Add(this);
+
+        void OnDisable() => s_Active.Remove(this);
+
+        /// <summary>Where this camera would put the engine camera.</summary>
+        internal abstract void GetState(out Vector3 position, out Quaternion rotation);
+    }
+
+    public class CinemachineVirtualCamera : CinemachineVirtualCameraBase
     {
         public Transform m_Follow;
         public Transform m_LookAt;
@@ -52,15 +69,71 @@ namespace Cinemachine
 
         /// <summary>The pipeline component of type T on this camera's GameObject or its children, or null.</summary>
         public T GetCinemachineComponent<T>() where T : CinemachineComponentBase => GetComponentInChildren<T>();
+
+        internal override void GetState(out Vector3 position, out Quaternion rotation)
+        {
+            position = transform.position;
+            rotation = transform.rotation;
+            if (m_Follow != null)
+            {
+                var transposer = GetCinemachineComponent<CinemachineOrbitalTransposer>();
+                position = m_Follow.position;
+                if (transposer != null)
+                    position += Quaternion.Euler(0f, transposer.m_XAxis.Value, 0f) * transposer.m_FollowOffset;
+            }
+            if (m_LookAt != null)
+                rotation = Quaternion.LookRotation(m_LookAt.position - position);
+        }
     }
 
     /// <summary>Blends up to four child cameras by weight.</summary>
-    public class CinemachineMixingCamera : MonoBehaviour
+    public class CinemachineMixingCamera : CinemachineVirtualCameraBase
     {
         public float m_Weight0 = 0.5f;
         public float m_Weight1 = 0.5f;
         public float m_Weight2 = 0.5f;
         public float m_Weight3 = 0.5f;
+
+        // The weighted mean of the active child cameras' states, the n-th child camera by m_Weight<n>.
+        internal override void GetState(out Vector3 position, out Quaternion rotation)
+        {
+            position = transform.position;
+            rotation = transform.rotation;
+            float[] weights = { m_Weight0, m_Weight1, m_Weight2, m_Weight3 };
+            Vector3 sum = Vector3.zero;
+            float total = 0f;
+            int n = 0;
+            foreach (Transform child in transform)
+            {
+                var camera = child.GetComponent<CinemachineVirtualCameraBase>();
+                if (camera == null || !camera.isActiveAndEnabled || n >= weights.Length) continue;
+                float weight = weights[n++];
+                if (weight <= 0f) continue;
+                camera.GetState(out Vector3 p, out Quaternion r);
+                total += weight;
+                sum += p * weight;
+                rotation = total == weight ? r : Quaternion.Slerp(rotation, r, weight / total);
+            }
+            if (total > 0f)
+                position = sum / total;
+        }
+    }
+
+    /// <summary>On the engine camera: after the frame's Update it puts the camera where the live camera is.</summary>
+    public class CinemachineBrain : MonoBehaviour
+    {
+        void LateUpdate()
+        {
+            foreach (CinemachineVirtualCameraBase camera in CinemachineVirtualCameraBase.s_Active)
+            {
+                Transform parent = camera.transform.parent;
+                if (parent != null && parent.GetComponent<CinemachineVirtualCameraBase>() != null) continue;
+                camera.GetState(out Vector3 position, out Quaternion rotation);
+                transform.position = position;
+                transform.rotation = rotation;
+                return;
+            }
+        }
     }
 }
 

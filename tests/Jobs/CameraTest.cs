@@ -26,8 +26,8 @@ namespace Tests
         protected override void SetupMap()
         {
             base.SetupMap();
-            // The island scene's camera rig: the target it looks at, the camera with its post-processing, the
-            // Cinemachine cameras that it mixes, and the screen positions.
+            // The island scene's camera rig: the target it looks at, the camera with its post-processing and the
+            // Cinemachine brain that puts it where the cameras that it mixes are, and the screen positions.
             GameObject target = new GameObject("CameraTarget");
             target.transform.position = new Vector3(10, 0, 10);
             target.AddComponent<CameraTarget>();
@@ -43,14 +43,19 @@ namespace Tests
             cam.AddComponent<PostProcessLayer>();
             cam.AddComponent<VolumetricFogAndMist.VolumetricFog>();
             cam.AddComponent<CameraController>();
+            cam.AddComponent<CinemachineBrain>();
             GameObject mixing = new GameObject("CM MixingCamera");
             mixing.AddComponent<CinemachineMixingCamera>();
             mixing.AddComponent<CameraSimpleMixer>();
-            GameObject vcam = new GameObject("CM vcam1");
-            vcam.transform.SetParent(mixing.transform);
-            vcam.AddComponent<CinemachineVirtualCamera>().Follow = target.transform;
-            vcam.AddComponent<CinemachineOrbitalTransposer>();
-            vcam.AddComponent<CameraRotationSync>().master = true;
+            for (int i = 0; i < 4; i++)
+            {
+                GameObject vcam = new GameObject("CM vcam" + (i + 1));
+                vcam.transform.SetParent(mixing.transform);
+                vcam.AddComponent<CinemachineVirtualCamera>().Follow = target.transform;
+                vcam.GetComponent<CinemachineVirtualCamera>().LookAt = target.transform;
+                vcam.AddComponent<CinemachineOrbitalTransposer>().m_FollowOffset = new Vector3(0, 22 - 6 * i, -22 + 6 * i);
+                vcam.AddComponent<CameraRotationSync>().master = i == 0;
+            }
             new GameObject("ScreenPositions").AddComponent<ScreenPositionManager>();
             Container.Bind<Camera>().FromResolveGetter<CameraController>(cc => cc.GetComponent<Camera>());
             GameObject canvas = new GameObject("Canvas");
@@ -150,13 +155,17 @@ namespace Tests
             Input.SetKey(KeyCode.LeftControl, false);
             yield return Hold(KeyCode.D, 10);
             Assert.Greater(cameraTarget.transform.position.x, scrolled.x + 0.5f, "D scrolls right");
+            Transform camera = cameraController.transform;
+            Assert.AreEqual(cameraTarget.transform.position.x, camera.position.x, 0.01f, "the camera follows");
             yield return SessionControlTest.Press(KeyCode.Keypad1);
             Assert.AreEqual(scrolled.x, cameraTarget.transform.position.x, 0.01f);
             Assert.AreEqual(scrolled.z, cameraTarget.transform.position.z, 0.01f);
 
             float height = cameraController.heighttarget;
+            float cameraY = camera.position.y;
             yield return Hold(KeyCode.Minus, 10);
             Assert.Greater(cameraController.heighttarget, height, "zoom out");
+            Assert.Greater(camera.position.y, cameraY + 1, "the camera rises");
             yield return Hold(KeyCode.Equals, 20);
             Assert.Less(cameraController.heighttarget, height, "zoom in");
 
