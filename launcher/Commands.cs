@@ -33,13 +33,17 @@ namespace Launcher
                     Input.SetMousePosition(new Vector3(Number(words, 1), Number(words, 2), 0f));
                     break;
                 case "tile":
-                    Tile((int)Number(words, 1), (int)Number(words, 2));
+                    Tile(Number(words, 1), Number(words, 2));
                     break;
                 case "click":
                     Click(words.Length > 1 ? words[1] : "left");
                     break;
                 case "button":
-                    Button(Need(rest, "button NAME"));
+                    Button(Need(rest, "button NAME [N]"));
+                    break;
+                case "scroll":
+                    Input.SetMouseScroll(Number(words, 1));
+                    EngineLoop.RunFrame();
                     break;
                 case "type":
                     TypeInto(words.Length > 1 ? words[1] : "", words.Length > 2 ? rest.Substring(rest.IndexOf(words[2], words[1].Length, StringComparison.Ordinal)) : "");
@@ -80,7 +84,7 @@ namespace Launcher
         }
 
         // The tile's ground point as the main camera shows it on the screen.
-        private static void Tile(int x, int y)
+        private static void Tile(float x, float y)
         {
             Camera camera = Camera.main;
             if (camera == null) throw new ArgumentException("the scene has no main camera");
@@ -104,24 +108,42 @@ namespace Launcher
             EngineLoop.RunFrame();
         }
 
+        // The N-th (from 1) of the active objects named so that show (not on a panel shrunk to nothing), in the order
+        // that `objects NAME` lists them; by a path, the one there; when none is named so, of the buttons whose label
+        // reads NAME.
         private static void Button(string name)
         {
-            GameObject go = UIHost.Find(name) ?? ButtonByLabel(name);
-            if (go == null) throw new ArgumentException($"no active button '{name}'");
-            if (!UIHost.Click(go)) Console.WriteLine($"  '{name}' took no click");
+            int n = 1;
+            int space = name.LastIndexOf(' ');
+            if (space > 0 && int.TryParse(name.Substring(space + 1), out int index) && index > 0)
+            {
+                n = index;
+                name = name.Substring(0, space).TrimEnd();
+            }
+            List<GameObject> matches = name.Contains('/')
+                ? new[] { UIHost.Find(name) }.Where(go => go != null).ToList()
+                : UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == name && t.lossyScale != Vector3.zero).Select(t => t.gameObject).ToList();
+            if (matches.Count == 0) matches = ButtonsByLabel(name);
+            if (matches.Count < n) throw new ArgumentException($"{matches.Count} active buttons '{name}'");
+            if (!UIHost.Click(matches[n - 1])) Console.WriteLine($"  '{name}' took no click");
         }
 
-        // The active clickable object whose own label reads the text.
-        private static GameObject ButtonByLabel(string label)
+        // The active clickable objects whose own label reads the text.
+        private static List<GameObject> ButtonsByLabel(string label)
         {
+            var buttons = new List<GameObject>();
             foreach (var text in UnityEngine.Object.FindObjectsOfType<TMP_Text>())
             {
-                if (!text.IsActive() || !string.Equals(text.text?.Trim(), label, StringComparison.OrdinalIgnoreCase)) continue;
+                if (!text.IsActive() || text.transform.lossyScale == Vector3.zero ||
+                    !string.Equals(text.text?.Trim(), label, StringComparison.OrdinalIgnoreCase)) continue;
                 for (Transform t = text.transform; t != null; t = t.parent)
                     if (t.GetComponent<WelmeraButton>() != null || t.GetComponent<Selectable>() != null)
-                        return t.gameObject;
+                    {
+                        buttons.Add(t.gameObject);
+                        break;
+                    }
             }
-            return null;
+            return buttons;
         }
 
         private static void TypeInto(string name, string text)
@@ -163,7 +185,8 @@ namespace Launcher
                 Component main = MainComponent(go);
                 string state = main == null ? "" : "  " + main.GetType().Name + State(main);
                 string others = string.Join(" ", OtherControllers(go, main).Select(c => "+" + c.GetType().Name));
-                Console.WriteLine($"  {go.name}{(go.activeInHierarchy ? "" : " (inactive)")} ({p.x:0.##}, {p.y:0.##}, {p.z:0.##}){state}{(others.Length == 0 ? "" : "  " + others)}");
+                string shown = !go.activeInHierarchy ? " (inactive)" : go.transform.lossyScale == Vector3.zero ? " (hidden)" : "";
+                Console.WriteLine($"  {go.name}{shown} ({p.x:0.##}, {p.y:0.##}, {p.z:0.##}){state}{(others.Length == 0 ? "" : "  " + others)}");
             }
         }
 
@@ -211,11 +234,7 @@ namespace Launcher
             return parts.Count == 0 ? "" : " " + string.Join(" ", parts);
         }
 
-        private static string Short(object value)
-        {
-            string s = OneLine(value.ToString());
-            return s.Length > 40 ? s.Substring(0, 40) + "..." : s;
-        }
+        private static string Short(object value) => OneLine(value.ToString(), int.MaxValue);
 
         private static bool Plain(object value) =>
             value != null && (value.GetType().IsPrimitive || value is string || value is Enum);
@@ -227,12 +246,12 @@ namespace Launcher
             return toString != null && toString.DeclaringType != typeof(object) && toString.DeclaringType != typeof(ValueType);
         }
 
-        private static string OneLine(string text)
+        private static string OneLine(string text, int max = 120)
         {
             var sb = new StringBuilder(text.Length);
             foreach (char c in text) sb.Append(c == '\n' || c == '\r' ? ' ' : c);
             string s = sb.ToString().Trim();
-            return s.Length > 120 ? s.Substring(0, 120) + "..." : s;
+            return s.Length > max ? s.Substring(0, max) + "..." : s;
         }
     }
 }

@@ -1,6 +1,6 @@
 // The main menu scene (SceneNames.MainMenu): its SceneContext with MainMenuSceneInstaller, the diorama behind the
 // menu and its camera, and on the canvas the menu's buttons and screens (skirmish, campaign, tutorials, load,
-// settings, mods, credits), the confirmation dialog and the loading screen.
+// settings, mods, credits, the store page link), the confirmation dialog and the loading screen.
 using UnityEngine;
 using static Launcher.SceneKit;
 
@@ -45,13 +45,16 @@ namespace Launcher
             var credits = Credits(canvas);
 
             Button("ButtonResume", buttons, "Resume", menu.ResumeGame);
-            Button("ButtonSkirmish", buttons, "Skirmish", menu.StartMap);
-            Button("ButtonCampaign", buttons, "Campaign", campaign.ActivatePanel);
+            Button("ButtonSkirmish", buttons, "Skirmish", menu.StartMap).gameObject.Add<DemoButtonDisabler>();
+            Button("ButtonCampaign", buttons, "Campaign", campaign.ActivatePanel).gameObject.Add<DemoButtonDisabler>();
             Button("ButtonTutorial", buttons, "Tutorial", tutorials.ActivatePanel);
             Button("ButtonLoad", buttons, "Load", saves.ActivatePanel);
             Button("ButtonSettings", buttons, "Settings", settings.ActivatePanel);
             Button("ButtonMods", buttons, "Mods", mods.ActivatePanel);
             Button("ButtonCredits", buttons, "Credits", credits.ActivatePanel);
+            var store = Button("ButtonStore", buttons, "Store page");
+            store.hasAction = true;
+            store.gameObject.Add<WebLinkOpener>().URL = "https://store.steampowered.com/";
             Button("ButtonQuit", buttons, "Quit", menu.Quit);
 
             menu.skirmishSettingsScreen = skirmish;

@@ -1,7 +1,7 @@
 // The island scene (SceneNames.MainScene): its SceneContext with SceneInstaller (whose non-lazy MouseController
 // brings WorldController, which builds the island), the navigation graph, the camera rig looking down on the island,
-// the sun with the day and night cycle, the weather, the selection box, and on the canvas the HUD (build menu, tools,
-// speed, game menu), the info panel, messages, objectives, the colonist, inventory, production, save and settings
+// the sun with the day and night cycle, the weather, the selection box, and on the canvas the HUD (build menu, road
+// and track layers, tools, counters, speed, game menu), the info panel, messages, objectives, the colonist, inventory, production, save and settings
 // screens, the victory screen, the confirmation dialog and the loading screen.
 using EntroPi;
 using UnityEngine;
@@ -23,6 +23,7 @@ namespace Launcher
             var centre = new Vector3(MapSize / 2f, 0f, MapSize / 2f);
             var camera = Screens.CameraRig(centre + new Vector3(0f, MapSize, -MapSize / 2f), centre);
             var fog = camera.Add<VolumetricFog>();
+            camera.Add<DoFollow>();
             Object("A*").Add<NavGraphMaster>();
             Object("ScreenPositions").Add<ScreenPositionManager>();
             Object("UserReporting").Add<UserReportingScript>();
@@ -56,6 +57,10 @@ namespace Launcher
             var roadLayer = road.Add<BuildTools.RoadLayer>();
             roadLayer.container = road;
             road.Inactive();
+            var track = Panel("TrackLayer", canvas, false);
+            var trackLayer = track.Add<BuildTools.TrackLayer>();
+            trackLayer.container = track;
+            track.Inactive();
 
             Rect("Info", canvas).Add<InfoPanelController>();
             var message = MessagePrefab(prefabs);
@@ -92,6 +97,7 @@ namespace Launcher
 
             Tool(hud, "ButtonBuild", "Build", "Build").onClicked.AddListener(build.ActivatePanel);
             Tool(hud, "ButtonRoad", "Road", "Road").onClicked.AddListener(roadLayer.ActivatePanel);
+            Tool(hud, "ButtonTrack", "Track", "Track").onClicked.AddListener(trackLayer.ActivatePanel);
             Tool(hud, "ButtonConv", "Conveyor", "Conv", "DoConvBuildStart");
             Tool(hud, "ButtonMine", "Mine", "Mine", "DoMine");
             Tool(hud, "ButtonFarm", "Farm", "Farm", "DoFarm");
@@ -111,7 +117,7 @@ namespace Launcher
                 Tool(hud, "ButtonSpeed" + speed, speed == 0 ? "Pause" : speed + "x", null).gameObject.Add<GameSpeedController>().speed = speed;
 
             Screens.Confirmation(canvas);
-            Screens.LoadingScreen(canvas);
+            Screens.LoadingScreen(canvas, settlers.gameObject, build.gameObject);
         }
 
         // A HUD button: its identifier for highlighting and locking, and the action that it starts, if any.
@@ -147,13 +153,13 @@ namespace Launcher
             var idle = Rect("IdleCount", hud);
             Text("Text", idle.transform);
             idle.Add<ToolTipShower>();
-            idle.Add<IdleCountUpdater>();
+            Clicks(idle, idle.Add<IdleCountUpdater>().Cycle);
             var fighters = Rect("FighterCount", hud);
             Text("Text", fighters.transform);
             fighters.Add<FighterReadyCountUpdater>();
             var warnings = Rect("WarningCount", hud);
             Text("Text", warnings.transform);
-            warnings.Add<WarningCountUpdater>();
+            Clicks(warnings, warnings.Add<WarningCountUpdater>().Cycle);
             foreach (var mode in new[] { WarningController.WarningMode.Housing, WarningController.WarningMode.Drink, WarningController.WarningMode.Food })
             {
                 var holder = Rect("Warning" + mode, hud);
@@ -163,6 +169,16 @@ namespace Launcher
             }
         }
 
+        // A counter that the player clicks: it selects the next idle settler or warning in turn.
+        static void Clicks(GameObject counter, UnityEngine.Events.UnityAction cycle)
+        {
+            var button = counter.Add<WelmeraButton>();
+            button.onClicked.AddListener(cycle);
+            button.hasAction = true;
+        }
+
+        // Open while the island loads, so that it has started (and listens for the category) before it is first
+        // opened; the loading screen closes it.
         static BuildPanel BuildPanel(Transform canvas)
         {
             var go = Panel("BuildPanel", canvas);
@@ -170,7 +186,6 @@ namespace Launcher
             panel.categoryContainer = Panel("Categories", go.transform, false);
             panel.buttonContainer = Panel("Buttons", go.transform);
             panel.SearchBox = Rect("Search", go.transform).Add<TMPro.TMP_InputField>();
-            go.Inactive();
             return panel;
         }
 
@@ -231,7 +246,9 @@ namespace Launcher
             return window;
         }
 
-        // The victory dialog, and the list of the victories won so far, which grows while the dialog is closed.
+        // The victory dialog, and the list of the victories won so far, which grows while the dialog is closed. It is
+        // active so that its buttons can be made (CreateDialog) when the map is won; until then they are none, and
+        // their "Resume playing" closes it.
         static void Victory(Transform canvas, Transform hud, CanvasGroup fade)
         {
             var go = Panel("Victory", canvas);
@@ -239,7 +256,6 @@ namespace Launcher
             victory.fadeOutScreen = fade;
             victory.victoryPanel = Panel("VictoryPanel", hud);
             victory.buttonPanel = Panel("ButtonPanel", go.transform, false);
-            go.Inactive();
         }
     }
 }

@@ -10,16 +10,22 @@
 //                       Space, Escape, F5, A, 1, LeftShift ... or Cancel, Pause, RotateRight, Mine, BuildCatFood ...
 //   release NAME        release it (a press read in no frame yet still counts once as pressed)
 //   mouse X Y           move the mouse to the screen point (X, Y): pixels from the bottom left of the 1920x1080 screen
-//   tile X Y            move the mouse over the tile (X, Y) of the island
+//   tile X Y            move the mouse over the tile (X, Y) of the island (on the world map: over its point (X, Y))
 //   click [left|right|middle]   press and release a mouse button where the mouse is (runs 2 frames)
-//   button NAME         click the UI button or toggle whose GameObject is named NAME (or at the path NAME); when
-//                       there is none, the active button whose label reads NAME
+//   button NAME [N]     click the UI button or toggle whose GameObject is named NAME (or at the path NAME); when
+//                       there is none, the active button whose label reads NAME. N (from 1, else 1) picks among several
+//                       that show, in the order that `objects NAME` lists them (the order in which they were made;
+//                       it marks those on a panel shrunk to nothing "(hidden)"): `button IconButton(Clone) 3` clicks
+//                       the third icon button
+//   scroll D            turn the mouse wheel by D (the "Mouse ScrollWheel" axis reads D for one frame; runs that frame):
+//                       on the island, D > 0 zooms in, D < 0 out
 //   type NAME TEXT      type TEXT into the input field named NAME (or the one under it) and end the edit
 //   run N               run N frames (a frame is 1/30 s of game time at speed 1)
 //   texts               show the active UI texts
 //   objects [FILTER]    show the scene's objects: without FILTER its root objects, else every active object whose
 //                       name holds FILTER; each with its position, its main component's state (a settler's or an
-//                       animal's ActorCC shows its task) and its other CCs (+ConstructionJobCC: a construction site)
+//                       animal's ActorCC shows its task chain) and its other CCs (+ConstructionJobCC: a construction
+//                       site); each field is printed whole
 //   quit                quit
 using System;
 using System.Collections.Generic;

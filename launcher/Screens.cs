@@ -65,10 +65,12 @@ namespace Launcher
             Button("ButtonNo", go.transform, "No", confirmation.No);
         }
 
-        internal static LoadingScreenController LoadingScreen(Transform canvas)
+        // The loading screen; the screens that stay open while the scene loads are closed when it goes.
+        internal static LoadingScreenController LoadingScreen(Transform canvas, params GameObject[] openWhileLoading)
         {
             var group = Group("LoadingScreen", canvas);
             var loading = group.gameObject.Add<LoadingScreenController>();
+            group.gameObject.Add<ClosesOnLoaded>().screens = openWhileLoading;
             var texts = Group("LoadingTexts", group.transform);
             loading.textCanvas = texts;
             loading.textLoading = Text("LoadingText", texts.transform);
@@ -85,8 +87,21 @@ namespace Launcher
             screen.Line2 = Rect("Line2", go.transform);
             screen.pageSelectionController = Pages("Pages", go.transform);
             Button("ButtonClose", go.transform, "Close", screen.Deactivate);
-            // Open while the world loads: its colonist lines are made then (CreateUI), on active objects only.
+            // Open while the world loads: its colonist lines are made then (CreateUI), on active objects only; the
+            // loading screen closes it.
             return screen;
+        }
+
+        // Closes the screens that were open while the scene loaded, when the loading screen goes.
+        internal sealed class ClosesOnLoaded : MonoBehaviour
+        {
+            public GameObject[] screens;
+
+            void OnDisable()
+            {
+                foreach (var screen in screens)
+                    if (screen != null) screen.SetActive(false);
+            }
         }
 
         // The main camera with its post-processing (depth of field, colour grading, bloom, ambient occlusion) and

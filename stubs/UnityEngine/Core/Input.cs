@@ -1,6 +1,6 @@
-// Stand-in for UnityEngine.Input, fed by the host: SetKey, SetMouseButton, SetMousePosition and SetButton. A press
-// reads as Down during the next frame's Update (or this frame's, when set before it), stays held until released, and
-// reads as Up in the frame after the release.
+// Stand-in for UnityEngine.Input, fed by the host: SetKey, SetMouseButton, SetMousePosition, SetButton and
+// SetMouseScroll (the wheel's turn, for one frame). A press reads as Down during the next frame's Update (or this
+// frame's, when set before it), stays held until released, and reads as Up in the frame after the release.
 // Named buttons and axes also answer to the keys bound to them in InputManager.json in the output folder:
 // { "Cancel": ["Escape"], "RotateRight": ["E"], "Horizontal": ["D", "-A"] } maps a button or axis name to KeyCode
 // names (case and spaces ignored; "1" means Alpha1); a leading '-' makes the key push an axis negative.
@@ -46,6 +46,8 @@ namespace UnityEngine
         private static Vector3 s_MousePosition;
         private static Vector3 s_PreviousMousePosition;
         private static int s_MouseMoveFrame = -1;
+        private static float s_Scroll;
+        private static int s_ScrollFrame = -1;
 
         // The frame in which a change made now is first seen.
         private static int TargetFrame => EngineLoop.s_UpdateDone ? Time.s_Frame + 1 : Time.s_Frame;
@@ -91,6 +93,12 @@ namespace UnityEngine
             s_MousePosition = position;
         }
 
+        public static void SetMouseScroll(float delta)
+        {
+            s_Scroll = delta;
+            s_ScrollFrame = TargetFrame;
+        }
+
         internal static void ResetState()
         {
             for (int i = 0; i < s_Keys.Length; i++) s_Keys[i] = new Press { down = -1, up = -1 };
@@ -99,6 +107,7 @@ namespace UnityEngine
             s_Bindings = null;
             s_MousePosition = s_PreviousMousePosition = Vector3.zero;
             s_MouseMoveFrame = -1;
+            s_ScrollFrame = -1;
         }
 
         public static Vector3 mousePosition => s_MousePosition;
@@ -139,8 +148,8 @@ namespace UnityEngine
             return false;
         }
 
-        // The bound keys (+1 or -1), else the mouse's move for "Mouse X" and "Mouse Y" (the host feeds no scroll
-        // wheel: "Mouse ScrollWheel" reads 0).
+        // The bound keys (+1 or -1), else the mouse's move for "Mouse X" and "Mouse Y", and the wheel's turn for
+        // "Mouse ScrollWheel" in the frame that it was fed for.
         public static float GetAxis(string axisName)
         {
             float value = 0f;
@@ -152,6 +161,7 @@ namespace UnityEngine
             {
                 case "Mouse X": return moved ? (s_MousePosition.x - s_PreviousMousePosition.x) * 0.1f : 0f;
                 case "Mouse Y": return moved ? (s_MousePosition.y - s_PreviousMousePosition.y) * 0.1f : 0f;
+                case "Mouse ScrollWheel": return s_ScrollFrame == Time.s_Frame ? s_Scroll : 0f;
                 default: return 0f;
             }
         }
