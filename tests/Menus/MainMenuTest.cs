@@ -10,7 +10,7 @@ namespace Tests
 {
     /// <summary>
     /// The main menu (J1) and the games that it starts: a skirmish on a new island (J2, J9), a campaign on the world
-    /// map (J4, J10) and sailing to one of its islands (J11), a tutorial (J3).
+    /// map (J4, J10) and sailing to one of its islands (J11), a tutorial (J3); its tutorial warning and web link (J8).
     /// </summary>
     public class MainMenuTest : AbstractMenuSceneTest
     {
@@ -36,6 +36,45 @@ namespace Tests
             Assert.AreEqual(System.IO.Path.GetFileName(SceneNames.MainScene), SceneManager.GetActiveScene().name);
             ActorCC[] colonists = Object.FindObjectsOfType<ActorCC>().Where(a => a.faction == Faction.Player && a.type.Colonist).ToArray();
             Assert.AreEqual(8, colonists.Length, "the default loadout's settlers");
+        }
+
+        [UnityTest]
+        public IEnumerator NewPlayerIsWarnedAndStoreLinkOpens()
+        {
+            // A player who has played no tutorial yet.
+            System.IO.File.Delete(new PathLibrary().AlreadyPlayedTutorialFile);
+            yield return MenuLoaded();
+            Assert.IsTrue(UIHost.Find("ButtonSkirmish").GetComponent<WelmeraButton>().warning, "skirmish");
+            Assert.IsTrue(UIHost.Find("ButtonCampaign").GetComponent<WelmeraButton>().warning, "campaign");
+
+            string log = "";
+            Application.LogCallback collect = (message, stack, type) => log += message + "\n";
+            Application.logMessageReceived += collect;
+            Click("ButtonStore");
+            Application.logMessageReceived -= collect;
+            StringAssert.Contains("Opening URL: https://", log);
+        }
+
+        [UnityTest]
+        public IEnumerator WorldMapShowsEveryIslandAndTheCargo()
+        {
+            Input.SetMousePosition(new Vector3(960, 540, 0));
+            yield return MenuLoaded();
+            Click("ButtonCampaign");
+            yield return null;
+            ClickLabel("UI.Start");
+            yield return Until(() => Object.FindObjectsOfType<IslandMouseSelector>().Length > 0, "the islands");
+            yield return Until(() => Object.FindObjectOfType<LoadingScreenController>() == null, "the loading screen's fade-out");
+            foreach (IslandMouseSelector island in Object.FindObjectsOfType<IslandMouseSelector>())
+            {
+                Vector3 screen = Camera.main.WorldToScreenPoint(island.transform.position);
+                Assert.IsTrue(screen.x > 0 && screen.x < 1920 && screen.y > 0 && screen.y < 1080, island.island.name + " on screen: " + screen);
+            }
+
+            Click("ButtonCargo");
+            GameObject cargo = GameObject.Find("Cargo panel");
+            Assert.IsNotNull(cargo, "the cargo panel");
+            Assert.Greater(cargo.GetComponentsInChildren<WelmeraButton>().Length, 0, "the loadout's goods");
         }
 
         [UnityTest]
