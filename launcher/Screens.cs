@@ -77,6 +77,19 @@ namespace Launcher
             loading.textIntro = Text("IntroText", texts.transform);
             return loading;
         }
+
+        // Closes the screens that were open while the scene loaded, when the loading screen goes.
+        internal sealed class ClosesOnLoaded : MonoBehaviour
+        {
+            public GameObject[] screens;
+
+            void OnDisable()
+            {
+                foreach (var screen in screens)
+                    if (screen != null) screen.SetActive(false);
+            }
+        }
+
         internal static SettlerManagementScreen SettlerManagement(Transform canvas)
         {
             var go = Panel("SettlerManagement", canvas);
@@ -90,18 +103,6 @@ namespace Launcher
             // Open while the world loads: its colonist lines are made then (CreateUI), on active objects only; the
             // loading screen closes it.
             return screen;
-        }
-
-        // Closes the screens that were open while the scene loaded, when the loading screen goes.
-        internal sealed class ClosesOnLoaded : MonoBehaviour
-        {
-            public GameObject[] screens;
-
-            void OnDisable()
-            {
-                foreach (var screen in screens)
-                    if (screen != null) screen.SetActive(false);
-            }
         }
 
         // The main camera with its post-processing (depth of field, colour grading, bloom, ambient occlusion) and
