@@ -6,7 +6,7 @@ using Signal;
 using UnityEngine;
 using Zenject;
 
-[global::Bind(global::Bind.From.New, global::Bind.As.Single)]
+[global::Bind(global::Bind.From.New, global::Bind.As.Single, false, scene: global::Bind.SceneMain)]
 public class VictoryParticles
 {
     [NotNull] [Inject] private BorderController borderController;

@@ -15,7 +15,7 @@ namespace Tests
     /// <summary>
     /// The island scene's HUD pieces on the test map, each set up as the island scene holds it: game menu (J12), save
     /// screen (J5), messages and warnings (J20), production tree (J22), build menu (J24), debug building (J26, J78),
-    /// info panel of a house (J19), recommendations (J71).
+    /// info panel of a house (J19), of the upgrade workshop and a settler (J38), recommendations (J71).
     /// </summary>
     public class HudTest : AbstractMapBasedTest
     {
@@ -251,6 +251,22 @@ namespace Tests
         }
 
         [UnityTest]
+        public IEnumerator GameMenuBugReportLocksTheKeysUntilItIsSent()
+        {
+            GameController menu = Panel<GameController>("GameMenu");
+            Container.Inject(menu);
+            new GameObject("UserReporting").AddComponent<UserReportingScript>();
+            KeyLockManager keys = Container.Resolve<KeyLockManager>();
+            yield return null;
+
+            menu.BugReport();
+            Assert.IsTrue(keys.keysLocked, "locked while the report is written");
+            yield return null;
+            yield return null;
+            Assert.IsFalse(keys.keysLocked, "unlocked once it is sent");
+        }
+
+        [UnityTest]
         public IEnumerator BuildMenuListsCategoriesAndStartsBuilding()
         {
             // The island scene localizes the names of the object types after loading (the test scene skips it).
@@ -306,6 +322,34 @@ namespace Tests
             selectionController.SelectObject(Make("Log", 8, 8));
             yield return null;
             Assert.AreEqual(Vector3.zero, page.localScale, "hidden for a log");
+        }
+
+        [UnityTest]
+        public IEnumerator UpgradeQualityAndRecyclingAreChosenOnTheirPages()
+        {
+            GameObject info = Rect("Info", null);
+            Container.InstantiateComponent<InfoPanelController>(info);
+            UpgradeWorkshopCC upgrade = Make<UpgradeWorkshopCC>("UpgradeWorkshop", 5, 5, 0, Faction.Player);
+            Make("WoodHammer", 3, 3);
+            Make("WoodHammer", 4, 3);
+            ActorCC settler = Make<ActorCC>("SettlerMale", 8, 8, 0, Faction.Player);
+            yield return Container.Resolve<LInGameIconGenerator>().Execute();
+
+            // The upgrade workshop's page: per tool type a button for quality 1 and one for 2.
+            ObjectType hammer = objectTypeRepo.Get("WoodHammer");
+            selectionController.SelectObject(upgrade.gameObject);
+            yield return null;
+            GameObject tools = info.transform.Find("UpgradeWorkshopIPC/IconGridContainer(Clone)").gameObject;
+            Click(Buttons(tools).ElementAt(2 * objectTypeRepo.ToolTypes.ToList().IndexOf(hammer)));
+            Assert.IsTrue(upgrade.RecipeActive(hammer, 1), "quality 1");
+            Assert.IsNotEmpty(upgrade.GetItemsToUpgrade(), "two hammers of quality 0 make one of 1");
+
+            // The settler's page: a button per workshop to work at, the recycling workshop among them.
+            selectionController.SelectObject(settler.gameObject);
+            yield return null;
+            GameObject workshops = info.transform.Find("ToolAndTaskAndWorkshopPriorityIPC").GetComponentsInChildren<UnityEngine.UI.GridLayoutGroup>()[1].gameObject;
+            Click(Buttons(workshops).ElementAt(objectTypeRepo.WorkshopsWhatNeedToBeSet.ToList().IndexOf(objectTypeRepo.Get("RecyclingWorkshop"))));
+            Assert.IsTrue(settler.workSystem.preference.GetWorkshopPriority("RecyclingWorkshop"), "recycling ticked");
         }
 
         [UnityTest]

@@ -175,6 +175,10 @@ namespace Tests
             StringAssert.Contains("House", File.ReadAllText(deck + ".out"));
             try
             {
+                // A name of no building starts no build tool.
+                File.WriteAllText(deck + ".in", "NoSuchBuilding");
+                yield return null;
+                Assert.IsNull(inputManager.currentAction, "no tool for an unknown name");
                 File.WriteAllText(deck + ".in", "Table");
                 yield return null;
                 Assert.AreEqual("Table", (inputManager.currentAction as DoBuild)?.type?.name);

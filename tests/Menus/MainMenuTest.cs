@@ -9,8 +9,8 @@ using UnityEngine.TestTools;
 namespace Tests
 {
     /// <summary>
-    /// The main menu (J1) and the games that it starts: a skirmish on a new island (J2, J9), a campaign on the world
-    /// map (J4, J10) and sailing to one of its islands (J11), a tutorial (J3).
+    /// The main menu (J1) and the games that it starts: a skirmish on a new island (J2, J9) and winning it (J66), a
+    /// campaign on the world map (J4, J10) and sailing to one of its islands (J11), a tutorial (J3).
     /// </summary>
     public class MainMenuTest : AbstractMenuSceneTest
     {
@@ -36,6 +36,29 @@ namespace Tests
             Assert.AreEqual(System.IO.Path.GetFileName(SceneNames.MainScene), SceneManager.GetActiveScene().name);
             ActorCC[] colonists = Object.FindObjectsOfType<ActorCC>().Where(a => a.faction == Faction.Player && a.type.Colonist).ToArray();
             Assert.AreEqual(8, colonists.Length, "the default loadout's settlers");
+
+            // Winning the map: fireworks over the colony in view.
+            PlayerClaimCC claim = Object.FindObjectsOfType<PlayerClaimCC>().Single();
+            MouseController.screencenterposition = claim.transform.position;
+            int particles = ExpansionParticles();
+            ((Signal.MapWon)ExtInjection.activeContainer.Resolve(typeof(Signal.MapWon))).Fire();
+            yield return null;
+            yield return null;
+            Assert.Greater(ExpansionParticles(), particles, "victory particles");
+        }
+
+        private static int ExpansionParticles() =>
+            Object.FindObjectOfType<ParticleSpawner>().GetComponentsInChildren<ParticleSystem>().Count(p => p.name.StartsWith("ExpansionParticles"));
+
+        [UnityTest]
+        public IEnumerator TypedSeedIsTheSameNumberInEveryRun()
+        {
+            yield return MenuLoaded();
+            Click("ButtonSkirmish");
+            yield return null;
+            SkirmishSettingsScreen screen = Object.FindObjectOfType<SkirmishSettingsScreen>();
+            UIHost.Type(screen.PanelSeed.GetComponentInChildren<TMPro.TMP_InputField>().gameObject, "hello");
+            Assert.AreEqual(585857889, ((SkirmishSettings)ExtInjection.activeContainer.Resolve(typeof(SkirmishSettings))).MapSeed);
         }
 
         [UnityTest]

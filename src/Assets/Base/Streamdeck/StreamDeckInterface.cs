@@ -53,7 +53,8 @@ public class StreamDeckInterface : MonoBehaviour
                             this.inputManager.Cancel(true);
                         }
 
-                        this.inputManager.SetAction<DoBuild>().SetType(this.objectTypeRepo.Get(t));
+                        var type = this.objectTypeRepo.Get(t);
+                        this.inputManager.SetAction<DoBuild>().SetType(type);
                     }
                     catch (Exception e)
                     {

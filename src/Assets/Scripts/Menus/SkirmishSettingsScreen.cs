@@ -57,7 +57,7 @@ public class SkirmishSettingsScreen : ModalPanel
 		uiRepo.Label(PanelSeed).UIText("Seed:");
 		uiRepo.InputField(PanelSeed, "Seed").UIInputFieldOnEndEdit(delegate(string t)
 		{
-			skirmishSettings.MapSeed = t?.GetHashCode() ?? 0;
+			skirmishSettings.MapSeed = t?.Aggregate(17, (h, c) => unchecked(h * 31 + c)) ?? 0;
 			Debug.Log($"skirmishSettings.MapSeed = {skirmishSettings.MapSeed}");
 			settingsChanged.Fire();
 		}).UIText(() => skirmishSettings.MapSeed.ToString(), settingsChanged);

@@ -69,7 +69,7 @@ public class ObjectTypeRepo
 	{
 		get
 		{
-			return All.Where(ot => ot.manualWorkshopInfo != null || ot.upgradeWorkshopInfo != null).OrderBy(ot =>
+			return All.Where(ot => ot.manualWorkshopInfo != null || ot.upgradeWorkshopInfo != null || ot.CI<RecyclingWorkshopInfo>() != null).OrderBy(ot =>
 			{
 				var info = ot.manualWorkshopInfo;
 				if (info != null)
@@ -77,7 +77,7 @@ public class ObjectTypeRepo
 					return info.Priority;
 				}
 
-				return ot.upgradeWorkshopInfo?.Priority;
+				return ot.abstractWorkshopInfo?.Priority;
 			});
 		}
 	}

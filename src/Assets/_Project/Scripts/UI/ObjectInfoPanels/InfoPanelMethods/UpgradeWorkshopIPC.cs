@@ -22,8 +22,9 @@ public sealed class UpgradeWorkshopIPC : AbstractIPC
 		var iconGrid = uiRepo.IconGridContainer(gameObject, 6, 6);
 		foreach (var type in objectTypeRepo.ToolTypes)
 		{
-			for (int quality = 1; quality <= 2; quality++)
+			for (int q = 1; q <= 2; q++)
 			{
+				var quality = q;
 				uiRepo.ButtonObjectType(iconGrid, type, quality).UIHighlighted(
 					() => GetHighlight(type, quality), productionChanged, infoPanelNewSelection).UIAction(
 					() => SetRecipe(type, quality));
