@@ -83,7 +83,8 @@ namespace Tests
             Assert.IsNull(target.follow);
             yield return Press(KeyCode.Y);
             Assert.AreSame(settler, target.follow);
-            Assert.AreEqual(settler.transform.position.x, target.transform.position.x, 0.01f);
+            // the target takes the settler's position in its Update: a walking settler may be one step (0.09) ahead
+            Assert.AreEqual(settler.transform.position.x, target.transform.position.x, 0.1f);
         }
 
         [UnityTest]
