@@ -309,6 +309,22 @@ namespace Tests
         }
 
         [UnityTest]
+        public IEnumerator SelectedRaftShowsItsPage()
+        {
+            GameObject info = Rect("Info", null);
+            Container.InstantiateComponent<InfoPanelController>(info);
+            GameObject raft = Make("BackerRaft", 5, 5);
+            yield return Container.Resolve<LInGameIconGenerator>().Execute();
+            Assert.IsTrue(raft.transform.GetChild(0).gameObject.GetObjectType().IsItem, "goods on board");
+
+            selectionController.SelectObject(raft);
+            yield return null;
+            Transform page = info.transform.Find("BackerRaftIPC");
+            Assert.IsNotNull(page, "raft page");
+            StringAssert.Contains("from another island", string.Join("|", Texts(page.gameObject)));
+        }
+
+        [UnityTest]
         public IEnumerator EventShowsAMessage()
         {
             GameObject message = MessagePrefab();
@@ -398,6 +414,22 @@ namespace Tests
             Assert.IsNotNull(at?.zone as StockpileZoneCC, "stockpile laid out");
             yield return new WaitForSeconds(0.2f);
             Assert.IsFalse(system.GetRecommendations().Any(r => r.Name() == "GeneralStorage"), "storage is enough now");
+        }
+
+        [UnityTest]
+        public IEnumerator TooltipClosesWhenTheMouseLeaves()
+        {
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            GameObject button = Container.Resolve<UIRepo>().ButtonLabelIcon(Rect("Panel", Container.Resolve<Canvas>().transform))
+                .UITooltip("UI.UnloadAll");
+            UnityEngine.EventSystems.UIHost.Hover(button);
+            yield return null;
+            WelmeraPopup popup = Object.FindObjectsOfType<WelmeraPopup>().Single();
+            StringAssert.Contains("Lets the settlers carry", Texts(popup.gameObject).First());
+
+            UnityEngine.EventSystems.UIHost.Unhover();
+            yield return null;
+            Assert.IsTrue(popup == null, "closed");
         }
     }
 }

@@ -205,6 +205,7 @@ public class InfoPanelController : MonoBehaviour
             CheckCreate<ShipCC,        ShipIPC>       (go);
             CheckCreate<CargoShipCC,   CargoShipIPC>  (go);
             CheckCreate<TrainFactoryCC, TrainFactoryIPC>(go);
+            CheckCreate<BackerRaftCC,  BackerRaftIPC> (go);
             var actor = go.GetComponent<ActorCC>();
             if (actor != null && actor.faction == Faction.Player)
             {
