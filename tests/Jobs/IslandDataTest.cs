@@ -54,20 +54,30 @@ namespace Tests
         }
 
         [UnityTest]
-        public IEnumerator BonfireAndSettlersRevealTheFog()
+        public IEnumerator BonfireAndSettlersRevealTheFogWhereAnimalsAreTamed()
         {
             FogOfWarController fog = Container.Resolve<FogOfWarController>();
             yield return WaitUntilWithTimeout(() => fog.revealed != null, "fog", 5);
             Assert.AreEqual(0, fog.revealed.Count(r => r), "all in fog");
+            // The test map's tiles are made visible, the island's are not.
+            foreach (Tile tile in TileManager.tiles) tile.visible = false;
 
-            Make("Bonfire", 3, 3, 0, Faction.Player);
-            yield return null;
+            yield return CreateBonfire();
+            yield return SetupSettler();
             Assert.IsTrue(fog.revealed[10 * mapsize + 10], "near the bonfire");
             Assert.IsFalse(fog.revealed[19 * mapsize + 19], "far from the bonfire");
+
+            Lef.workSystem.preference.SetTaskGroup("Pasture");
+            zoneManager.Create<PastureZoneCC>(Tile(3, 3), Tile(3, 4), Tile(4, 3), Tile(4, 4), Tile(5, 4), Tile(5, 3)).SetAnimal(objectTypeRepo.Get("cow"));
+            Make("cow", 19, 19);
+            yield return null;
+            BehavioursPasture pastures = Container.Resolve<BehavioursPasture>();
+            Assert.IsNull(pastures.Tame(Lef), "the cow in the fog");
 
             Make("SettlerFemale", 18, 18, 0, Faction.Player);
             yield return null;
             Assert.IsTrue(fog.revealed[19 * mapsize + 19], "near the settler");
+            Assert.IsNotNull(pastures.Tame(Lef), "the cow that a settler sees");
         }
 
         [UnityTest]
