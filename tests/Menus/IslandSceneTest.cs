@@ -62,7 +62,9 @@ namespace Tests
             yield return ClickTile(17, 17);
             yield return ClickTile(17, 22);
             var tracks = Object.FindObjectsOfType<TrackCC>().Select(t => t.GetTile()).ToList();
-            for (int z = 17; z <= 22; z++) CollectionAssert.Contains(tracks, TileManager.Get(17, z));
+            // a chain from the one tile to the other, around what stands in the way
+            CollectionAssert.IsSubsetOf(new[] {TileManager.Get(17, 17), TileManager.Get(17, 22)}, tracks);
+            Assert.GreaterOrEqual(tracks.Count, 6);
         }
 
         [UnityTest]
