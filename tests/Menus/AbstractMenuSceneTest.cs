@@ -37,6 +37,10 @@ namespace Tests
             EngineLoop.Reset();
         }
 
+        /// <summary>The active scene's binding of T.</summary>
+        [NotNull]
+        protected static T Resolve<T>() => (T)ExtInjection.activeContainer.Resolve(typeof(T));
+
         /// <summary>Runs frames until the condition holds, failing after that many seconds of game time.</summary>
         protected static IEnumerator Until([NotNull] Func<bool> condition, [NotNull] string what, float seconds = 30)
         {
@@ -61,7 +65,7 @@ namespace Tests
             {
                 LoadingScreenController loading = UnityEngine.Object.FindObjectOfType<LoadingScreenController>();
                 if (loading == null || loading.textLoading == null) return false;
-                pressAnyKey ??= ((Localization)ExtInjection.activeContainer.Resolve(typeof(Localization))).Get("UI.PressAnyKey");
+                pressAnyKey ??= Resolve<Localization>().Get("UI.PressAnyKey");
                 return loading.textLoading.text == pressAnyKey;
             }, "the island", 120);
             Input.SetKey(KeyCode.Return, true);
@@ -73,7 +77,7 @@ namespace Tests
         /// <summary>Clicks the active button that the game labelled with the text of that localization key.</summary>
         protected static void ClickLabel([NotNull] string key)
         {
-            string label = ((Localization)ExtInjection.activeContainer.Resolve(typeof(Localization))).Get(key);
+            string label = Resolve<Localization>().Get(key);
             GameObject button = null;
             foreach (TMPro.TMP_Text text in UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>())
             {

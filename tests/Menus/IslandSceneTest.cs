@@ -15,9 +15,6 @@ namespace Tests
     /// </summary>
     public class IslandSceneTest : AbstractMenuSceneTest
     {
-        [NotNull]
-        private static T Resolve<T>() => (T)ExtInjection.activeContainer.Resolve(typeof(T));
-
         /// <summary>A skirmish island, played once the loading screen has gone.</summary>
         private static IEnumerator Skirmish()
         {

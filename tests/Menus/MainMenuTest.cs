@@ -42,7 +42,7 @@ namespace Tests
             PlayerClaimCC claim = Object.FindObjectsOfType<PlayerClaimCC>().Single();
             MouseController.screencenterposition = claim.transform.position;
             int particles = ExpansionParticles();
-            ((Signal.MapWon)ExtInjection.activeContainer.Resolve(typeof(Signal.MapWon))).Fire();
+            Resolve<Signal.MapWon>().Fire();
             yield return null;
             yield return null;
             Assert.Greater(ExpansionParticles(), particles, "victory particles");
@@ -59,7 +59,7 @@ namespace Tests
             yield return null;
             SkirmishSettingsScreen screen = Object.FindObjectOfType<SkirmishSettingsScreen>();
             UIHost.Type(screen.PanelSeed.GetComponentInChildren<TMPro.TMP_InputField>().gameObject, "hello");
-            Assert.AreEqual(585857889, ((SkirmishSettings)ExtInjection.activeContainer.Resolve(typeof(SkirmishSettings))).MapSeed);
+            Assert.AreEqual(585857889, Resolve<SkirmishSettings>().MapSeed);
         }
 
         [UnityTest]
@@ -109,7 +109,7 @@ namespace Tests
             yield return null;
             ClickLabel("UI.Start");
             yield return Until(() => SceneManager.GetActiveScene().name == System.IO.Path.GetFileName(SceneNames.WorldMap), "the world map");
-            GlobalInfo globalInfo = (GlobalInfo)ExtInjection.activeContainer.Resolve(typeof(GlobalInfo));
+            GlobalInfo globalInfo = Resolve<GlobalInfo>();
             yield return Until(() => Object.FindObjectsOfType<IslandMouseSelector>().Length == globalInfo.IslandCount, "the islands");
             yield return Until(() => Object.FindObjectOfType<LoadingScreenController>() == null, "the loading screen's fade-out");
 
@@ -134,7 +134,7 @@ namespace Tests
             yield return MenuLoaded();
             Click("ButtonTutorial");
             yield return null;
-            ScenarioRepo scenarios = (ScenarioRepo)ExtInjection.activeContainer.Resolve(typeof(ScenarioRepo));
+            ScenarioRepo scenarios = Resolve<ScenarioRepo>();
             ScenarioInfo second = scenarios.GetTutorials().OrderBy(t => t.Number).ElementAt(1);
             TMPro.TMP_Text entry = Object.FindObjectsOfType<TMPro.TMP_Text>()
                 .FirstOrDefault(t => t.gameObject.activeInHierarchy && t.text != null && t.text.StartsWith(second.Number + ". "));
@@ -143,7 +143,7 @@ namespace Tests
             while (button.GetComponent<WelmeraButton>() == null) button = button.parent;
             Assert.IsTrue(UIHost.Click(button.gameObject));
 
-            GlobalInfo globalInfo = (GlobalInfo)ExtInjection.activeContainer.Resolve(typeof(GlobalInfo));
+            GlobalInfo globalInfo = Resolve<GlobalInfo>();
             Assert.AreEqual(GlobalInfo.GameType.Tutorial, globalInfo.gameType);
             Assert.AreEqual(second.Number, globalInfo.tutorialNum);
             yield return Until(() => SceneManager.GetActiveScene().name == System.IO.Path.GetFileName(SceneNames.MainScene), "the tutorial's island");

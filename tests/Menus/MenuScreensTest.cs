@@ -13,9 +13,6 @@ namespace Tests
     /// <summary>The main menu's screens: settings (J6), mods and the Steam workshop (J7), credits and quit (J8).</summary>
     public class MenuScreensTest : AbstractMenuSceneTest
     {
-        [NotNull]
-        private static T Resolve<T>() => (T)ExtInjection.activeContainer.Resolve(typeof(T));
-
         [CanBeNull]
         private static TMP_Text ActiveText([NotNull] System.Func<string, bool> match) =>
             Object.FindObjectsOfType<TMP_Text>().FirstOrDefault(t => t.gameObject.activeInHierarchy && t.text != null && match(t.text));
