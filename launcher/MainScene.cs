@@ -1,9 +1,9 @@
 // The island scene (SceneNames.MainScene): its SceneContext with SceneInstaller (whose non-lazy MouseController
-// brings WorldController, which builds the island), the navigation graph, the camera rig looking down on the island,
-// the sun with the day and night cycle, the weather, the selection box, and on the canvas the HUD (build menu, road
-// and track layers, tools, counters, speed, game menu), the info panel, messages, objectives, the colonist,
-// inventory, production, save and settings screens, the victory screen, the confirmation dialog and the loading
-// screen.
+// brings WorldController, which builds the island), the navigation graph, the camera rig looking down on the island
+// (with its follow and rotation reset keys), the sun with the day and night cycle, the weather, the selection box, and
+// on the canvas the HUD (build menu, road and track layers, tools, counters, speed, game menu), the info panel,
+// messages, objectives, the colonist, inventory, production, save and settings screens, the victory screen, the
+// confirmation dialog and the loading screen.
 using EntroPi;
 using UnityEngine;
 using VolumetricFogAndMist;
@@ -26,6 +26,7 @@ namespace Launcher
             var fog = camera.Add<VolumetricFog>();
             camera.Add<Cinemachine.CinemachineBrain>();
             camera.Add<DoFollow>();
+            camera.Add<CameraRotationReset>();
             Object("A*").Add<NavGraphMaster>();
             Object("ScreenPositions").Add<ScreenPositionManager>();
             Object("UserReporting").Add<UserReportingScript>();

@@ -133,7 +133,11 @@ namespace Launcher
                 var cam = virtualCamera.Add<CinemachineVirtualCamera>();
                 cam.Follow = target.transform;
                 cam.LookAt = target.transform;
-                virtualCamera.Add<CinemachineOrbitalTransposer>().m_FollowOffset = new Vector3(0f, 22f - 6f * i, -22f + 6f * i);
+                // At the heading that the game resets the view to; the game gives the master camera its input axis.
+                var transposer = virtualCamera.Add<CinemachineOrbitalTransposer>();
+                transposer.m_FollowOffset = new Vector3(0f, 22f - 6f * i, 22f - 6f * i);
+                transposer.m_XAxis.Value = 180f;
+                transposer.m_XAxis.m_InputAxisName = null;
                 virtualCamera.Add<CameraRotationSync>().master = i == 0;
             }
             return go;

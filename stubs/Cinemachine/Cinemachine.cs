@@ -1,9 +1,9 @@
 // Stand-in for Cinemachine's virtual cameras (CinemachineVirtualCamera, CinemachineMixingCamera), the orbital
-// transposer pipeline component with its AxisState, and the brain (CinemachineBrain) on the engine camera. A virtual
-// camera's state is its Follow target's position plus the transposer's offset turned by its heading, looking at its
-// LookAt target; a mixing camera's state blends its child cameras' states by their weights. After the frame's Update
-// the brain puts its camera where the live camera (the first active one that is no other camera's child) is. Nothing
-// is drawn.
+// transposer pipeline component with its AxisState (turned each frame by its input axis), and the brain
+// (CinemachineBrain) on the engine camera. A virtual camera's state is its Follow target's position plus the
+// transposer's offset turned by its heading, looking at its LookAt target; a mixing camera's state blends its child
+// cameras' states by their weights. After the frame's Update the brain puts its camera where the live camera (the
+// first active one that is no other camera's child) is. Nothing is drawn.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -24,6 +24,15 @@ namespace Cinemachine
         {
             m_InputAxisValue = 0f;
         }
+
+        /// <summary>Takes the input axis's value (else keeps the value set) and turns Value by it, at up to m_MaxSpeed
+        /// degrees a second.</summary>
+        public void Update(float deltaTime)
+        {
+            if (!string.IsNullOrEmpty(m_InputAxisName))
+                m_InputAxisValue = Input.GetAxis(m_InputAxisName);
+            Value += m_InputAxisValue * m_MaxSpeed * deltaTime;
+        }
     }
 
     /// <summary>A stage of a virtual camera's pipeline; it lives on the virtual camera's GameObject or below it.</summary>
@@ -35,6 +44,9 @@ namespace Cinemachine
     {
         public Vector3 m_FollowOffset = new Vector3(0f, 0f, -10f);
         public AxisState m_XAxis = new AxisState { m_MaxSpeed = 300f, m_InputAxisName = "Mouse X" };
+
+        // Each frame, before the brain places its camera; in real time, so that the view also turns while paused.
+        void Update() => m_XAxis.Update(Time.unscaledDeltaTime);
     }
 
     /// <summary>A camera that the brain can put its engine camera at: the active ones are listed.</summary>

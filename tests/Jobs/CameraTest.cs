@@ -10,7 +10,7 @@ using Zenject;
 namespace Tests
 {
     /// <summary>
-    /// The camera (J17): scrolling and zooming by key, saved screen positions; applying the graphics and audio
+    /// The camera (J17): scrolling, zooming and turning by key, saved screen positions; applying the graphics and audio
     /// settings (J67) to it, the HUD and the music; rain (J63); with the island scene's camera rig, canvas, FPS display,
     /// sun and weather.
     /// </summary>
@@ -44,6 +44,7 @@ namespace Tests
             cam.AddComponent<VolumetricFogAndMist.VolumetricFog>();
             cam.AddComponent<CameraController>();
             cam.AddComponent<CinemachineBrain>();
+            cam.AddComponent<CameraRotationReset>();
             GameObject mixing = new GameObject("CM MixingCamera");
             mixing.AddComponent<CinemachineMixingCamera>();
             mixing.AddComponent<CameraSimpleMixer>();
@@ -57,6 +58,7 @@ namespace Tests
                 vcam.AddComponent<CameraRotationSync>().master = i == 0;
             }
             new GameObject("ScreenPositions").AddComponent<ScreenPositionManager>();
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>(); // rotation keys unlocked
             Container.Bind<Camera>().FromResolveGetter<CameraController>(cc => cc.GetComponent<Camera>());
             GameObject canvas = new GameObject("Canvas");
             canvas.AddComponent<Canvas>();
@@ -169,6 +171,32 @@ namespace Tests
             yield return Hold(KeyCode.Equals, 20);
             Assert.Less(cameraController.heighttarget, height, "zoom in");
 
+        }
+
+        [UnityTest]
+        public IEnumerator KeysTurnTheCameraAroundItsTargetAndHomeTurnsItBack()
+        {
+            yield return new WaitForSeconds(1); // the camera settles where its rig puts it
+            CinemachineOrbitalTransposer master = System.Array.Find(Object.FindObjectsOfType<CameraRotationSync>(), s => s.master).cam;
+            Transform camera = cameraController.transform;
+            float distance = Vector3.Distance(camera.position, cameraTarget.transform.position);
+            float start = master.m_XAxis.Value;
+
+            yield return Hold(KeyCode.E, 10);
+            float turned = master.m_XAxis.Value;
+            Assert.Greater(turned, start + 1, "E turns the view");
+            Assert.AreEqual(distance, Vector3.Distance(camera.position, cameraTarget.transform.position), 0.01f, "around its target");
+
+            // Not while a text field holds the keys.
+            keyLockManager.SetKeysLocked(true);
+            yield return Hold(KeyCode.Q, 10);
+            Assert.AreEqual(turned, master.m_XAxis.Value, "locked");
+            keyLockManager.SetKeysLocked(false);
+            yield return Hold(KeyCode.Q, 5);
+            Assert.Less(master.m_XAxis.Value, turned, "Q turns it back");
+
+            yield return SessionControlTest.Press(KeyCode.Home);
+            Assert.AreEqual(180f, master.m_XAxis.Value, "the reset heading");
         }
     }
 }
