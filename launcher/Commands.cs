@@ -109,8 +109,8 @@ namespace Launcher
         }
 
         // The N-th (from 1) of the active objects named so that show (not on a panel shrunk to nothing), in the order
-        // that `objects NAME` lists them; by a path, the one there; when none is named so, of the buttons whose label
-        // reads NAME.
+        // that `objects NAME` lists them; by a path, of those at the path; when none is named so, of the buttons whose
+        // label reads NAME.
         private static void Button(string name)
         {
             int n = 1;
@@ -121,11 +121,21 @@ namespace Launcher
                 name = name.Substring(0, space).TrimEnd();
             }
             List<GameObject> matches = name.Contains('/')
-                ? new[] { UIHost.Find(name) }.Where(go => go != null).ToList()
+                ? ByPath(name)
                 : UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == name && t.lossyScale != Vector3.zero).Select(t => t.gameObject).ToList();
             if (matches.Count == 0) matches = ButtonsByLabel(name);
             if (matches.Count < n) throw new ArgumentException($"{matches.Count} active buttons '{name}'");
             if (!UIHost.Click(matches[n - 1])) Console.WriteLine($"  '{name}' took no click");
+        }
+
+        // The objects that show at the path, under each object that the path's parent names, in order.
+        private static List<GameObject> ByPath(string path)
+        {
+            string[] parts = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
+            IEnumerable<Transform> level = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null && t.name == parts[0]);
+            foreach (string part in parts.Skip(1))
+                level = level.SelectMany(t => t.Cast<Transform>()).Where(t => t.name == part);
+            return level.Where(t => t.gameObject.activeInHierarchy && t.lossyScale != Vector3.zero).Select(t => t.gameObject).ToList();
         }
 
         // The active clickable objects whose own label reads the text.

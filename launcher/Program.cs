@@ -16,7 +16,9 @@
 //                       there is none, the active button whose label reads NAME. N (from 1, else 1) picks among several
 //                       that show, in the order that `objects NAME` lists them (the order in which they were made;
 //                       it marks those on a panel shrunk to nothing "(hidden)"): `button IconButton(Clone) 3` clicks
-//                       the third icon button
+//                       the third icon button. By a path (whose each part names every child so named), N picks among
+//                       the objects at it that show, in order: `button Canvas/TrackLayer/IconButton(Clone) 2` clicks
+//                       the track layer's second icon button
 //   scroll D            turn the mouse wheel by D (the "Mouse ScrollWheel" axis reads D for one frame; runs that frame):
 //                       on the island, D > 0 zooms in, D < 0 out
 //   type NAME TEXT      type TEXT into the input field named NAME (or the one under it) and end the edit
