@@ -12,7 +12,8 @@ namespace Tests
 {
     /// <summary>
     /// What the island's data gives the jobs: texts for the keys the code builds (J6, J8, J68, J70, J71, J58), the fog
-    /// revealed around bonfires and settlers (J61), step clouds (J66), tutorials won by their objectives (J69), rafts (J62).
+    /// revealed around bonfires and settlers (J61), step clouds (J66), tutorials won by their objectives (J69), rafts (J62),
+    /// tutorial maps with land under what they place (J3).
     /// </summary>
     public class IslandDataTest : AbstractMapBasedTest
     {
@@ -113,6 +114,27 @@ namespace Tests
             tracker.ReinitTargets();
             Assert.IsEmpty(tracker.targets);
             Assert.IsTrue(tracker.Complete());
+        }
+
+        [Test]
+        public void TutorialsPutTheirSpawnsOnLand()
+        {
+            // The island's generator on each tutorial's map; it reads the size as the island scene binds it.
+            foreach (ScenarioInfo tutorial in Container.Resolve<ScenarioRepo>().GetTutorials())
+            {
+                mapInfo.CopyFrom(Container.Instantiate<MapInfoDispatcher>().CreateFromScenario(tutorial, true));
+                Container.Resolve<MapSizeInfo>().Size = mapInfo.CINN<MapSizeInfo>().Size;
+                MapGenerator generator = Container.InstantiatePrefabResourceForComponent<MapGenerator>("mapgenerator/MapGeneratorFlatIsland");
+                generator.Initialize(mapInfo.MapSeed);
+                foreach (ExactSpawnInfo spawn in mapInfo.CIs<ExactSpawnInfo>())
+                for (int x = spawn.X; x < spawn.X + spawn.Width; x++)
+                for (int y = spawn.Y; y < spawn.Y + spawn.Height; y++)
+                {
+                    string floor = generator.GetTerrainType(x, y);
+                    TileInfo tile = objectTypeRepo.Get(floor).tileInfo.NN(floor);
+                    Assert.IsTrue(tile.BuildableGround && string.IsNullOrEmpty(tile.SpawnOnTop), $"{tutorial.name}: {spawn.ObjectType} at ({x}, {y}) on {floor}");
+                }
+            }
         }
 
         [UnityTest]
