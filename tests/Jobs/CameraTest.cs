@@ -187,11 +187,17 @@ namespace Tests
             Assert.Greater(turned, start + 1, "E turns the view");
             Assert.AreEqual(distance, Vector3.Distance(camera.position, cameraTarget.transform.position), 0.01f, "around its target");
 
-            // Not while a text field holds the keys.
-            keyLockManager.SetKeysLocked(true);
+            // Not while a text field holds the keys; a press on the island (over no UI) leaves the field.
+            TMPro.TMP_InputField field = new GameObject("Search").AddComponent<TMPro.TMP_InputField>();
+            keyLockManager.RegisterInputField(field);
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(field.gameObject);
+            yield return null; // the key lock reaches the camera in its next Update
             yield return Hold(KeyCode.Q, 10);
             Assert.AreEqual(turned, master.m_XAxis.Value, "locked");
-            keyLockManager.SetKeysLocked(false);
+            Input.SetMouseButton(0, true);
+            yield return null;
+            Input.SetMouseButton(0, false);
+            Assert.IsFalse(keyLockManager.keysLocked, "the press left the field");
             yield return Hold(KeyCode.Q, 5);
             Assert.Less(master.m_XAxis.Value, turned, "Q turns it back");
 

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.EventSystems.EventSystem: the current event system, the selected object
 // (select and deselect handlers run when it changes) and whether the pointer is over the UI
-// (as UIHost tracks it). Its Update sends the exit events once the mouse has left the hovered object.
+// (as UIHost tracks it). Its Update sends the exit events once the mouse has left the hovered object,
+// and clears the selection on a mouse press over no UI object.
 using System;
 using System.Collections.Generic;
 
@@ -68,7 +69,7 @@ namespace UnityEngine.EventSystems
 
         protected virtual void Update()
         {
-            if (current == this) UIHost.UpdatePointer();
+            if (current == this) UIHost.UpdatePointer(this);
         }
     }
 }

@@ -95,10 +95,13 @@ namespace UnityEngine.EventSystems
 
         internal static bool PointerOverUI => hovered != null && hovered.activeInHierarchy && Input.mousePosition == hoverMouse;
 
-        // Called each frame by the current EventSystem: the pointer leaves once the mouse moves or the object goes.
-        internal static void UpdatePointer()
+        // Called each frame by the current EventSystem: the pointer leaves once the mouse moves or the object goes,
+        // and a mouse press over no UI object clears the selection.
+        internal static void UpdatePointer(EventSystem eventSystem)
         {
             if (entered.Count > 0 && !PointerOverUI) Unhover();
+            if (!PointerOverUI && (Input.GetMouseButtonDown(0) || Input.GetMouseButtonDown(1) || Input.GetMouseButtonDown(2)))
+                eventSystem.SetSelectedGameObject(null);
         }
 
         // Runs the handler on every enabled component of go that implements T (an exception in one is logged, as
