@@ -122,7 +122,7 @@ namespace Launcher
             }
             List<GameObject> matches = name.Contains('/')
                 ? ByPath(name)
-                : UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == name && t.lossyScale != Vector3.zero).Select(t => t.gameObject).ToList();
+                : UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == name && Shows(t)).Select(t => t.gameObject).ToList();
             if (matches.Count == 0) matches = ButtonsByLabel(name);
             if (matches.Count < n) throw new ArgumentException($"{matches.Count} active buttons '{name}'");
             if (!UIHost.Click(matches[n - 1])) Console.WriteLine($"  '{name}' took no click");
@@ -135,8 +135,11 @@ namespace Launcher
             IEnumerable<Transform> level = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null && t.name == parts[0]);
             foreach (string part in parts.Skip(1))
                 level = level.SelectMany(t => t.Cast<Transform>()).Where(t => t.name == part);
-            return level.Where(t => t.gameObject.activeInHierarchy && t.lossyScale != Vector3.zero).Select(t => t.gameObject).ToList();
+            return level.Where(Shows).Select(t => t.gameObject).ToList();
         }
+
+        // Active and not on a panel shrunk to nothing (the info panel hides its pages so).
+        private static bool Shows(Transform t) => t.gameObject.activeInHierarchy && t.lossyScale != Vector3.zero;
 
         // The active clickable objects whose own label reads the text.
         private static List<GameObject> ButtonsByLabel(string label)
@@ -144,7 +147,7 @@ namespace Launcher
             var buttons = new List<GameObject>();
             foreach (var text in UnityEngine.Object.FindObjectsOfType<TMP_Text>())
             {
-                if (!text.IsActive() || text.transform.lossyScale == Vector3.zero ||
+                if (!text.IsActive() || !Shows(text.transform) ||
                     !string.Equals(text.text?.Trim(), label, StringComparison.OrdinalIgnoreCase)) continue;
                 for (Transform t = text.transform; t != null; t = t.parent)
                     if (t.GetComponent<WelmeraButton>() != null || t.GetComponent<Selectable>() != null)
@@ -163,13 +166,13 @@ namespace Launcher
             if (!UIHost.Type(go, text)) Console.WriteLine($"  '{name}' takes no text");
         }
 
-        // The active texts that show: not on a panel shrunk to nothing (the info panel hides its pages so).
+        // The active texts that show.
         private static void Texts()
         {
             foreach (var (name, text, graphic) in UnityEngine.Object.FindObjectsOfType<TMP_Text>().Select(t => (t.name, t.text, (Graphic)t))
                          .Concat(UnityEngine.Object.FindObjectsOfType<Text>().Select(t => (t.name, t.text, (Graphic)t))))
             {
-                if (!graphic.IsActive() || string.IsNullOrEmpty(text) || graphic.transform.lossyScale == Vector3.zero) continue;
+                if (!graphic.IsActive() || string.IsNullOrEmpty(text) || !Shows(graphic.transform)) continue;
                 Console.WriteLine($"  {name}: {OneLine(text)}");
             }
         }
