@@ -97,10 +97,10 @@ public class ObjectComponentFactory {
     void AddCollider([NotNull] GameObject go, [NotNull] ObjectType type, [NotNull] ModelInfo mi) {
         if (type.NeedsCollisionBox) {
             BoxCollider bc = go.AddComponentNotNull<BoxCollider>();
-            bc.bounds.Encapsulate(mi.Prefabs[0].NN()[0].NN().mesh.bounds);
-            float x = Mathf.Max(0.5f, Mathf.Min(5f, bc.bounds.size.x)); // box size x
-            float y = Mathf.Max(0.5f, Mathf.Min(0.25f, bc.bounds.size.y)); // box size y
-            float z = Mathf.Max(0.5f, Mathf.Min(5f, bc.bounds.size.z)); // box size z
+            Bounds bounds = mi.Prefabs[0].NN()[0].NN().mesh.bounds;
+            float x = Mathf.Max(0.5f, Mathf.Min(5f, bounds.size.x)); // box size x
+            float y = Mathf.Max(0.5f, Mathf.Min(0.25f, bounds.size.y)); // box size y
+            float z = Mathf.Max(0.5f, Mathf.Min(5f, bounds.size.z)); // box size z
             if (type.actorInfo != null) { // add padding for actors since order blocks are quite small
                 x += 0.125f;
                 y += 0.125f;
