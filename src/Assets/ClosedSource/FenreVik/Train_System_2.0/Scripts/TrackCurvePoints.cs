@@ -99,7 +99,7 @@ public class TrackCurvePoints : ISerializationCallbackReceiver
             case 1:
                 return points[0];
             case 2:
-                return Vector3.Lerp(points[0], points[1], x);
+                return Vector3.Lerp(points[0], points[1], x / length);
         }
 
         var i = FindMiddlePoint(x);
@@ -149,9 +149,9 @@ public class TrackCurvePoints : ISerializationCallbackReceiver
             case 0:
                 throw new Exception("Empty Point list");
             case 1:
-                return points[0];
+                return Vector3.forward;
             case 2:
-                return Vector3.Lerp(points[0], points[1], x);
+                return points[1].pos - points[0].pos;
         }
 
         int i = FindMiddlePoint(x);
