@@ -79,6 +79,15 @@ namespace Tests
 			yield return null;
 		}
 		
+		[UnityTest]
+		public IEnumerator RequiredForEveryInput()
+		{
+			diContainer.Resolve<CampaignProgress>().SetTier(1);
+			var required = productionResolver.RequiredToProduce(objectTypeRepo.Get("IronBlock"), 10, new List<ObjectType>(), out _);
+			AssertEq(required.Count(t => t == objectTypeRepo.Get("Log")), 10);
+			yield return null;
+		}
+
 		[Inject] [NotNull] private ProductionTargetCalculator targetCalculator;
 		[Inject] [NotNull] private ProductionResolver productionResolver;
 	}

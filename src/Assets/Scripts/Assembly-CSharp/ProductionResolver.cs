@@ -74,7 +74,7 @@ public class ProductionResolver
             r.Add(type);
             foreach (ObjectType inputType in selectedRecipe.inputs)
             {
-                r.AddRange(RequiredToProduce(inputType, Mathf.CeilToInt(count * factor), history.ToList(), out count));
+                r.AddRange(RequiredToProduce(inputType, Mathf.CeilToInt(count * factor), history.ToList(), out int _));
             }
 
             return r;
