@@ -41,6 +41,13 @@ namespace Tests
 			yield break;
         }
 
+		[UnityTest]
+		public IEnumerator CompletionOfTierWithoutTargets()
+		{
+			AssertEq(targetCalculator.ProductionTargetCompletion(3), 1f);
+			yield return null;
+		}
+
         private (IReadOnlyDictionary<ObjectType, int> targets, int qty, int stepsQty) TargetRange(int tier)
         {
 	        var targets = targetCalculator.GetTargetsForTier(tier);

@@ -227,6 +227,7 @@ public class ProductionTargetCalculator
                 fulfillment.Add(val);
             }
         }
+        if (fulfillment.Count == 0) return 1f;
         Debug.Log($"fulfillment.Average() = {fulfillment.Average()}");
         return fulfillment.Average();
     }
