@@ -95,5 +95,6 @@ public class ActorWorkSkillEvaluator {
 		Vector3? exactPosition = null;
 		tile.ProcessDrop(in gameObject, in exactPosition, true);
 		equippedToolOrWeapon.owner = null;
+		equippedToolOrWeapon = null;
 	}
 }
