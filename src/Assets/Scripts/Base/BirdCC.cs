@@ -51,6 +51,7 @@ public class BirdCC : WorldObjectController<BirdInfo> {
 			delta = target - transform.position;
 			if (delta.sqrMagnitude < 400f) {
 				GenerateNewTarget();
+				delta = target - transform.position;
 				for (int i = 0; i < 200; i++) {
 					if (!this || !transform) {
 						yield break;
