@@ -117,6 +117,20 @@ namespace Tests
         }
 
         [Test]
+        public void TerrainsAreListedBesideAModifierWithoutModifierInfo()
+        {
+            mapModifierRepo.AddToRepo(new MapModifierInfo("ModTerrain", "ModTerrain"));
+            try
+            {
+                Assert.AreEqual(3, mapModifierRepo.TerrainModifiers.Count());
+            }
+            finally
+            {
+                mapModifierRepo.Modifiers.Remove("ModTerrain");
+            }
+        }
+
+        [Test]
         public void TutorialsPutTheirSpawnsOnLand()
         {
             // The island's generator on each tutorial's map; it reads the size as the island scene binds it.

@@ -62,7 +62,7 @@ public class MapModifierRepo
         .Where(m => m?.CI<ModifierInfo>()?.Group != null).GroupBy(m => m.CI<ModifierInfo>()?.Group);
 
     public IEnumerable<MapModifierInfo> TerrainModifiers =>
-        NonGroupModifiers.Where(e => e != null && e.CI<ModifierInfo>().Description.StartsWith("Modifier.Terrain"));
+        NonGroupModifiers.Where(e => e != null && e.CI<ModifierInfo>()?.Description.StartsWith("Modifier.Terrain") == true);
 
     [NotNull]
     public IEnumerable<MapModifierInfo> GetNonMandatoryModifiers()
