@@ -31,7 +31,15 @@ public class ConnectedBuildingCC<T> : BuildingCC<T> where T : BuildingInfo
 	[NotNull]
 	public ConnectedBuildingCC<T> GetHead()
 	{
-		return attachedTo != null ? attachedTo.GetHead() : this;
+		var current = this;
+		var visited = new HashSet<ConnectedBuildingCC<T>> {this};
+		var next = current.attachedTo;
+		while (next != null && visited.Add(next))
+		{
+			current = next;
+			next = current.attachedTo;
+		}
+		return current;
 	}
 
 	[NotNull]
@@ -43,6 +51,14 @@ public class ConnectedBuildingCC<T> : BuildingCC<T> where T : BuildingInfo
 	[NotNull]
 	public IEnumerable<ConnectedBuildingCC<T>> GetUnitsBehind()
 	{
-		return attachedFrom == null ? new[] {this} : attachedFrom.GetUnitsBehind().Concat(new[] {this});
+		var units = new List<ConnectedBuildingCC<T>> {this};
+		var next = attachedFrom;
+		while (next != null && !units.Contains(next))
+		{
+			units.Add(next);
+			next = next.attachedFrom;
+		}
+		units.Reverse();
+		return units;
 	}
 }
