@@ -46,7 +46,7 @@ internal static class MeshImporterExporter {
         var vertices = mesh.vertices.NN("mesh.vertices");
         var numVectBytes = vertices.Length * sizeof(Vector3);
         var buffer = new byte[numVectBytes];
-        unsafe {
+        if(numVectBytes > 0) unsafe {
             fixed(Vector3* v = &(vertices[0])) {
                 Marshal.Copy(new IntPtr(v), buffer, 0, numVectBytes);
             }
@@ -58,7 +58,7 @@ internal static class MeshImporterExporter {
         if(tris == null) throw new NullReferenceException(nameof(tris));
         var numTriBytes = tris.Length * 4;
         buffer = new byte[numTriBytes];
-        unsafe {
+        if(numTriBytes > 0) unsafe {
             fixed(int* v = &(tris[0])) {
                 Marshal.Copy(new IntPtr(v), buffer, 0, numTriBytes);
             }
@@ -70,7 +70,7 @@ internal static class MeshImporterExporter {
         if(uvs == null) throw new NullReferenceException(nameof(uvs));
         var ubytes = uvs.Length * sizeof(Vector2);
         buffer = new byte[ubytes];
-        unsafe {
+        if(ubytes > 0) unsafe {
             fixed(Vector2* v = &(uvs[0])) {
                 Marshal.Copy(new IntPtr(v), buffer, 0, ubytes);
             }
