@@ -117,9 +117,9 @@ public class ModInfoScreen : ModalPanel, IPageSelectionClient
 
 	private void UpdateButtonState()
 	{
-		if (buttonSubmit != null && selectedMod != null && selectedMod.own)
+		if (buttonSubmit != null && selectedMod != null)
 		{
-			buttonSubmit.GetComponentNotNull<WelmeraButton>().SetButtonEnabled(true);
+			buttonSubmit.GetComponentNotNull<WelmeraButton>().SetButtonEnabled(selectedMod.own);
 		}
 	}
 }
