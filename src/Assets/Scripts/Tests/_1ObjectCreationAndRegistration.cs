@@ -44,5 +44,12 @@ namespace Tests
             AssertThat(tagRepo.Items.Count == 0);
         }
         
+        [UnityTest] public IEnumerator ObjectMadeAtAnotherTakesItsFacing()
+        {
+            var at = Make("Log", 3, 3, 90);
+            var go = objectFactory.Create(objectTypeRepo.Get("Log"), at);
+            AssertThat(Mathf.Abs(Mathf.DeltaAngle(go.transform.rotation.eulerAngles.y, 90)) < 1);
+            yield break;
+        }
 	}
 }

@@ -33,7 +33,7 @@ public class ObjectFactory
           , at.transform.position.z
           , default(UnityEngine.GameObject)
           , 0f
-          , at.transform.rotation.eulerAngles.x));
+          , at.transform.rotation.eulerAngles.y));
 
     [MethodImpl (MethodImplOptions.AggressiveInlining)] [NotNull]
     public UnityEngine.GameObject Create(ObjectType type, Tile at) => type      == null ? throw new NullReferenceException(nameof(type))
