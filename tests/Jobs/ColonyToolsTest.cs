@@ -122,6 +122,17 @@ namespace Tests
         }
 
         [UnityTest]
+        public IEnumerator SpawnerWithoutWaitKeepsSpawningAfterAPause()
+        {
+            EnemySpawnerCC spawner = Make<EnemySpawnerCC>("SlimeSpawner", 15, 15);
+            spawner.type.SpawnTimeToActivate = 0;
+            Time.timeScale = 0;
+            yield return null;
+            Time.timeScale = 5;
+            yield return WaitUntilWithTimeout(() => spawner.spawned.Count >= 2, "two slimes", 200);
+        }
+
+        [UnityTest]
         public IEnumerator InventoryTrackerCountsGoodsOverTime()
         {
             InventoryTracker tracker = Container.Resolve<InventoryTracker>();

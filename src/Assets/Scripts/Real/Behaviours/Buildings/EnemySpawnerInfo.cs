@@ -41,7 +41,7 @@ public class EnemySpawnerCC : BuildingCC<EnemySpawnerInfo>
 
     public void Update()
     {
-        activation = Mathf.Clamp01(activation + Time.deltaTime / type.SpawnTimeToActivate);
+        activation = type.SpawnTimeToActivate == 0 ? 1f : Mathf.Clamp01(activation + Time.deltaTime / type.SpawnTimeToActivate);
         SpawnNewEnemy();
     }
 
