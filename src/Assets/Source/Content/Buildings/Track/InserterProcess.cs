@@ -120,10 +120,15 @@ public class InserterProcess : ISerializationCallbackReceiver
                 break;
             case Mode.Pickup:
             {
-                if (toPickUp == null) break;
+                if (toPickUp == null)
+                {
+                    mode = Mode.Idle;
+                    break;
+                }
                 if (!toPickUp.HasMeta())
                 {
                     Debug.LogError($"no meta for {toPickUp}");
+                    mode = Mode.Idle;
                     break;
                 }
 

@@ -428,5 +428,17 @@ namespace Tests
             AssertThat(log1.Available());
             AssertThat(log2.Available());
         }
+
+        [UnityTest]
+        public IEnumerator _9ItemGoneBeforePickup()
+        {
+            var ins = Make<InserterCC>("inserter", 5, 5);
+            var log = Make("Log", 5, 4);
+            yield return new WaitUntilWithTimeout(() => ins.process.mode == InserterProcess.Mode.Pickup, "pickup", 5);
+            objectDestroyer.Destroy(log);
+            yield return WaitForSeconds(3);
+            var next = Make("Log", 5, 4);
+            yield return WaitUntilWithTimeout(() => Tile56.itemsOnTile.Contains(next), "next log inserted", 10);
+        }
     }
 }
