@@ -42,7 +42,7 @@ public class TrackCC : BuildingCC<TrackInfo>, IFinalizationCallbackReceiver
 
     public bool IsReserved()
     {
-        IEnumerable<TrackSegment> segments = segmentManager.GetSegments(new[] {_SubTile});
+        IEnumerable<TrackSegment> segments = segmentManager.GetSegments(new[] {SubTile});
         Debug.Log($"segments.Count = {segments.Count()}");
         bool reserved = segments.Any(s => s.IsReserved());
         Debug.Log($"reserved = {reserved}");
