@@ -50,9 +50,10 @@ public class IslandMouseSelector : MonoBehaviour
             return;
         }
 
-        if (Camera.current != null)
+        var cam = Camera.main;
+        if (cam != null)
         {
-            var ray = Camera.current.ScreenPointToRay(Input.mousePosition);
+            var ray = cam.ScreenPointToRay(Input.mousePosition);
             var hits = new RaycastHit[10];
             var t = Physics.RaycastNonAlloc(ray, hits);
             var hover = hits.Take(t).Any(r => r.collider == sphereCollider);
