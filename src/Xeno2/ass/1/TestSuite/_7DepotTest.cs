@@ -331,5 +331,14 @@ namespace Tests {
             yield return WaitForSeconds(10);
             AssertEq(log.GetTile(), Tile(5, 5));
         }
+
+        [UnityTest]
+        public IEnumerator StoreALogAtTheMapEdge() {
+            Make("Depot5x5", 1, 1);
+            Make("DepotEntry", 3, 3);
+            yield return null;
+            var log = Make("Log", 3, 3);
+            yield return WaitUntilWithTimeout(() => log.GetTile() != Tile33, "stored", 10);
+        }
     }
 }
