@@ -66,7 +66,7 @@ public class SkirmishSettingsScreenScenarios : MonoBehaviour, IPageSelectionClie
         .UIHighlighted(() => skirmishSettings.scenarioInfo == si, settingsChanged)
         .UIAction(() => skirmishSettings.ApplyScenario(si));
 
-      if (si.Number == 1)
+      if (si.Number == 1 && skirmishSettings.scenarioInfo == null)
       {
         Debug.Log($"si = {si}");
         skirmishSettings.ApplyScenario(si);
