@@ -189,16 +189,16 @@ public class ZoneManager
         go.SetParent(zoneContainer);
         go.name = name;
         ZoneCC? zonecon = null;
-        if (type == "FarmZoneCC")
+        if (type == "FarmZoneCC" || type == "FarmZoneController")
         {
             zonecon = diContainer.InstantiateComponent<FarmZoneCC>(go);
-        } else if (type == "GroveZoneCC")
+        } else if (type == "GroveZoneCC" || type == "GroveZoneController")
         {
             zonecon = diContainer.InstantiateComponent<GroveZoneCC>(go);
         } else if (type == "PastureZoneCC")
         {
             zonecon = diContainer.InstantiateComponent<PastureZoneCC>(go);
-        } else if (type == "StockpileZoneCC")
+        } else if (type == "StockpileZoneCC" || type == "StockpileZoneController")
         {
             zonecon = diContainer.InstantiateComponent<StockpileZoneCC>(go);
         }
@@ -247,6 +247,14 @@ public class ZoneManager
             return res2;
         }
 
+        if
+        (
+            pastureZones.FirstOrDefault(x => x != null && x.gameObject != null && x.gameObject.name == r) is T res3
+        )
+        {
+            return res3;
+        }
+
         return null;
     }
 
@@ -271,6 +279,12 @@ public class ZoneManager
         }
 
         res = groveZones.FirstOrDefault(x => x != null && x.gameObject != null && x.gameObject.name == r);
+        if (res != null)
+        {
+            return res;
+        }
+
+        res = pastureZones.FirstOrDefault(x => x != null && x.gameObject != null && x.gameObject.name == r);
         return res;
     }
 

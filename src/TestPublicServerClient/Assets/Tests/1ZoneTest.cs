@@ -96,6 +96,14 @@ namespace Tests
             AssertThat(tmp == zone);
         }
 
+        [UnityTest]
+        public IEnumerator ZoneOfAnOlderSaveIsCreated()
+        {
+            yield return CreateBonfire();
+            AssertThat(zoneManager.CreateNewZone("FenceSP1", "StockpileZoneController") is StockpileZoneCC);
+            AssertEq(zoneManager.AllZones(), 1);
+        }
+
         /** serialization ****************/
         [UnityTest]
         public IEnumerator _5BonfireConstructionSeri()
