@@ -45,7 +45,7 @@ public class CollectionModificationProcessor {
                                  || value.Equals(field.GetType().GetDefaultValue())
                                  || value.Equals(originalValue);
                 if (value != null && value.GetType().IsArray && originalValue != null) {
-                    dontChange |= !Equals(value, originalValue);
+                    dontChange |= ((Array)value).Cast<object>().SequenceEqual(((Array)originalValue).Cast<object>());
                 } 
                 if (!dontChange) {
                     field.SetValue(originalSampler, value);

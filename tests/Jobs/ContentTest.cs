@@ -133,6 +133,22 @@ namespace Tests
         }
 
         [Test]
+        public void ModReplacesAnArrayField()
+        {
+            var original = new InfoCollection("", "Tree");
+            var spawner = Container.Instantiate<SpawnerInfo>();
+            spawner.SpawnTiles = new[] { "Floor_Grass" };
+            original.Add(spawner);
+            var change = Container.Instantiate<SpawnerInfo>();
+            change.SpawnTiles = new[] { "Floor_Sand" };
+            change.DefinedFields.Add(typeof(SpawnerInfo).GetField(nameof(SpawnerInfo.SpawnTiles)));
+            var changes = new InfoCollection("", "Tree");
+            changes.Add(change);
+            Container.Resolve<CollectionModificationProcessor>().Apply(changes, original);
+            CollectionAssert.AreEqual(new[] { "Floor_Sand" }, spawner.SpawnTiles);
+        }
+
+        [Test]
         public void ProductionGraphExportsRecipesConstructionAndMining()
         {
             ObjectTreeExporterUtil exporter = Container.Resolve<ObjectTreeExporterUtil>();
