@@ -196,6 +196,10 @@ public class DepotCrane
                 goodBeingTransported.SetParent(harbourCc.supplyingShip.cargoShip.gameObject);
                 harbourCc.supplyingShip.cargoShip.Reserve(goodBeingTransported);
             }
+            else
+            {
+                tileToDropOn.ProcessDrop(in goodBeingTransported);
+            }
         }
         else
         {
