@@ -191,6 +191,8 @@ public class WorldMapIslandVisualizer : MonoBehaviour
                 go.AddComponentNotNull<MeshRenderer>().material = materialGenerator.Get(color);
             }
         }
+
+        ToMerge.Clear();
     }
 
     private CombineInstance ToCombineInstance(Matrix4x4 go)
