@@ -40,6 +40,8 @@ public class DioramaGenerator : MonoBehaviour
 
 		foreach (SerializableDiorama.SDTile t1 in tiles)
 		{
+			if (t1 == null)
+				continue;
 			foreach (string t in t1.stuff)
 			{
 				if (!mapSize.PointValid(t1.x - minx, t1.y - miny)) 
