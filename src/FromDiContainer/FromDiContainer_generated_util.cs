@@ -81,6 +81,8 @@ public class PastureAnimalCC : WorldObjectController<PastureAnimalInfo> {
         base.OnBeforeSerialize();
         if (pasture != null && pasture.tiles.Any()) {
             SerializationUtil.ZoneToString(pasture, ref _pasture);
+        } else {
+            _pasture = null;
         }
     }
 

@@ -325,6 +325,24 @@ namespace Tests
         
         [UnityTest]
         [Timeout(90000)]
+        public IEnumerator _4ReleasedAnimalStaysReleasedSeri()
+        {
+            yield return CreateBonfire();
+            zoneManager.Create<PastureZoneCC>(Tile(3, 3), Tile(3, 4), Tile(4, 3), Tile(4, 4));
+            pastures[0].SetAnimal(objectTypeRepo.Get("cow"));
+            Make<PastureAnimalCC>("cow", 8, 8, 0, Faction.Neutral).SetPasture(pastures[0]);
+            yield return SerializeAndDeserialize();
+            AssertEq(pastureAnimals[0].pasture, pastures[0]);
+
+            // The pasture gives up its animal type and lets the cow go
+            pastures[0].SetAnimal(null);
+            AssertNull(pastureAnimals[0].pasture);
+            yield return SerializeAndDeserialize();
+            AssertNull(pastureAnimals[0].pasture);
+        }
+
+        [UnityTest]
+        [Timeout(90000)]
         public IEnumerator _5AnimalsLeaveZone()
         {
             yield return CreateBonfire();
