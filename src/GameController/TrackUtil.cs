@@ -19,6 +19,11 @@ public class TrackUtil
 
 		var len = new List<TrackPoint>();
 
+		if (path.Count == 1)
+		{
+			return path[0].NN("?").TranslatedPoints.Where(e => e != null).ToList();
+		}
+
 		TrackPoint pointFromSecondTrack = path[1].NN("?").TranslatedPoints[0];
 
 		var order = path[0].NN("?")
