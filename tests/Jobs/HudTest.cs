@@ -442,6 +442,11 @@ namespace Tests
             RecommendationSystem system = Container.Resolve<RecommendationSystem>();
             yield return new WaitForSeconds(0.2f);
 
+            // Few recommendations widen them with time, not with each look at them.
+            float before = system.progress;
+            for (int i = 0; i < 10; i++) system.GetRecommendations(true);
+            Assert.Less(system.progress - before, 0.003f);
+
             // An empty island: farm land first.
             AbstractRecommendation first = system.GetRecommendations(true).First();
             Assert.AreEqual("Farm", first.Name());

@@ -38,7 +38,8 @@ namespace Recommendations {
         [NotNull]
         public IEnumerable<AbstractRecommendation> GetRecommendations(bool user=false) {
 
-            if (Math.Abs(UnityEngine.Time.time - lastUpdate) > 0.1f) {
+            var updated = Math.Abs(UnityEngine.Time.time - lastUpdate) > 0.1f;
+            if (updated) {
                 lastUpdate = UnityEngine.Time.time;
                 foreach (var b in buildings)
                     b.Calculate(progress);
@@ -50,7 +51,7 @@ namespace Recommendations {
             var bi = items.Where(b => b != null && b.CanBuild()).OrderByDescending(b => b.Priority()).Take(4);
             var recOrdered = bs.Concat(bi).Where(b => b != null && (!user || b.VisibleToUser())).OrderByDescending(b => b.Priority());
         
-            if (recOrdered.Count() < 3) 
+            if (updated && recOrdered.Count() < 3) 
                 progress += 0.0025f;
             return recOrdered;
         }
