@@ -63,7 +63,7 @@ public class MapSpawner {
         var wpos = buildUtil.ToActualPosition(new Vector3(cx, 0, cy), type);
         var go = objectFactory.Create(type, wpos.x, wpos.z, null, 0, rot, -1, faction);
         var plant = go.GetComponent<PlantCC>();
-        if(plant is null) return go;
+        if(plant == null) return go;
         plant.Grow(1000, false);
         
         return go;
