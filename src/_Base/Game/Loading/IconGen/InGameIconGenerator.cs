@@ -341,7 +341,7 @@ public class InGameIconGenerator : MonoBehaviour
 
         if (File.Exists(cachefilename))
         {
-            LoadFromFile(type, template[0].NN(nameof(template)), cachefilename);
+            LoadFromFile(type, template.Last().NN(nameof(template)), cachefilename);
         }
     }
 
