@@ -123,7 +123,7 @@ public class BuildingCC<T> : WorldObjectController<T>, IDeconstructable, IBuildi
     public Vector3 GetInteractionRotationGlobal(int i = 0) =>
         GetInteractionRotationLocal(i) + this.SafeRotation().eulerAngles;
 
-    public Vector3 GetInteractionSpotGlobal([NotNull] Seat s) => s.posrot.position + this.SafePosition();
+    public Vector3 GetInteractionSpotGlobal([NotNull] Seat s) => this.SafeRotation() * s.posrot.position + this.SafePosition();
 
     public Vector3 GetInteractionRotationGlobal([NotNull] Seat s) => s.posrot.rotation + this.SafeRotation().eulerAngles;
 

@@ -230,6 +230,19 @@ namespace Tests
         }
 
         [UnityTest]
+        public IEnumerator ActorSocializesAtRotatedTable()
+        {
+            yield return CreateBonfire();
+            yield return SetupSettler();
+            var table = objectFactory.Create("Table", 5, 5, null, 0, 90).GetComponentNotNull<SocialBuildingCC>();
+            socialneed.fulfillment = 0;
+            yield return WaitForTaskGeneration(Lef);
+            var target = LefAction<Goto>().NN("goto").target;
+            AssertEq(target.x, table.GetInteractionSpotGlobal(0).x);
+            AssertEq(target.z, table.GetInteractionSpotGlobal(0).z);
+        }
+
+        [UnityTest]
         public IEnumerator ActorSocializesSeri()
         {
             yield return CreateBonfire();
