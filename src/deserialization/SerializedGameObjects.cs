@@ -45,6 +45,7 @@ public class SerializedGameObjects {
         }
 
         foreach (var sgo in objects) {
+            if (sgo == null) continue;
             try {
                 sgo.DeserializeComponents();
             } catch (Exception e) {
@@ -53,6 +54,7 @@ public class SerializedGameObjects {
         }
 
         foreach (var sgo in objects) {
+            if (sgo == null) continue;
             try {
                 sgo.FinalizeObject();
             } catch (Exception e) {
