@@ -122,6 +122,7 @@ public class GenericSpawner
             return false;
         }
         this.mapSpawner.DoSpawn(spot, ot, Faction.Neutral, true, false);
+        spawns.Remove(spot);
         return true;
     }
 }
