@@ -42,5 +42,14 @@ namespace Tests
             AssertEq(r, "xmineblay.bla");
             yield return null;
         }
+
+        [UnityTest] public IEnumerator _3TestEmptyKeyword()
+        {
+            settings.Language.Set("English");
+            localizationRepo.ParseLocalizationInfo(new LocalizationInfo {Language = "English", Content = "##blank=\n##blank.Desc=d"});
+            keyWordProcessor.Reset();
+            AssertEq(keyWordProcessor.Process("a##blank", out _), "a");
+            yield return null;
+        }
     }
 }

@@ -72,7 +72,7 @@ public class KeyWordProcessor
     {
         return KeywordSet ??= GetKeywordSetRaw().Concat(GetKeywordSetRaw().Select((e) => (
             "##" + e.Item1.Substring(2).Capitalize(),
-            e.Item2.Capitalize(),
+            string.IsNullOrEmpty(e.Item2) ? e.Item2 : e.Item2.Capitalize(),
             e.Item3
         ))).ToList();
     }
