@@ -19,6 +19,7 @@ public class CinematicCameraController : MonoBehaviour
     [Inject, NotNull]
     InputUtil inputUtil;
     bool active;
+    int run;
     float progress;
     
     float i(float a, float b, float c)
@@ -36,12 +37,13 @@ public class CinematicCameraController : MonoBehaviour
 
     IEnumerator Move(float speed)
     {   
+        int id = run;
         cameraTarget.linearspeed = new Vector3();
         cameraTarget.follow = null;
         progress = 0;
         
         var rotationSyncs = FindObjectsOfType<CameraRotationSync>().NN("?");
-        while(progress < 1)
+        while(progress < 1 && active && id == run)
         {
             progress += speed * Time.deltaTime;
             
@@ -61,7 +63,8 @@ public class CinematicCameraController : MonoBehaviour
                 cs.ForceUpdate(r);
             yield return null;
         }
-        End();
+        if (id == run)
+            End();
     }
     
     public void KeyPress()
@@ -79,6 +82,7 @@ public class CinematicCameraController : MonoBehaviour
     void Begin()
     {
         active = true;
+        run++;
         
         float speed = 0.25f;
         
