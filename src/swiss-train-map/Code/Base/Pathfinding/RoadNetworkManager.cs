@@ -14,7 +14,7 @@ public class RoadNetworkManager {
         foreach (RoadCC r in roads.NotNull().ToList()) {
             Tile t = r.GetTile();
             if (t == null) {
-                return;
+                continue;
             }
             if (objectDestroyer == null) throw new System.Exception(nameof(objectDestroyer));
 

@@ -30,6 +30,17 @@ namespace Tests
 
         
         [UnityTest]
+        public IEnumerator DuplicateRoadsAreCleanedPastAnOffMapRoad()
+        {
+            objectFactory.Create("MudRoad", 1, 1).transform.position = new Vector3(-5, 0, -5);
+            objectFactory.Create("MudRoad", 3, 3);
+            objectFactory.Create("MudRoad", 3, 3);
+            Container.Resolve<RoadNetworkManager>().CleanDuplicateRoads();
+            yield return null;
+            AssertEq(roads.Count, 2);
+        }
+
+        [UnityTest]
         public IEnumerator RoadVar012()
         {
             var go1 = objectFactory.Create("MudRoad", 5, 5, null, 0, 0, -1, Faction.Neutral, true);
