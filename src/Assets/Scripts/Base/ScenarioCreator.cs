@@ -71,7 +71,7 @@ public class ScenarioCreator
         foreach (var mg in mapModifierRepo.GetMandatoryGroups())
         {
             var mods = mapModifierRepo.Modifiers.Values
-                .Where(m => m != null && m.CI<ModifierInfo>().NN("?").SpawnOnRandomMaps && m.CI<ModifierInfo>().NN("?").Group == mg);
+                .Where(m => m != null && m.CI<ModifierInfo>()?.SpawnOnRandomMaps == true && m.CI<ModifierInfo>()?.Group == mg);
             var enumerable = mods.RandomOrDefault();
             if (enumerable != null)
             {
