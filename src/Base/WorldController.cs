@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.CrashReportHandler;
 using Zenject;
 
-[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, true, null, null, 1, false)]
+[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, true, null, null, Bind.SceneMain, false)]
 public class WorldController : MonoBehaviour
 {
 	[Inject]

@@ -6,7 +6,7 @@ using Zenject;
 namespace BuildTools
 {
 	[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, true,
-		scene: 63)]
+		scene: Bind.SceneAll)]
 	public class TrackLayer : ModalPanel
 	{
 		[NotNull]

@@ -4,7 +4,7 @@ using JetBrains.Annotations;
 using Zenject;
 
 /// <summary>The categories of the build menu, as the data (base game and mods) defines them.</summary>
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, true)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, true)]
 public class BuildingCategoryRepo
 {
     [Inject]

@@ -4,7 +4,7 @@ using System.Linq;
 using JetBrains.Annotations;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, true)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, true)]
 public class DataRepo
 {
     /// <summary>All data objects.</summary>

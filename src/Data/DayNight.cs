@@ -3,7 +3,7 @@ using TMPro;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.ComponentInHierarchy, Bind.As.Single, true, null, null, 63, false)]
+[Bind(Bind.From.ComponentInHierarchy, Bind.As.Single, true, null, null, Bind.SceneAll, false)]
 public class DayNight : MonoBehaviour
 {
     public bool IsDayTime;

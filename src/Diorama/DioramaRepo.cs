@@ -6,7 +6,7 @@ using Zenject;
 /// <summary>
 /// The dioramas shown behind the main menu: the base game's and those of mods.
 /// </summary>
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, true)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, true)]
 public class DioramaRepo
 {
 	[NotNull] [ItemNotNull] private readonly List<DioramaInfo> dioramas = new List<DioramaInfo>();

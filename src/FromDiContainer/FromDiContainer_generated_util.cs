@@ -205,11 +205,11 @@ public class PlantCC : WorldObjectController<PlantInfo> {
     }
 }
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, ((short)(32 | 16 | 8 | 4 | 2 | 1)), false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, false)]
 public class WarningFlagSpawnerList : System.Collections.Generic.List<WarningFlagSpawnerCC> {
 }
 
-[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Transient, true, null, null, ((short)(32 | 16 | 8 | 4 | 2 | 1)), false)]
+[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Transient, true, null, null, Bind.SceneAll, false)]
 public class WarningFlagSpawnerCC : UnityEngine.MonoBehaviour {
     [System.NonSerialized]
     private UnityEngine.GameObject flag;
@@ -322,7 +322,7 @@ public class WarningFlagSpawnerCC : UnityEngine.MonoBehaviour {
 }
 
 [System.Serializable]
-[Bind(Bind.From.New, Bind.As.Transient, true, null, null, ((short)(32 | 16 | 8 | 4 | 2 | 1)), false)]
+[Bind(Bind.From.New, Bind.As.Transient, true, null, null, Bind.SceneAll, false)]
 public class CargoHold : UnityEngine.ISerializationCallbackReceiver {
     public bool initialized;
     [Zenject.Inject]

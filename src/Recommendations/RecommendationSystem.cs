@@ -6,7 +6,7 @@ using Zenject;
 
 namespace Recommendations {
     
-    [Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, false)]
+    [Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, false)]
     public class RecommendationSystem {
         [NotNull]
         private List<AbstractRecommendation> buildings = new List<AbstractRecommendation>();

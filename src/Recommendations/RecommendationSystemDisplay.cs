@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Zenject;
 
 namespace Recommendations {
-    [Bind(Bind.From.New, Bind.As.Single, false, null, null, 1, false)]
+    [Bind(Bind.From.New, Bind.As.Single, false, null, null, Bind.SceneMain, false)]
     public class RecommendationSystemDisplay {
         public GameObject Container;
         [Inject, NotNull]

@@ -7,7 +7,7 @@ using Zenject;
 /// <summary>
 ///     Tracks inventory over time for displaying a history on the UI
 /// </summary>
-[Bind(Bind.From.New, scene: 1)]
+[Bind(Bind.From.New, scene: Bind.SceneMain)]
 public class InventoryTracker
 {
 	private int MaxHistoryLength = 20;

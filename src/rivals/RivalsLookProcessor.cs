@@ -69,7 +69,7 @@ public abstract class TwoWayLookProcessor<T> where T : Component
 }
 
 [NotAffectedByConstructionJob]
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll)]
 public class TwoWayLookProcessorCB : TwoWayLookProcessor<ConveyorBeltCC>
 {
     [NotNull] [ItemNotNull] [Inject] private List<ConveyorBeltCC> ocs;

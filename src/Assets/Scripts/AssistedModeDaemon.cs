@@ -3,7 +3,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(bindFrom: Bind.From.New, bindAs: Bind.As.Single, lazy: false, scene: 1)]
+[Bind(bindFrom: Bind.From.New, bindAs: Bind.As.Single, lazy: false, scene: Bind.SceneMain)]
 public class AssistedModeDaemon
 {
     [Inject]

@@ -4,7 +4,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(bindFrom: Bind.From.New, bindAs: Bind.As.Single, lazy: true, scene: 63)]
+[Bind(bindFrom: Bind.From.New, bindAs: Bind.As.Single, lazy: true, scene: Bind.SceneAll)]
 public class PathLibrary
 {
     [NotNull]

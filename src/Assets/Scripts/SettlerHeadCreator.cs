@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Zenject;
 #pragma warning disable 168, 414
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, false)]
 public class SettlerHeadCreator
 {
     [Inject, NotNull] private UIRepo           uiRepo;

@@ -6,7 +6,7 @@ using Zenject;
 /// Shows the blueprint (cursor object) of the current build action: creates it from the action, lets the action
 /// update it and moves it with the mouse every frame, and removes it when the action ends or asks for a new one.
 /// </summary>
-[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, false, null, null, (short) 1, false)]
+[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, false, null, null, Bind.SceneMain, false)]
 public class BlueprintManager : MonoBehaviour
 {
     [CanBeNull] public GameObject blueprint;

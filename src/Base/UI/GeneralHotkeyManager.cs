@@ -5,7 +5,7 @@ using Zenject;
 /// <summary>
 /// Manages all hotkeys that are not modal
 /// </summary>
-[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, false, null, null, 63, false)]
+[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, false, null, null, Bind.SceneAll, false)]
 public class GeneralHotkeyManager : MonoBehaviour
 {
     [Inject] [NotNull] private InputUtil inputUtil;

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Zenject;
 using Debug = UnityEngine.Debug;
 
-[Bind(Bind.From.New, Bind.As.Single, false, null, null, 7, true)]
+[Bind(Bind.From.New, Bind.As.Single, false, null, null, Bind.NoTestScene, true)]
 public class SpriteSheetUpdater
 {
 	[Inject]

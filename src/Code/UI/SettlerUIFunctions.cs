@@ -6,7 +6,7 @@ using Zenject;
 /// <summary>
 /// Provides functions to be used in Settler UI Prefab bindings.
 /// </summary>
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, false)]
 public class SettlerUIFunctions
 {
 	[Inject, NotNull] UIRepo uiRepo;

@@ -9,7 +9,7 @@ using UnityEngine;
 /// <summary>
 /// Loads the base game's data from the streaming assets, laid out like a mod: &lt;kind&gt;/&lt;Name&gt;/&lt;Name&gt;.xml.
 /// </summary>
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, false)]
 public class AssetLoader
 {
   /// <summary>Folder of each kind of data, as in UserModRepo.</summary>

@@ -7,7 +7,7 @@ using Zenject;
 
 // ReSharper disable ForCanBeConvertedToForeach CanSimplifyDictionaryRemovingWithSingleCall InconsistentNaming
 
-[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, false, null, null, 1, false)]
+[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, false, null, null, Bind.SceneMain, false)]
 public class ArrowManager : MonoBehaviour {
     [NotNull] [Inject] [ItemNotNull] private List<IInputStockpiles> iinputStockpiles;
     [NotNull] [Inject] [ItemNotNull] private List<IOutputStockpiles> ioutputStockpiles;

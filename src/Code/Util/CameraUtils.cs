@@ -6,7 +6,7 @@ using Zenject;
 
 // ReSharper disable InconsistentNaming
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, false)]
 public class CameraFrustumToWorldConverter {
     [Inject] [NotNull] private Camera camera;
 
@@ -67,7 +67,7 @@ public class CameraFrustumToWorldConverter {
     }
 }
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 1, false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneMain, false)]
 public class DragProcessor {
     [Inject] [NotNull] private CameraController cameraController;
     [Inject] [NotNull] private CameraFrustumToWorldConverter frustumToWorldConverter;
@@ -183,7 +183,7 @@ public class DragProcessor {
     }
 }
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, false)]
 public class InputUtil {
     [Inject] [NotNull] private PlayerSettings settings;
 

@@ -17,7 +17,7 @@ public class DeleteObjectsInfo : ComponentInfo
     public string[] Types;
 }
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, false)]
 public class ObjectDeleter
 {
     [Inject]

@@ -53,7 +53,7 @@ public class NeedType : ComponentInfo
     public string[] ActionsToSolve;
 }
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, true)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, true)]
 public class NeedRepo
 {
     [NotNull]

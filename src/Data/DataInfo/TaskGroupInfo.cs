@@ -47,7 +47,7 @@ public class TaskGroupInfo : ComponentInfo
     public string Icon;
 }
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, true)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, true)]
 public class TaskGroupRepo
 {
     [NotNull]

@@ -4,7 +4,7 @@ using System.Linq;
 using JetBrains.Annotations;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, false, null, null, (short) 63, false)]
+[Bind(Bind.From.New, Bind.As.Single, false, null, null, Bind.SceneAll, false)]
 public class PlayerSettings
 {
 	[NotNull]

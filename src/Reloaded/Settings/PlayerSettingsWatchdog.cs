@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using VolumetricFogAndMist;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, false, null, null, (short)15, false)]
+[Bind(Bind.From.New, Bind.As.Single, false, null, null, 15, false)]
 public class PlayerSettingsWatchdog
 {
 	[Inject]

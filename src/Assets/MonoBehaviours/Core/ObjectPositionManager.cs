@@ -8,7 +8,7 @@ using Zenject;
 
 #endregion
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, false)]
 public class ObjectPositionManager
 {
 

@@ -5,7 +5,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, false)]
 public class ProductionTargetCalculator
 {
     [NotNull]

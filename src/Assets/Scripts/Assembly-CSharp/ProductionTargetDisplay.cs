@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Zenject;
 using Object = UnityEngine.Object;
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 1)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneMain)]
 public class ProductionTargetDisplay
 {
     public GameObject Container;

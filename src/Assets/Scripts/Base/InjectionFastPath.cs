@@ -7,7 +7,7 @@ using UnityEngine;
 using Zenject;
 
 // This class is just to have some quicker access to the most used injects.
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, false)]
 public class InjectionFastPath {
     [NotNull, Inject]
     public SimpleObjectCreator simpleObjectCreator;

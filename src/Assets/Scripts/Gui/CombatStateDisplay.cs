@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Zenject;
 using Debug = UnityEngine.Debug;
 
-[Bind(Bind.From.New, Bind.As.Single, false, null, null, 1, false)]
+[Bind(Bind.From.New, Bind.As.Single, false, null, null, Bind.SceneMain, false)]
 public class CombatStateDisplay {
 	private GameObject Container;
 

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Zenject;
 
-[Bind(Bind.From.PrefabInstance, Bind.As.Single, false, "ui/MouseController", null, 1, false)]
+[Bind(Bind.From.PrefabInstance, Bind.As.Single, false, "ui/MouseController", null, Bind.SceneMain, false)]
 public class MouseController : MonoBehaviour
 {
     public GameObject hoverobject;

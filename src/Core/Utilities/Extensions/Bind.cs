@@ -19,7 +19,7 @@ public sealed class Bind : Attribute
         Transient
     }
 
-    const short SceneAll = 63;
+    public const short SceneAll = 63;
     public const short SceneMain = 1;
     public const short SceneMenu = 2;
     public const short SceneWorldMap = 4;

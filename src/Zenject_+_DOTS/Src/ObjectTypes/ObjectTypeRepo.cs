@@ -7,7 +7,7 @@ using Zenject;
 using JetBrains.Annotations;
 using Debug = UnityEngine.Debug;
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, true)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, true)]
 public class ObjectTypeRepo
 {
 	[NotNull, Inject] CollectionModificationProcessor modificationProcessor;

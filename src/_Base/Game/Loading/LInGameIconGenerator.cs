@@ -3,7 +3,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, false, null, null, 7, true)]
+[Bind(Bind.From.New, Bind.As.Single, false, null, null, Bind.NoTestScene, true)]
 public class LInGameIconGenerator : ILoader
 {
     [Inject]

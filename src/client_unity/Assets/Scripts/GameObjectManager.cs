@@ -5,7 +5,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, true, null, null, 63, false)]
+[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, true, null, null, Bind.SceneAll, false)]
 public class GameObjectManager : MonoBehaviour
 {
     [Inject, NotNull] private Signal.ClearWorldRequest clearWorld;

@@ -4,7 +4,7 @@ using System.Linq;
 using JetBrains.Annotations;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, false)]
 public class KeyWordProcessor
 {
     /// Current keyword set as [(keyword, translation, description)]

@@ -5,7 +5,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, false, null, null, 2, false)]
+[Bind(Bind.From.New, Bind.As.Single, false, null, null, Bind.SceneMenu, false)]
 public class LocalizationMissingStringFinder
 {
     [Inject] [NotNull] private PathLibrary pathLibrary;

@@ -9,7 +9,7 @@ using Zenject;
 using Object = UnityEngine.Object;
 
 /// The localization repository holds all language strings
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, true)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, true)]
 public class LocalizationRepo
 {
     /// All available dictionaries from language to key to value, where key is the string identifier and value is the localized string

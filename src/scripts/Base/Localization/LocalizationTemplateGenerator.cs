@@ -4,7 +4,7 @@ using System.Linq;
 using JetBrains.Annotations;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, false, null, null, 2, false)]
+[Bind(Bind.From.New, Bind.As.Single, false, null, null, Bind.SceneMenu, false)]
 public class LocalizationTemplateGenerator
 {
     [Inject] [NotNull] private PathLibrary pathLibrary;

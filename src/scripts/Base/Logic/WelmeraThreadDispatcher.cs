@@ -8,7 +8,7 @@ using Zenject;
 /// Runs registered coroutines by advancing each of them one step per frame.
 /// Coroutines that throw are logged and stay registered.
 
-[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, false, null, null, 63, false)]
+[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, false, null, null, Bind.SceneAll, false)]
 public class WelmeraThreadDispatcher : MonoBehaviour
 {
     [NotNull] private static List<IEnumerator> coroutines = new();

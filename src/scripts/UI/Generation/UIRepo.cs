@@ -8,7 +8,7 @@ using Zenject;
 using Object = UnityEngine.Object;
 
 [CreateAssetMenu(menuName = "Collections/UIRepo")]
-[Bind(Bind.From.PrefabInstance, Bind.As.Single, true, "ui/Repo/UIRepo", null, 7)]
+[Bind(Bind.From.PrefabInstance, Bind.As.Single, true, "ui/Repo/UIRepo", null, Bind.NoTestScene)]
 public class UIRepo : ScriptableObject
 {
     [Inject][NotNull] private SpriteSheetUpdater spriteSheetUpdater;

@@ -8,7 +8,7 @@ using Zenject;
 /// <summary>
 ///     Repository for map modifiers
 /// </summary>
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, true)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, true)]
 public class MapModifierRepo
 {
     [NotNull]

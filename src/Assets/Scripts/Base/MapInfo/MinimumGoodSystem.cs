@@ -5,7 +5,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Analytics;
 
-[Bind(Bind.From.New, Bind.As.Single, false, null, null, 1)]
+[Bind(Bind.From.New, Bind.As.Single, false, null, null, Bind.SceneMain)]
 public class MinimumGoodSystem
 {
     [Inject]

@@ -3,7 +3,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.PrefabInstance, Bind.As.Single, true, "ui/BuildableOverlay", null, 1)]
+[Bind(Bind.From.PrefabInstance, Bind.As.Single, true, "ui/BuildableOverlay", null, Bind.SceneMain)]
 public class BuildableOverlay : AbstractOverlay {
 	public Color Buildable = new Color(0, 0, 1, 1);
 	public Color ExtendableBuildable = new Color(0, 0.5f, 0, 0.5f);

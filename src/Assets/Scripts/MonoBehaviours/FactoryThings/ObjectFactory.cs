@@ -7,7 +7,7 @@ using Zenject;
 
 #endregion
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, (short) 63, false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, false)]
 public class ObjectFactory
 {
     [Inject] [NotNull] private ObjectTypeRepo objectTypeRepo;

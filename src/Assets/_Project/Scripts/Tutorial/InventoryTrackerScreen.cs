@@ -4,7 +4,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.ComponentInHierarchy, scene: 63, lazy: true)]
+[Bind(Bind.From.ComponentInHierarchy, scene: Bind.SceneAll, lazy: true)]
 public class InventoryTrackerScreen : ModalPanel
 {
 	[Zenject.Inject, NotNull]

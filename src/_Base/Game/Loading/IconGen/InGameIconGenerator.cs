@@ -6,7 +6,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.PrefabInstance, Bind.As.Single, true, "iconGenerator/iconGenerator", null, 63, true)]
+[Bind(Bind.From.PrefabInstance, Bind.As.Single, true, "iconGenerator/iconGenerator", null, Bind.SceneAll, true)]
 public class InGameIconGenerator : MonoBehaviour
 {
     [Inject]

@@ -2,7 +2,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, false, null, null, 1, false)]
+[Bind(Bind.From.New, Bind.As.Single, false, null, null, Bind.SceneMain, false)]
 public class LeafParticleSystemInitialiser
 {
     [Inject]

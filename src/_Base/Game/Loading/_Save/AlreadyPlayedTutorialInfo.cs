@@ -3,7 +3,7 @@ using System.IO;
 using JetBrains.Annotations;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, false)]
 public class AlreadyPlayedTutorialInfo
 {
     [Inject]

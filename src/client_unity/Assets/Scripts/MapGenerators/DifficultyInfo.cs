@@ -24,7 +24,7 @@ public class DifficultyInfo : ComponentInfo
     public int MaxSpawns = -1;
 }
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63, false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, false)]
 public class MapDifficultySettings
 {
     [Inject, NotNull] private MapSizeInfo mapSizeInfo;

@@ -6,7 +6,7 @@ using Zenject;
 
 #endregion
 
-[Bind(Bind.From.New, Bind.As.Single, false, null, null, (short) 63, true)]
+[Bind(Bind.From.New, Bind.As.Single, false, null, null, Bind.SceneAll, true)]
 public class LMaterialCombination : ILoader
 {
     [Inject] [NotNull] private ObjectMaterialCombiner materialCombiner;

@@ -9,7 +9,7 @@ using Zenject;
 
 #endregion
 
-[Bind(Bind.From.New, Bind.As.Single, false, null, null, (short) 63, true)]
+[Bind(Bind.From.New, Bind.As.Single, false, null, null, Bind.SceneAll, true)]
 public class ObjectMaterialCombiner
 {
     [NotNull] [ItemNotNull] private          List<Material> materials        = new List<Material>();

@@ -7,7 +7,7 @@ using Zenject;
 /// <summary>
 /// Provides ObjectType information.
 /// </summary>
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, (short) 9, false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, 9, false)]
 public class ItemInfoTool {
     [Inject]
     [NotNull]

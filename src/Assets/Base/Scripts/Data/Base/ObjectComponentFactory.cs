@@ -13,7 +13,7 @@ using Random = UnityEngine.Random;
 /// <summary>
 /// Adds default components to game objects like AC or CC components or special effects.
 /// </summary>
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, (short) 63, false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, false)]
 public class ObjectComponentFactory {
     [Inject]
     [NotNull]

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using JetBrains.Annotations;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, (short) 63, false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, false)]
 public class ObjectCounter {
     [UsedImplicitly]
     [Inject]

@@ -10,7 +10,7 @@ using Object = UnityEngine.Object;
 /// <summary>
 /// Destroyes object by remove reference to them from the system (this is really ugly and expensive) and also resolves recursive dependency.
 /// </summary>
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, (short) 63, false)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll, false)]
 public class ObjectDestroyer {
     [Inject]
     [NotNull]

@@ -10,7 +10,7 @@ using Zenject;
 
 
 
-[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, false, null, null, (short)1, false)]
+[Bind(Bind.From.NewComponentOnNewGameObject, Bind.As.Single, false, null, null, Bind.SceneMain, false)]
 public class DebugMenuPanel : MonoBehaviour
 {
     private                   GameObject Container;

@@ -3,7 +3,7 @@ using TMPro;
 using UnityEngine;
 using Zenject;
 
-[Bind(Bind.From.ComponentInHierarchy, scene: 63, lazy: true)]
+[Bind(Bind.From.ComponentInHierarchy, scene: Bind.SceneAll, lazy: true)]
 public class FPSDisplay : MonoBehaviour
 {
 	private int lastSecondFrame;

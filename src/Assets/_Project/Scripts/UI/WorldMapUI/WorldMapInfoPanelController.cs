@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
 
-[Bind(Bind.From.ComponentInHierarchy, scene: 4)]
+[Bind(Bind.From.ComponentInHierarchy, scene: Bind.SceneWorldMap)]
 public class WorldMapInfoPanelController : MonoBehaviour
 {
 	[Inject, NotNull]

@@ -1,7 +1,7 @@
 using System;
 using Zenject;
 
-[Bind(Bind.From.New, scene: 1)]
+[Bind(Bind.From.New, scene: Bind.SceneMain)]
 public class MapRevealer
 {
 	[Inject]

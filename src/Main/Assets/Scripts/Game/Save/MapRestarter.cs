@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.CrashReportHandler;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, scene: 1)]
+[Bind(Bind.From.New, Bind.As.Single, scene: Bind.SceneMain)]
 public class MapRestarter
 {
 	[Inject][NotNull] private GlobalInfo globalInfo;

@@ -7,7 +7,7 @@ using Zenject;
 /// <summary>
 /// Shows the ways of the conveyor distributors: an arrow for each belt that leads into one and each belt it hands on to.
 /// </summary>
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll)]
 public class ConveyorBeltDistVisualization
 {
     [Inject] [NotNull] private SimpleObjectCreator simpleObjectCreator;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using JetBrains.Annotations;
 using Zenject;
 
-[Bind(Bind.From.New, Bind.As.Single, true, null, null, 63)]
+[Bind(Bind.From.New, Bind.As.Single, true, null, null, Bind.SceneAll)]
 public class FourWayLookProcessorOC : FourWayLookProcessor<OverheadConveyorCC>
 {
     [NotNull]

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Zenject;
 using Object = UnityEngine.Object;
 
-[Bind(Bind.From.ComponentInHierarchy, Bind.As.Single, false, null, null, (short) 1, false)]
+[Bind(Bind.From.ComponentInHierarchy, Bind.As.Single, false, null, null, Bind.SceneMain, false)]
 public class InfoPanelController : MonoBehaviour
 {
       [NotNull]
