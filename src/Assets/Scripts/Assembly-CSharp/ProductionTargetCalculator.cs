@@ -106,7 +106,7 @@ public class ProductionTargetCalculator
     {
         if (baseObjectType.IsFood || baseObjectType.IsDrink)
         {
-            target += Mathf.RoundToInt(15 * islandfactor);
+            target += Mathf.RoundToInt(FoodMultiplier * islandfactor);
         }
     }
 
@@ -121,7 +121,7 @@ public class ProductionTargetCalculator
                 log(objectType.name, "tool", 5);
             }
 
-            target += Mathf.RoundToInt(5 * islandfactor);
+            target += Mathf.RoundToInt(ToolMultiplier * islandfactor);
         }
     }
 

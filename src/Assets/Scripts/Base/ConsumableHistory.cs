@@ -21,7 +21,7 @@ public class ConsumableHistory : List<ObjectType>, ISerializationCallbackReceive
 		if (!go) {
 			return;
 		}
-		if (base.Count >= 5) {
+		if (base.Count >= historyLength) {
 			RemoveAt(0);
 		}
 		Add(ExtMetaGameObject.GetObjectType(go));

@@ -83,7 +83,7 @@ public class SkirmishSettingsScreenModifiers : MonoBehaviour, IPageSelectionClie
 			icon = IconTextureBuffer.Get(modifierInfo.Icon);
 		}
 		string text = "<b>" + modifierInfo.name + "</b><br>" + localization.Get(modifierInfo.Description);
-		uiRepo.ButtonLabelIcon(PanelModifiers).UIIcon(icon).UIText(text).UITextWidth(310f)
+		uiRepo.ButtonLabelIcon(PanelModifiers).UIIcon(icon).UIText(text).UITextWidth(CellWidth)
 			.UITextEnableWrapping()
 			.UIHighlighted(() => skirmishSettings.modifiers.Contains(mi), settingsChanged)
 			.UIAction(delegate
@@ -95,7 +95,7 @@ public class SkirmishSettingsScreenModifiers : MonoBehaviour, IPageSelectionClie
 	private void AddButtonForMapModifierGroup([NotNull] IGrouping<string, MapModifierInfo> mi)
 	{
 		uiRepo.ButtonLabelIcon(PanelModifiers).UIIcon("Refine").UIText(() => ModifierGroupName(mi), settingsChanged)
-			.UITextWidth(310f)
+			.UITextWidth(CellWidth)
 			.UITextEnableWrapping()
 			.UIHighlighted(() => true, settingsChanged)
 			.UIAction(delegate

@@ -27,7 +27,7 @@ public class HouseIPC : AbstractIPC
               .UIText(Occupancy, infoPanelNewSelection, houseInhabitantsChanged)
               .UITooltip(() => new ToolTipInfo("UI.House.Desc"), TooltipPosition, TooltipPivot, TooltipAnchor);
 
-        var grid = uiRepo.IconGridContainer(gameObject, 1, 6);
+        var grid = uiRepo.IconGridContainer(gameObject, 1, MaxShownInhabitants);
         for (var i = 0; i < MaxShownInhabitants; i++)
         {
             var _i = i;

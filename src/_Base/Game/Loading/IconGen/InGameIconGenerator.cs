@@ -270,7 +270,7 @@ public class InGameIconGenerator : MonoBehaviour
                 filterMode = FilterMode.Bilinear,
                 name = $"gen {currentToDo.type.name}"
             };
-            imageOverview.ReadPixels(new Rect(0, 0, 64, 64), 0, 0);
+            imageOverview.ReadPixels(new Rect(0, 0, size, size), 0, 0);
 
             imageOverview.Apply(true, false);
 

@@ -247,7 +247,7 @@ public class TypeFilterIPC : AbstractMultiPageIPC
 	{
 		TMP_InputField componentNotNull = ExtGameObjectUIText.UIInputFieldText(ExtGameObjectUIText.UIInputFieldOnEdit(uiRepo.InputField(gameObject, localization.Get("UI.TypeNameFilter")), (UnityAction<string>)UpdateFilter), () => "", infoPanelNewSelection).GetComponentNotNull<TMP_InputField>();
 		lockManager.RegisterInputField(componentNotNull);
-		iconGridContainer = uiRepo.IconGridContainer(gameObject, 5, 6);
+		iconGridContainer = uiRepo.IconGridContainer(gameObject, NumberOfLines, NumberOfItemsPerLine);
 		UpdateAcceptedTypes();
 	}
 

@@ -92,7 +92,7 @@ public class ShipIPC : AbstractMultiPageIPC
 			.UIActive(true)
 			.UIIconSize(20);
 		
-		contunload = uiRepo.IconGridContainer(gameObject, 3, 6);
+		contunload = uiRepo.IconGridContainer(gameObject, NumberOfLines, NumberOfItemsPerLine);
 		UpdateCargoTypes();
 		uiRepo.DescriptionLine(gameObject, localization.Get("UI.StoredCargo.Help"));
 	}
