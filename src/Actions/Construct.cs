@@ -101,7 +101,7 @@ namespace Actions {
             if (!string.IsNullOrEmpty(_taskobject)) {
                 GameObject go = null;
                 SerializationUtil.StringToGameObject(_taskobject, ref go);
-                ModestTree.Assert.IsNotNull((object) go, nameof(go));
+                ModestTree.Assert.IsNotNull(go, nameof(go));
                 if (go != null) {
                     task = go.GetComponent<ConstructionJobCC>();
                     if (task == null) {
@@ -110,7 +110,7 @@ namespace Actions {
                         if (type.recipeInfo == null) throw new NullReferenceException("type.recipeInfo");
                         task.Init(type.recipeInfo, type);
                     }
-                    ModestTree.Assert.IsNotNull((object) task, nameof(task));
+                    ModestTree.Assert.IsNotNull(task, nameof(task));
                 }
             }
         }

@@ -72,7 +72,7 @@ public class PastureAnimalCC : WorldObjectController<PastureAnimalInfo> {
                 throw new System.ArgumentNullException("carryCc");
             }
             carryCc.Pickup(item);
-            return transportJobFactory.Create(actor, item, outputPlace, (Actions.Task)null);
+            return transportJobFactory.Create(actor, item, outputPlace, null);
         }
         return null;
     }

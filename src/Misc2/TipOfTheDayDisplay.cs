@@ -36,7 +36,7 @@ public class TipOfTheDayDisplay : MonoBehaviour, IPageSelectionClient
 
 	public void ShowPage(int i)
 	{
-		((TMP_Text)text).text = tipOfTheDayGenerator.AllTips[i];
+		text.text = tipOfTheDayGenerator.AllTips[i];
 	}
 
 	public void Open()

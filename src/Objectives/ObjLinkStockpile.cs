@@ -19,7 +19,7 @@ namespace Objectives {
 
         public override int Current() {
             return manualWorkshops.Count(wc => wc.objectType == objectTypeRepo.Get(info.ObjectType.NN("?"))
-                                               && ((IEnumerable<IGoodContainer>)wc.outputStockpiles).Any());
+                                               && wc.outputStockpiles.Any());
         }
     }
 }

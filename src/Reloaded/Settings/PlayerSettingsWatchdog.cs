@@ -79,7 +79,7 @@ public class PlayerSettingsWatchdog
 		ApplyCameraRotation();
 		if (fpsDisplay != null)
 		{
-			((Component)fpsDisplay).gameObject.SetActive(s.FPS);
+			fpsDisplay.gameObject.SetActive(s.FPS);
 		}
 		ApplyUIScale();
 		ApplyShadows();
@@ -120,7 +120,7 @@ public class PlayerSettingsWatchdog
 	{
 		if (canvas != null)
 		{
-			CanvasScaler component = ((Component)canvas).GetComponent<CanvasScaler>();
+			CanvasScaler component = canvas.GetComponent<CanvasScaler>();
 			if (component == null)
 			{
 				throw new ArgumentNullException("canvasScaler");
@@ -146,8 +146,8 @@ public class PlayerSettingsWatchdog
 		{
 			return;
 		}
-		PostProcessLayer component = ((Component)cameraController).GetComponent<PostProcessLayer>();
-		PostProcessProfile profile = ((Component)cameraController).GetComponent<PostProcessVolume>()?.profile;
+		PostProcessLayer component = cameraController.GetComponent<PostProcessLayer>();
+		PostProcessProfile profile = cameraController.GetComponent<PostProcessVolume>()?.profile;
 		if (profile != null && component != null)
 		{
 			ApplyAntiAliasing(component);
@@ -234,7 +234,7 @@ public class PlayerSettingsWatchdog
 	{
 		try
 		{
-			foreach (Light item in ((Component)gameObjectManager).GetComponentsInChildren<Light>() ?? throw new ArgumentNullException("componentsInChildren"))
+			foreach (Light item in gameObjectManager.GetComponentsInChildren<Light>() ?? throw new ArgumentNullException("componentsInChildren"))
 			{
 				if (!(item == null))
 				{

@@ -40,7 +40,7 @@ public class SettlerLineCreator {
     [CanBeNull]
     private ActorCC A(int i) {
         ActorCC ActorCC = this.settlerManagementScreen.GetActor(i);
-        if ((UnityEngine.Object) ActorCC != (UnityEngine.Object) null) return ActorCC;
+        if (ActorCC != null) return ActorCC;
 
         return null;
     }

@@ -120,7 +120,7 @@ public class ZoneManager
         {
             throw new NullReferenceException("zonecon");
         }
-        ((ZoneCC)zonecon).Init(zoneinfo);
+        zonecon.Init(zoneinfo);
 
         if (dynamicObjectRepo == null)
         {

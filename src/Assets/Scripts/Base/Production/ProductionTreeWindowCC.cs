@@ -146,7 +146,7 @@ public class ProductionTreeWindowCC : ModalPanel
         }
 
         MainPanel.ClearChildren();
-        var headtext = uiRepo.ButtonLabelIcon(MainPanel).UIIcon((UnityEngine.Texture) type.GetIcon()).UIText(type.localizedName).UIOverrideHeight(45);
+        var headtext = uiRepo.ButtonLabelIcon(MainPanel).UIIcon(type.GetIcon()).UIText(type.localizedName).UIOverrideHeight(45);
         
         var description = uiRepo.Label(MainPanel)
             .UIText(iconParser.Parse(type.localizedDescStripped)).UITextWidth(400).UITextEnableWrapping()

@@ -62,7 +62,7 @@ public class WorldMapIslandVisualizer : MonoBehaviour
     private void Create([NotNull] Island island)
     {
         var map = island.CreateMap();
-        var size = (int) map.CINN<MapSizeInfo>().Size;
+        var size = map.CINN<MapSizeInfo>().Size;
 
         islandGenerator.Init(map, island.seed);
 

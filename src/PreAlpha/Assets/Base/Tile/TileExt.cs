@@ -48,7 +48,7 @@ public static class TileExt {
         var itemInfo = type.itemInfo;
 
         var previousPile = tile.itemsOnTile.NotNull().FirstOrDefault();
-        var incomingType = (ObjectType) previousPile?.GetObjectType() ?? tile.incomingObjectType;
+        var incomingType = previousPile?.GetObjectType() ?? tile.incomingObjectType;
         if (incomingType == null) {
             return itemInfo.StackCount;
         }
@@ -69,7 +69,7 @@ public static class TileExt {
 
         var item = tile.itemsOnTile.FirstOrDefault();
         var incomingType =
-            item != null && item.HasMeta() ? (ObjectType) item.GetObjectType() : tile.incomingObjectType;
+            item != null && item.HasMeta() ? item.GetObjectType() : tile.incomingObjectType;
 
         if (incomingType == null) {
             return true;

@@ -265,7 +265,7 @@ public class TypeFilterIPC : AbstractMultiPageIPC
 		}
 		iconGridContainer!.ClearChildren();
 		using IEnumerator<(ObjectType, int)> enumerator = TypesToDisplayOnCurrentPage.GetEnumerator();
-		while (((IEnumerator)enumerator).MoveNext())
+		while (enumerator.MoveNext())
 		{
 			var (type, quality) = enumerator.Current;
 			ExtGameObjectUIText.UIText(ExtGameObjectUIMisc.UIActive(ExtGameObjectUIMisc.UIHighlighted(ExtGameObjectUIMisc.UIAction(uiRepo.ButtonObjectType(iconGridContainer.NN("?"), type, quality, TooltipPosition, TooltipPivot, TooltipAnchor), delegate

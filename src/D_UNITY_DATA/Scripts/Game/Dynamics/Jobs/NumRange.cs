@@ -18,7 +18,7 @@ public class NumRange
     }
 
     public int RealizeInt()
-        => (int) Random.Range(Mathf.RoundToInt(min), Mathf.RoundToInt(max));
+        => Random.Range(Mathf.RoundToInt(min), Mathf.RoundToInt(max));
 }
 
 public static class ExtNumRange
