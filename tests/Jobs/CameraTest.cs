@@ -10,8 +10,8 @@ using Zenject;
 namespace Tests
 {
     /// <summary>
-    /// The camera (J17): scrolling, zooming and turning by key, saved screen positions; applying the graphics and audio
-    /// settings (J67) to it, the HUD and the music; rain (J63); with the island scene's camera rig, canvas, FPS display,
+    /// The camera: scrolling, zooming and turning by key, saved screen positions; applying the graphics and audio
+    /// settings to it, the HUD and the music; rain; with the island scene's camera rig, canvas, FPS display,
     /// sun and weather.
     /// </summary>
     public class CameraTest : AbstractMapBasedTest

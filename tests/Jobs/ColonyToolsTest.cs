@@ -10,7 +10,7 @@ using Zenject;
 namespace Tests
 {
     /// <summary>
-    /// Cloning a building (J33), assisted mode (J23), recruiting and enemy spawners (J60), the inventory tracker (J22),
+    /// Cloning a building, assisted mode, recruiting and enemy spawners, the inventory tracker,
     /// with the island scene's bindings that they need added as SceneInstaller's scene (mask 1) has them.
     /// </summary>
     public class ColonyToolsTest : AbstractMapBasedTest

@@ -12,8 +12,8 @@ using Zenject;
 namespace Tests
 {
     /// <summary>
-    /// The game's data as it is read: the XML of the newer building infos, the check of required fields (the open
-    /// issue on InjectionChecker), user mods from MyMods with the Steam workshop absent (J73, J7), icons (J76).
+    /// The game's data as it is read: the XML of the newer building infos, the check of required fields
+    /// (InjectionChecker), user mods from MyMods with the Steam workshop absent, icons.
     /// </summary>
     public class ContentTest : AbstractMapBasedTest
     {

@@ -11,7 +11,7 @@ using Zenject;
 namespace Tests
 {
     /// <summary>
-    /// Day and night with fog (J63), music (J64), sound effects (J65), particles and smoke clouds (J66), with the
+    /// Day and night with fog, music, sound effects, particles and smoke clouds, with the
     /// island scene's sun and the bindings that the island scene adds (SceneInstaller, mask 1).
     /// </summary>
     public class EnvironmentTest : AbstractMapBasedTest

@@ -13,9 +13,9 @@ using Zenject;
 namespace Tests
 {
     /// <summary>
-    /// The island scene's HUD pieces on the test map, each set up as the island scene holds it: game menu (J12), save
-    /// screen (J5), messages and warnings (J20), production tree (J22), build menu (J24), debug building (J26, J78),
-    /// info panel of a house (J19), of the upgrade workshop and a settler (J38), recommendations (J71).
+    /// The island scene's HUD pieces on the test map, each set up as the island scene holds it: game menu, save
+    /// screen, messages and warnings, production tree, build menu, debug building,
+    /// info panel of a house, of the upgrade workshop and a settler, recommendations.
     /// </summary>
     public class HudTest : AbstractMapBasedTest
     {

@@ -11,9 +11,9 @@ using Zenject;
 namespace Tests
 {
     /// <summary>
-    /// What the island's data gives the jobs: texts for the keys the code builds (J6, J8, J68, J70, J71, J58), the fog
-    /// revealed around bonfires and settlers (J61), step clouds (J66), tutorials won by their objectives (J69), rafts (J62),
-    /// tutorial maps with land under what they place (J3).
+    /// What the island's data gives the game: texts for the keys the code builds, the fog
+    /// revealed around bonfires and settlers, step clouds, tutorials won by their objectives, rafts,
+    /// tutorial maps with land under what they place.
     /// </summary>
     public class IslandDataTest : AbstractMapBasedTest
     {

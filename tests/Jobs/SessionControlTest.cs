@@ -10,7 +10,7 @@ using Zenject;
 namespace Tests
 {
     /// <summary>
-    /// Game speed (J15), hotkeys (J16), quick save and autosave (J13) and the Stream Deck's button file (J77) as the
+    /// Game speed, hotkeys, quick save and autosave and the Stream Deck's button file as the
     /// player reaches them.
     /// </summary>
     public class SessionControlTest : AbstractMapBasedTest

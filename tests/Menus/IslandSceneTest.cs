@@ -9,9 +9,8 @@ using UnityEngine.TestTools;
 namespace Tests
 {
     /// <summary>
-    /// The island scene's controls as the program builds them, played from the main menu: laying tracks (J31), the idle
-    /// counter (J20) and the follow key (J17), the screens open while the island loads (J16, J21), winning a tutorial
-    /// (J69).
+    /// The island scene's controls as the program builds them, played from the main menu: laying tracks, the idle
+    /// counter and the follow key, the screens open while the island loads, winning a tutorial.
     /// </summary>
     public class IslandSceneTest : AbstractMenuSceneTest
     {

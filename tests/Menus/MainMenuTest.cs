@@ -9,9 +9,9 @@ using UnityEngine.TestTools;
 namespace Tests
 {
     /// <summary>
-    /// The main menu (J1) and the games that it starts: a skirmish on a new island (J2, J9) and winning it (J66), a
-    /// campaign on the world map (J4, J10) and sailing to one of its islands (J11), a tutorial (J3); its tutorial
-    /// warning and web link (J8).
+    /// The main menu and the games that it starts: a skirmish on a new island and winning it, a
+    /// campaign on the world map and sailing to one of its islands, a tutorial; its tutorial
+    /// warning and web link.
     /// </summary>
     public class MainMenuTest : AbstractMenuSceneTest
     {

@@ -10,7 +10,7 @@ using UnityEngine.TestTools;
 
 namespace Tests
 {
-    /// <summary>The main menu's screens: settings (J6), mods and the Steam workshop (J7), credits and quit (J8).</summary>
+    /// <summary>The main menu's screens: settings, mods and the Steam workshop, credits and quit.</summary>
     public class MenuScreensTest : AbstractMenuSceneTest
     {
         [CanBeNull]
