@@ -74,8 +74,7 @@ public class AutoFarmCC : PickerCC<AutoFarmInfo>, IProductionStatus, IWarningFla
             return null;
         }
 
-        Depot.AbstractCraneJob exitJob = GenerateExitJob() ?? GeneratePlantJob() ?? GenerateHarvestJob();
-        return exitJob;
+        return GenerateExitJob() ?? GeneratePlantJob() ?? GenerateHarvestJob();
     }
 
     protected override Depot.DepotCraneTransportJob GenerateExitJob(float startbias = 0, float endbias = 0)

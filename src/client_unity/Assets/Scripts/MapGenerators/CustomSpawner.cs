@@ -121,38 +121,38 @@ public class CustomSpawner
         }
 
         if (map != null)
-            foreach (var colo in map.CIs<OverrideCargoInfo>())
+            foreach (var overrideCargo in map.CIs<OverrideCargoInfo>())
             {
-                foreach (var colonist in Util.ParseRecipieString(colo.Colonists))
+                foreach (var colonist in Util.ParseRecipieString(overrideCargo.Colonists))
                 {
                     var go = mapSpawner.DoSpawn(spawnpoint, objectTypeRepo.Get(colonist), Faction.Player, false, false);
                     StuffSpawned.AddRange(go);
                 }
             }
 
-        foreach (var coloo in map.CIs<OverrideCargoInfo>())
+        foreach (var overrideCargo in map.CIs<OverrideCargoInfo>())
         {
-            if (coloo.AddXPLevels > 0f)
+            if (overrideCargo.AddXPLevels > 0f)
                 foreach (var actor in factionUtil.All(Faction.Player))
                 {
-                    actor.workSystem.levels.AddToAllLevels(coloo.AddXPLevels);
+                    actor.workSystem.levels.AddToAllLevels(overrideCargo.AddXPLevels);
                 }
         }
     }
 
     private void InitializeRecruitingFlags([NotNull] List<GameObject> stuffSpawned)
     {
-        foreach (var ccc in stuffSpawned.SelectComponents<RecruitingCC>())
+        foreach (var recruitingCC in stuffSpawned.SelectComponents<RecruitingCC>())
         {
-            var l1 = new List<ActorCC>();
-            l1.AddRange(stuffSpawned.SelectComponents<ActorCC>().Where(a => a != null && a.faction != Faction.Enemy));
+            var actorsToRecruit = new List<ActorCC>();
+            actorsToRecruit.AddRange(stuffSpawned.SelectComponents<ActorCC>().Where(a => a != null && a.faction != Faction.Enemy));
 
-            foreach (var ccccc in l1)
+            foreach (var actor in actorsToRecruit)
             {
-                actorDirectController.SetIdle(ccccc, true);
+                actorDirectController.SetIdle(actor, true);
             }
 
-            ccc.InitLists(l1);
+            recruitingCC.InitLists(actorsToRecruit);
         }
     }
 }

@@ -222,7 +222,7 @@ namespace Tests
 		public IEnumerator ActorsMultiMoveMuchToStockpile()
 		{
 			yield return CreateBonfire();
-			for (int lala = 0; lala < 8; lala++)
+			for (int i = 0; i < 8; i++)
 				Make<ActorCC>("SettlerMale", 1f, 1f, 0, Faction.Player).Activate();
 			var sp = zoneManager.Create<StockpileZoneCC>(new[] { Tile(2, 2), Tile(3, 2), Tile(4, 2), Tile(2, 3), Tile(3, 3), Tile(4, 3) });
 			sp.typeFilter.AddType(objectTypeRepo.Get("oilbarrel"));
@@ -240,7 +240,7 @@ namespace Tests
 		public IEnumerator ActorsMultiMoveMuchToStockpileSeri()
 		{
 			yield return CreateBonfire();
-			for (int lala = 0; lala < 8; lala++)
+			for (int i = 0; i < 8; i++)
 				Make<ActorCC>("SettlerMale", 1f, 1f, 0, Faction.Player).Activate();
 			var sp = zoneManager.Create<StockpileZoneCC>(new[] { Tile(2, 2), Tile(3, 2), Tile(4, 2), Tile(2, 3), Tile(3, 3), Tile(4, 3) });
 			sp.typeFilter.AddType(objectTypeRepo.Get("oilbarrel"));
@@ -265,7 +265,7 @@ namespace Tests
 		public IEnumerator ActorsMultiMoveMuchToStockpileSeriPost()
 		{
 			yield return CreateBonfire();
-			for (int lala = 0; lala < 8; lala++)
+			for (int i = 0; i < 8; i++)
 				Make<ActorCC>("SettlerMale", 1f, 1f, 0, Faction.Player).Activate();
 			var sp = zoneManager.Create<StockpileZoneCC>(new[] { Tile(2, 2) });
 			sp.typeFilter.AddType(objectTypeRepo.Get("oilbarrel"));
