@@ -99,8 +99,7 @@ public class PlayerSettingsWatchdog
 
 	private void ApplyCameraRotation()
 	{
-		CinemachineVirtualCamera[] array = UnityEngine.Object.FindObjectsOfType<CinemachineVirtualCamera>().NN("?");
-		foreach (CinemachineVirtualCamera obj in array)
+		foreach (CinemachineVirtualCamera obj in UnityEngine.Object.FindObjectsOfType<CinemachineVirtualCamera>().NN("?"))
 		{
 			CinemachineOrbitalTransposer cinemachineComponent = obj.GetCinemachineComponent<CinemachineOrbitalTransposer>();
 			if (cinemachineComponent != null)
@@ -112,8 +111,7 @@ public class PlayerSettingsWatchdog
 
 	private void ApplyFog()
 	{
-		VolumetricFog original = UnityEngine.Object.FindObjectOfType<VolumetricFog>();
-		original?.SetEnabled(s.Fog);
+		UnityEngine.Object.FindObjectOfType<VolumetricFog>()?.SetEnabled(s.Fog);
 	}
 
 	private void ApplyUIScale()
@@ -163,8 +161,7 @@ public class PlayerSettingsWatchdog
 				cameraController.depthOfFieldEnabled = s.DepthOfField;
 			}
 		}
-		BevelShaderMB original = UnityEngine.Object.FindObjectOfType<BevelShaderMB>();
-		original?.SetEnabled(s.Bevel);
+		UnityEngine.Object.FindObjectOfType<BevelShaderMB>()?.SetEnabled(s.Bevel);
 	}
 
 	private void ApplyBrightness([NotNull] PostProcessProfile ppb)
