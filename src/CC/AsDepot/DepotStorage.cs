@@ -14,7 +14,7 @@ public class DepotStorage {
   [NotNull]
   public IEnumerable<Tile> AvailableTiles([CanBeNull] ObjectType type, int quality = 0) {
     if(type == null) return new Tile[] { };
-    return allTiles.Where(t => t != null && t.CanTakeOneMoreOf(type, quality));
+    return allTiles.Where(t => t.CanTakeOneMoreOf(type, quality));
   } 
 
   [NotNull]
@@ -35,7 +35,7 @@ public class DepotStorage {
     if(go     == null) throw new ArgumentNullException("go");
     if(tiles == null) throw new ArgumentNullException("tiles");
     allTiles.Clear();
-    allTiles.AddRange(tiles.Split(';').Select(s => GetTile(go, s)));
+    allTiles.AddRange(tiles.Split(';').Select(s => GetTile(go, s)).NotNull());
     initialized = true;
   }
 }

@@ -112,7 +112,7 @@ public class DepotStorageCC : PickerCC<DepotInfo>, IDepot, IGoodContainer {
   public IEnumerable<Tile> GetFreeTiles(ObjectType otype, int quality = 0, bool ignoreFilter = false) {
     if(!enabled) return Array.Empty<Tile>();
     return otype == null
-      ? storage.allTiles.NotNull().AvailableElements().Where(t => !t.itemsOnTile.Any())
+      ? storage.allTiles.AvailableElements().Where(t => !t.itemsOnTile.Any())
       : ignoreFilter || typeFilter.AcceptsType(otype, quality) ? storage.AvailableTiles(otype, quality).AvailableElements() : Array.Empty<Tile>();
   }
 
@@ -121,7 +121,7 @@ public class DepotStorageCC : PickerCC<DepotInfo>, IDepot, IGoodContainer {
     return GetFreeTiles(output, quality).Any();
   }
 
-  public float FillState() => !storage.allTiles.Any() ? 1 : storage.allTiles.NotNull().Average(t => t.itemsOnTile.Any() ? 1f : 0f);
+  public float FillState() => !storage.allTiles.Any() ? 1 : storage.allTiles.Average(t => t.itemsOnTile.Any() ? 1f : 0f);
 
   #endregion
 
@@ -148,7 +148,7 @@ public class DepotStorageCC : PickerCC<DepotInfo>, IDepot, IGoodContainer {
     if(tile != null) return tile;
 
     // A free tile, as long as the target has not used up its share.
-    if(target != null && storage.allTiles.Count(t => t != null && t.logisticsTarget == target) >= TileLimitPerLogisticsTarget) return null;
+    if(target != null && storage.allTiles.Count(t => t.logisticsTarget == target) >= TileLimitPerLogisticsTarget) return null;
     return candidates.FirstOrDefault(t => t.logisticsTarget == null);
   }
 
